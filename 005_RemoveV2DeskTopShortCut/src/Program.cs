@@ -1,0 +1,27 @@
+using System;
+using System.IO;
+
+namespace RemoveV2DeskTopShortCut {
+    class Program {
+        public const string CamShortCutName = "CAMV2.lnk";
+        public static void Main(string[] args) {
+            try {
+                string publicDestinationPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+                string AllUsersPublicDestinationPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
+                publicDestinationPath += "\\" + CamShortCutName;
+                AllUsersPublicDestinationPath += "\\" + CamShortCutName;
+                // An exception from this delete skips the parent-folder delete below, because both
+                // share one try block.
+                if (File.Exists(publicDestinationPath))
+                    File.Delete(publicDestinationPath);
+                // The relative ".." path resolves against the process's current working directory,
+                // not the executable's folder, so the launcher decides which parent folder is
+                // checked.
+                if (File.Exists(".." + "\\" + CamShortCutName))
+                    File.Delete(".." + "\\" + CamShortCutName);
+            } catch {
+                // Something went wrong. Bummer! Time to die.
+            }
+        }
+    }
+}
