@@ -1,5 +1,5 @@
 using CAMV2.Core.XMLRecord;
-using CAMV2.Data.HardwareStructure;
+using static CAMV2.Data.HardwareStructure;
 using CAMV2.Hardware.Detect;
 using Microsoft.AspNet.SignalR;
 using System;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Management;
 using System.Reflection;
 using System;
-using GPULoadAPIInterface;
 
 namespace GPULoadAPIHelper {
     public static class GPULoadHelperAPI {

@@ -5,9 +5,9 @@ namespace CAMV2.Hardware
     {
         private static int _maxLogRecordSize = 200;
         /// <summary>
-        /// Folder of the entry assembly, cut at the last backslash, so no trailing separator.
+        /// Folder of the entry assembly, with no trailing separator.
         /// </summary>
-        private static string _basePath = Assembly.GetEntryAssembly().Location.Substring(0, Assembly.GetEntryAssembly().Location.LastIndexOf("\\"));
+        private static string _basePath = System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
 
         public static int MaxLogRecordSize
         {

@@ -1323,6 +1323,82 @@ namespace CAMV2.Data
             public const string Voltage = "Voltage";
 
         }
+        /// <summary>
+        /// One fan hub. Per-channel arrays are indexed by channel; the fan notification arrays
+        /// cover the six fan channels.
+        /// </summary>
+        [Serializable]
+        public class GridPlus
+        {
+            public int[] RPM { get; set; }
+            public double[] ChannelDCVoltage { get; set; }
+            public double[] DCAmpere { get; set; }
+            public double[] Watt { get; set; }
+            public bool[] IsChannelConnected { get; set; }
+
+            /// <summary>
+            /// Requested speed per channel; -1 until a speed is requested.
+            /// </summary>
+            public int[] SetFanSpeedPercentOfChannel { get; set; }
+
+            /// <summary>
+            /// Speed last written per channel, compared with the requested one to write only on
+            /// change.
+            /// </summary>
+            public int[] PreviSetFanSpeedPercentOfChannel { get; set; }
+            public int SetFanSpeedPercent { get; set; }
+
+            public bool WattNotification { get; set; }
+            public double WattNotifyUpperLimit { get; set; }
+            public bool VoltageNotification { get; set; }
+            public double VoltageNotifyLowerLimit { get; set; }
+            public double VoltageNotifyUpperLimit { get; set; }
+            public bool[] ChannelFanNotification { get; set; }
+            public int[] RpmNotifyLowerLimit { get; set; }
+        }
+
+        /// <summary>
+        /// One liquid cooler. The packages are the byte frames written to the device; ReadBytes
+        /// is the last frame read from it. Readings are -1 until read.
+        /// </summary>
+        [Serializable]
+        public class Kraken
+        {
+            public string Name { get; set; }
+            public IntPtr DynamicID { get; set; }
+            public byte[] RunTimePackage { get; set; }
+            public byte[] OverrideFanPackage { get; set; }
+            public byte[] OverridePumpPackage { get; set; }
+            public byte[] ProfilePackageFanRPM { get; set; }
+            public byte[] ReadBytes { get; set; }
+
+            public double WaterTemperature { get; set; }
+            public int FanSpeed { get; set; }
+            public int PumpSpeed { get; set; }
+            public int ChosenModeIndex { get; set; }
+            public string SetSpeedPercent { get; set; }
+            public bool IfRainbowColor { get; set; }
+
+            public bool WaterTempNotification { get; set; }
+            public double WaterTempNotifyUpperLimit { get; set; }
+            public bool PumpNotification { get; set; }
+            public int PumpRpmNotifyLowerLimit { get; set; }
+            public bool FanNotification { get; set; }
+            public int FanRpmNotifyLowerLimit { get; set; }
+        }
+
+        /// <summary>
+        /// One LED controller.
+        /// </summary>
+        [Serializable]
+        public class HuePlus
+        {
+            /// <summary>
+            /// Number of LED stripes on each channel.
+            /// </summary>
+            public byte[] StripeCountsInChannel { get; set; }
+        }
+
         // MyComputer
         [Serializable]
         public class MyComputer

@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using CAMV2.Data.ServerManager;
 
 namespace CAMV2.Core.XMLRecord
 {

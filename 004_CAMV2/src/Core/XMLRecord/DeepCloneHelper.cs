@@ -6,11 +6,11 @@ namespace CAMV2.Core.XMLRecord
     /// <summary>
     /// Copies an object graph by reflection, field by field, including private fields.
     /// </summary>
-    public class DeepCloneHelper
+    public static class DeepCloneHelper
     {
         //使用泛型型別，將<T>參數傳入DeepClone方法之中
         //優點:不需要把整個操作物件dynamic化
-        public static T DeepClone<T>(T obj)
+        public static T DeepClone<T>(this T obj)
         {
             if (obj == null) // null 值
                 return obj;

@@ -1,4 +1,4 @@
-using CAMV2.Data.HardwareStructure;
+using static CAMV2.Data.HardwareStructure;
 using System;
 using System.Collections.Generic;
 
@@ -35,16 +35,16 @@ namespace CAMV2.Core.XMLRecord
                 // Each hardware array gets exactly one slot so views that index element 0 find a
                 // placeholder.
                 _emptyData.CPUs = new CPU[1];
-                _emptyData.Disks = new Disk[1];
+                _emptyData.Disks = new Data.HardwareStructure.Disk[1];
                 _emptyData.GPUs = new GPU[1];
                 // Grid fan hub, Hue LED and Kraken stay null; consumers must check for null on
                 // these.
                 _emptyData.GridFanHub = null;
-                _emptyData.HDDs = new HDD[1];
+                _emptyData.HDDs = new Data.HardwareStructure.HDD[1];
                 _emptyData.HuePlusLed = null;
                 _emptyData.KrakenCooler = null;
                 _emptyData.LastUpdateTime = DateTime.Now;
-                _emptyData.MainBoard = new MainBoard();
+                _emptyData.MainBoard = new Data.HardwareStructure.MainBoard();
                 _emptyData.MainBoard.Fans = new Fan[1];
                 _emptyData.MainBoard.Temperature = new double[1] { -1 };
                 _emptyData.NetStatus = new Network();
@@ -141,7 +141,7 @@ namespace CAMV2.Core.XMLRecord
                 #region HDD
                 for (int i = 0; i < _emptyData.HDDs.Length; i++)
                 {
-                    _emptyData.HDDs[i] = new HDD();
+                    _emptyData.HDDs[i] = new Data.HardwareStructure.HDD();
                     _emptyData.HDDs[i].Name = "N/A";
                     // Total space is 0 rather than -1 here, so any ratio against it must guard
                     // division by zero.
@@ -154,7 +154,7 @@ namespace CAMV2.Core.XMLRecord
                 #region Disks
                 for (int i = 0; i < _emptyData.Disks.Length; i++)
                 {
-                    _emptyData.Disks[i] = new Disk();
+                    _emptyData.Disks[i] = new Data.HardwareStructure.Disk();
                     _emptyData.Disks[i].DiskName = "N/A";
                     _emptyData.Disks[i].TotalGB = -1;
                     _emptyData.Disks[i].UsedSpace = -1;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Xml.Serialization;
-using CAMV2.Data.HardwareStructure;
+using static CAMV2.Data.HardwareStructure;
 using CAMV2.Data;
 using CAMV2.Hardware;
 

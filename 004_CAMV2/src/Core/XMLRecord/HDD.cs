@@ -1,4 +1,4 @@
-using CAMV2.Data.HardwareStructure;
+using static CAMV2.Data.HardwareStructure;
 using System.Xml.Serialization;
 
 namespace CAMV2.Core.XMLRecord

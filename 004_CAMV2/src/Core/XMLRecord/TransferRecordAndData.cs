@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CAMV2.Data.HardwareStructure;
+using static CAMV2.Data.HardwareStructure;
 using CAMV2.Core.XMLRecord;
 
 namespace CAMV2.Core.XMLRecord

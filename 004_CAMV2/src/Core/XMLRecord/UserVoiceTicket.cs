@@ -12,7 +12,7 @@ using CAMV2.Hardware;
 using Ionic.Zip;
 
 using System.Net.Http;
-using CAMV2.Data.HardwareStructure;
+using static CAMV2.Data.HardwareStructure;
 
 namespace CAMV2.Core.XMLRecord
 {

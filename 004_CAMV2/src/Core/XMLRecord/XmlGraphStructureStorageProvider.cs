@@ -2,7 +2,6 @@ namespace CAMV2.Core.XMLRecord
 {
     using System;
     using System.Collections.Generic;
-    using Hardware.Remoting;
 
     /// <summary>
     /// Represents a storage provider for graphs that is based on XML data.

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using CAMV2.Core.XMLRecord;
-using CAMV2.Data.HardwareStructure;
+using static CAMV2.Data.HardwareStructure;
 
 namespace CAMV2.Hardware.Detect {
   /// <summary>

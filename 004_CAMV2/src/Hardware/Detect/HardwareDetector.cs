@@ -10,7 +10,10 @@ using System.Threading;
 using OpenHardwareMonitor.Hardware;
 using System.Net.NetworkInformation;
 using System.Net;
-using CAMV2.Data.HardwareStructure;
+using static CAMV2.Data.HardwareStructure;
+using Disk = CAMV2.Data.HardwareStructure.Disk;
+using HDD = CAMV2.Data.HardwareStructure.HDD;
+using MainBoard = CAMV2.Data.HardwareStructure.MainBoard;
 using CAMV2.Core.XMLRecord;
 using System.Threading.Tasks;
 using CAMV2.Data.Remoting;
@@ -2312,8 +2315,8 @@ namespace CAMV2.Hardware.Detect
                             s_kernelSession.Source.Kernel.TcpIpRecv += Kernel_TcpIpRecv;
                             s_kernelSession.Source.Kernel.TcpIpSend += Kernel_TcpIpSend;
 
-                            s_kernelSession.Source.Kernel.DiskIoRead += Kernel_DiskRead;
-                            s_kernelSession.Source.Kernel.DiskIoWrite += Kernel_DiskWrite;
+                            s_kernelSession.Source.Kernel.DiskIORead += Kernel_DiskRead;
+                            s_kernelSession.Source.Kernel.DiskIOWrite += Kernel_DiskWrite;
                             s_kernelSession.Source.Kernel.ImageUnload += Kernel_ImageUnload;
                             s_kernelSession.Source.Process();
                         }
@@ -2431,7 +2434,7 @@ namespace CAMV2.Hardware.Detect
                 }
             }
 
-            private void Kernel_DiskRead(DiskIoTraceData obj)
+            private void Kernel_DiskRead(DiskIOTraceData obj)
             {
                 DiskDataReportArgs oldarg;
                 DiskDataReportArgs arg;
@@ -2470,7 +2473,7 @@ namespace CAMV2.Hardware.Detect
                 catch { }
             }
 
-            private void Kernel_DiskWrite(DiskIoTraceData obj)
+            private void Kernel_DiskWrite(DiskIOTraceData obj)
             {
                 DiskDataReportArgs oldarg;
                 DiskDataReportArgs arg;

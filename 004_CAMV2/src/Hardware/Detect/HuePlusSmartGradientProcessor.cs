@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using CAMV2.Core.XMLRecord;
-using CAMV2.Data.HardwareStructure;
+using static CAMV2.Data.HardwareStructure;
 using CAMV2.Core;
 
 namespace CAMV2.Hardware.Detect

@@ -336,7 +336,7 @@ namespace CAMV2.Hardware.Detect
         {
             try
             {
-                if (_storeItem.Key == DataXMLRecord.AlertType.風扇過低)
+                if (_storeItem.Key == DataXMLRecord.AlertType.KrakenFan)
                 {
                     string _alert = null;
                     // The counter stops at 7 and alerts start only after the fifth call, so the
@@ -358,13 +358,13 @@ namespace CAMV2.Hardware.Detect
                         {
                             // The shared limit is updated with each cooler's own threshold inside
                             // the loop, but the alert limit passed below is taken from _storeItem.
-                            _notification.UpdateAlertLimit(DataXMLRecord.AlertType.風扇過低, new AlertLimit { UpperAlertValue = 100000, LowerAlertValue = item.FanRpmNotifyLowerLimit, IfPreviStatusInLimit = true });
+                            _notification.UpdateAlertLimit(DataXMLRecord.AlertType.KrakenFan, new AlertLimit { UpperAlertValue = 100000, LowerAlertValue = item.FanRpmNotifyLowerLimit, IfPreviStatusInLimit = true });
                             _alert = item.Name;
                             if (item.FanNotification)
                             {
                                 _notification.Notifications(this, new AlertChangeArgs
                                 {
-                                    Type = DataXMLRecord.AlertType.風扇過低,
+                                    Type = DataXMLRecord.AlertType.KrakenFan,
                                     Name = _alert,
                                     Value = item.FanSpeed,
                                     Limit = new AlertLimit
@@ -393,7 +393,7 @@ namespace CAMV2.Hardware.Detect
         {
             try
             {
-                if (_storeItem.Key == DataXMLRecord.AlertType.水泵過低)
+                if (_storeItem.Key == DataXMLRecord.AlertType.KrakenPump)
                 {
                     string _alert = null;
                     // Pump checks use the same warm-up as fan checks, through their own counter.
@@ -407,13 +407,13 @@ namespace CAMV2.Hardware.Detect
                         int i = 0;
                         foreach (var item in _detector._aComputer.KrakenCooler)
                         {
-                            _notification.UpdateAlertLimit(DataXMLRecord.AlertType.水泵過低, new AlertLimit { UpperAlertValue = 100000, LowerAlertValue = item.PumpRpmNotifyLowerLimit, IfPreviStatusInLimit = true});
+                            _notification.UpdateAlertLimit(DataXMLRecord.AlertType.KrakenPump, new AlertLimit { UpperAlertValue = 100000, LowerAlertValue = item.PumpRpmNotifyLowerLimit, IfPreviStatusInLimit = true});
                             _alert = item.Name;
                             if (item.PumpNotification)
                             {
                                _notification.Notifications(this, new AlertChangeArgs
                                 {
-                                    Type = DataXMLRecord.AlertType.水泵過低,
+                                    Type = DataXMLRecord.AlertType.KrakenPump,
                                     Name = _alert,
                                     Value = item.PumpSpeed,
                                     Limit = new AlertLimit
@@ -443,7 +443,7 @@ namespace CAMV2.Hardware.Detect
             try
             {
                 // Water temperature has no warm-up counter, so alerts can fire on the first check.
-                if (_storeItem.Key == DataXMLRecord.AlertType.水溫)
+                if (_storeItem.Key == DataXMLRecord.AlertType.KrakenWaterTemp)
                 {
                     if (_storeItem.Value.IfPreviStatusInLimitArray == null)
                     {
@@ -454,14 +454,14 @@ namespace CAMV2.Hardware.Detect
                     string _alert = null;
                     foreach (var item in _detector._aComputer.KrakenCooler)
                     {
-                        _notification.UpdateAlertLimit(DataXMLRecord.AlertType.水溫, new AlertLimit { UpperAlertValue = item.WaterTempNotifyUpperLimit, LowerAlertValue = 0, });
+                        _notification.UpdateAlertLimit(DataXMLRecord.AlertType.KrakenWaterTemp, new AlertLimit { UpperAlertValue = item.WaterTempNotifyUpperLimit, LowerAlertValue = 0, });
                         _alert = item.Name;
 
                         if (item.WaterTempNotification)
                         {
                             _notification.Notifications(this, new AlertChangeArgs
                             {
-                                Type = DataXMLRecord.AlertType.水溫,
+                                Type = DataXMLRecord.AlertType.KrakenWaterTemp,
                                 Name = _alert,
                                 Value = item.WaterTemperature,
                                 Limit = new AlertLimit
@@ -488,21 +488,21 @@ namespace CAMV2.Hardware.Detect
 
         public void AddFanNotification(int fanLowerLimit)
         {
-            _notification.SetAlertLimit(DataXMLRecord.AlertType.風扇過低, new AlertLimit { UpperAlertValue = 100000, LowerAlertValue = fanLowerLimit, IfPreviStatusInLimit = true });
+            _notification.SetAlertLimit(DataXMLRecord.AlertType.KrakenFan, new AlertLimit { UpperAlertValue = 100000, LowerAlertValue = fanLowerLimit, IfPreviStatusInLimit = true });
             Action<KeyValuePair<DataXMLRecord.AlertType, AlertLimit>> dele = FanCheck;
-            _notification.AddCofResposity(DataXMLRecord.AlertType.風扇過低, dele);
+            _notification.AddCofResposity(DataXMLRecord.AlertType.KrakenFan, dele);
         }
         public void AddPumpNotification(int pumpLowerLimit)
         {
-            _notification.SetAlertLimit(DataXMLRecord.AlertType.水泵過低, new AlertLimit { UpperAlertValue = 100000, LowerAlertValue = pumpLowerLimit, IfPreviStatusInLimit = true});
+            _notification.SetAlertLimit(DataXMLRecord.AlertType.KrakenPump, new AlertLimit { UpperAlertValue = 100000, LowerAlertValue = pumpLowerLimit, IfPreviStatusInLimit = true});
             Action<KeyValuePair<DataXMLRecord.AlertType, AlertLimit>> dele = PumpCheck;
-            _notification.AddCofResposity(DataXMLRecord.AlertType.水泵過低, dele);
+            _notification.AddCofResposity(DataXMLRecord.AlertType.KrakenPump, dele);
         }
         public void AddWaterTempNotification(double waterTempUpperLimit)
         {
-            _notification.SetAlertLimit(DataXMLRecord.AlertType.水溫, new AlertLimit { UpperAlertValue = waterTempUpperLimit, LowerAlertValue = 0, IfPreviStatusInLimit = true});
+            _notification.SetAlertLimit(DataXMLRecord.AlertType.KrakenWaterTemp, new AlertLimit { UpperAlertValue = waterTempUpperLimit, LowerAlertValue = 0, IfPreviStatusInLimit = true});
             Action<KeyValuePair<DataXMLRecord.AlertType, AlertLimit>> dele = WaterTempCheck;
-            _notification.AddCofResposity(DataXMLRecord.AlertType.水溫, dele);
+            _notification.AddCofResposity(DataXMLRecord.AlertType.KrakenWaterTemp, dele);
         }
 
         public void AddKrakenNotification()

@@ -1,0 +1,6 @@
+namespace DataXMLRecord
+{
+    public class NotificationXMLStructure
+    {
+    }
+}
