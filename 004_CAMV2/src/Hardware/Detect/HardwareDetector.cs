@@ -90,7 +90,14 @@ namespace CAMV2.Hardware.Detect
                     Thread.Sleep(90000);
                     NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(NetworkChange_NetworkAddressChanged);
                 });
-                GPULoadAPIHelper.GPULoadHelperAPI.Initialize();
+                try
+                {
+                    GPULoadAPIHelper.GPULoadHelperAPI.Initialize();
+                }
+                catch (Exception ex)
+                {
+                    ErrorXMLProcess.ExceptionProcess(ex);
+                }
             }
 
             private void NetworkChange_NetworkAddressChanged(object sender, EventArgs e)
