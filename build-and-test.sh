@@ -1,13 +1,25 @@
 #!/bin/sh
 # Builds every project of CAMV2.sln and runs all tests under Mono.
 # On a clean Debian machine it first installs what is missing.
+# The tests run inside a network namespace of their own with only loopback up, because the
+# server they start announces itself to every local subnet; without root they run outside one
+# and the tests that start the server are skipped.
 set -e
 cd "$(dirname "$0")"
 SUDO=
 [ "$(id -u)" = 0 ] || SUDO=sudo
-if ! command -v mono >/dev/null 2>&1; then
+if ! command -v mono >/dev/null 2>&1 || ! command -v ip >/dev/null 2>&1; then
     $SUDO apt-get update
-    DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y mono-complete
+    DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y mono-complete iproute2
 fi
-export MONO_IOMAP=all
-dotnet test CAMV2.sln
+export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
+dotnet build CAMV2.sln
+NS=camv2-test-$$
+if [ "$(id -u)" = 0 ] && ip netns add "$NS" 2>/dev/null; then
+    trap 'ip netns del "$NS"' EXIT
+    ip netns exec "$NS" ip link set lo up
+    CAMV2_TEST_NETNS=$NS ip netns exec "$NS" dotnet test CAMV2.sln --no-build
+else
+    echo "No network namespace could be made: the tests that start the server are skipped." >&2
+    dotnet test CAMV2.sln --no-build
+fi

@@ -1,4 +1,5 @@
 using CAMV2.Core.XMLRecord;
+using Microsoft.AspNet.SignalR.Client;
 using Microsoft.AspNet.SignalR.Client.Hubs;
 using Newtonsoft.Json;
 using System;

@@ -1,0 +1,119 @@
+using CAMV2.Core.XMLRecord;
+using CAMV2.Hardware;
+using CAMV2.Hardware.Detect;
+using Microsoft.Owin.Hosting;
+using NetFwTypeLib;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using static CAMV2.Data.HardwareStructure;
+
+namespace CAMV2.Core
+{
+    /// <summary>
+    /// The server program: starts the detector, the controllers and the web host, then runs until
+    /// Enter is pressed. The hub and the remoting object share the state held here.
+    /// </summary>
+    public static class EntryPoint
+    {
+        /// <summary>
+        /// Port of the web host; the firewall rule opens the same port.
+        /// </summary>
+        public const string ServerUrl = "http://*:9143/";
+
+        public const string _notificationSettingPath = "NotificationSettings.xml";
+        public const string _notificationSettingPathDamaged = "NotificationSettings_damaged.xml";
+        public const string _gridNotificationSettingPath = "GridNotificationSettings.xml";
+        public const string _gridNotificationSettingPathDamaged = "GridNotificationSettings_damaged.xml";
+        public const string _krakenNotificationSettingPath = "KrakenNotificationSettings.xml";
+        public const string _krakenNotificationSettingPathDamaged = "KrakenNotificationSettings_damaged.xml";
+        public const string _yearListDataPath = "DataHistory-Year.xml";
+        public const string _yearListDataPathDamaged = "DataHistory-Year_damaged.xml";
+
+        public static HardwareDetector.Computer _computer;
+        public static CPUIDSDK _cpuid;
+        public static KrakenControl _controlKraken;
+        public static GridControl _controlGrid;
+        public static HuePlusControl _controlPrism;
+        public static NotificationXMLRecord _notificationProcess;
+        public static GraphXMLRecord _graphProcess;
+
+        public static NotificationSettingXMLStructure BasicNotificaionSettings = new NotificationSettingXMLStructure();
+        public static List<GridNotifySettingXMLStructure> GridNotifySettingList = new List<GridNotifySettingXMLStructure>();
+        public static List<KrakenNotifySettingXMLStructure> KrakenNotifySettingList = new List<KrakenNotifySettingXMLStructure>();
+        public static List<KrakenXMLOverview> KrakenSettingsList = new List<KrakenXMLOverview>();
+        public static List<GridXMLOverview> GridSettingsList = new List<GridXMLOverview>();
+        public static List<HuePlusXmlStructure> HuePlusSettingsList = new List<HuePlusXmlStructure>();
+        public static object LockForKrakenSetting = new object();
+        public static object LockForGridSetting = new object();
+        public static object LockForHuePlusSetting = new object();
+
+        public static List<MyComputer> MinDataList = new List<MyComputer>();
+        public static List<GraphXMLStructure> _hourList = new List<GraphXMLStructure>();
+        public static List<GraphXMLStructure> _weekList = new List<GraphXMLStructure>();
+        public static List<GraphXMLStructure> _monthList = new List<GraphXMLStructure>();
+        public static List<GraphXMLStructure> _yearList = new List<GraphXMLStructure>();
+        public static List<GraphXMLStructure>[] _yearLists = new List<GraphXMLStructure>[12];
+        public static List<DataXMLRecord.NotificationXMLStructure> _notificationHistory = new List<DataXMLRecord.NotificationXMLStructure>();
+
+        public static void Main(string[] args)
+        {
+            // The record loaders check a file in the current folder and read it under BasePath.
+            Directory.SetCurrentDirectory(GlobalSettings.BasePath);
+
+            _computer = new HardwareDetector.Computer();
+            _cpuid = new CPUIDSDK();
+            _computer.SetSDK(_cpuid);
+            _computer.BuildAllComponents();
+            new Thread(UpdateLoop) { IsBackground = true }.Start();
+
+            _controlKraken = new KrakenControl(_computer);
+            _controlGrid = new GridControl();
+            _controlPrism = new HuePlusControl();
+            _notificationProcess = new NotificationXMLRecord();
+            _graphProcess = new GraphXMLRecord();
+
+            ComputerDataHub.InternalGetNotificationSettings();
+            ComputerDataHub.GetGridNotificationSettings();
+            ComputerDataHub.GetKrakenNotificationSettings();
+            XMLProcessHelper.LoadXMLRecord(ref KrakenSettingsList, "KrakenSettingsV2.xml", "KrakenSettingsV2_damaged.xml");
+            XMLProcessHelper.LoadXMLRecord(ref GridSettingsList, "GridSettingsV2.xml", "GridSettingsV2_damaged.xml");
+            XMLProcessHelper.LoadXMLRecord(ref HuePlusSettingsList, "HuePlusSettingsV2.xml", "HuePlusSettingsV2_damaged.xml");
+            HuePlusAudioProcessor.HuePlusSettingsList = HuePlusSettingsList;
+
+            WebApp.Start<Startup>(ServerUrl);
+            try
+            {
+                FirewallController.AuthorizeApplication("CAMV2", Assembly.GetEntryAssembly().Location, NET_FW_SCOPE_.NET_FW_SCOPE_ALL, NET_FW_IP_VERSION_.NET_FW_IP_VERSION_ANY);
+            }
+            catch (Exception error)
+            {
+                ErrorXMLProcess.ExceptionProcess(error);
+            }
+            RecordFlow.SaveServerStartReport("Server started on " + ServerUrl);
+
+            BoardcastHelper.StartBoardcasting();
+        }
+
+        /// <summary>
+        /// Reads the hardware once a second.
+        /// </summary>
+        private static void UpdateLoop()
+        {
+            while (true)
+            {
+                try
+                {
+                    _computer.Update();
+                }
+                catch (Exception error)
+                {
+                    ErrorXMLProcess.ExceptionProcess(error);
+                }
+                Thread.Sleep(1000);
+            }
+        }
+    }
+}
