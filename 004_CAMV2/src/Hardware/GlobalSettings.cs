@@ -5,9 +5,12 @@ namespace CAMV2.Hardware
     {
         private static int _maxLogRecordSize = 200;
         /// <summary>
-        /// Folder of the entry assembly, with no trailing separator.
+        /// Folder of the entry assembly, with no trailing separator; in an application domain
+        /// without one (a test runner's), the domain's base folder.
         /// </summary>
-        private static string _basePath = System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+        private static string _basePath = Assembly.GetEntryAssembly() != null
+            ? System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location)
+            : System.IO.Path.GetFullPath(System.AppDomain.CurrentDomain.BaseDirectory).TrimEnd(System.IO.Path.DirectorySeparatorChar);
 
         public static int MaxLogRecordSize
         {
