@@ -2052,10 +2052,9 @@ namespace CAMV2.Hardware.Detect
                     {
                         try
                         {
-                            thrIP = new Thread(GetLocalAndPublicIPs);
-
-                            if (!thrIP.IsAlive)
+                            if (thrIP == null || !thrIP.IsAlive)
                             {
+                                thrIP = new Thread(GetLocalAndPublicIPs);
                                 thrIP.IsBackground = true;
                                 thrIP.Start();
                             }
