@@ -1,0 +1,130 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using CAMV2.Hardware;
+using CAMV2.Hardware.Detect;
+using Xunit;
+using static CAMV2.Data.HardwareStructure;
+
+namespace CAMV2.Tests
+{
+    /// <summary>
+    /// The detector as the server runs it: built once, then Update() passes, reading the
+    /// sensors file named by CAMV2_SENSORS_FILE.
+    /// </summary>
+    public class DetectorTests : IDisposable
+    {
+        private const string Sample =
+            "CPU | Test CPU | Clock | CPU Core #1 | 3400\n" +
+            "CPU | Test CPU | Clock | CPU Core #2 | 3500\n" +
+            "CPU | Test CPU | Load | CPU Core #1 | 12.5\n" +
+            "CPU | Test CPU | Load | CPU Core #2 | 30\n" +
+            "CPU | Test CPU | Temperature | CPU Core #1 | 45\n" +
+            "CPU | Test CPU | Temperature | CPU Core #2 | 47.5\n" +
+            "Mainboard | Test Board\n" +
+            "SuperIO | Test SuperIO | Temperature | Motherboard | 38\n" +
+            "SuperIO | Test SuperIO | Fan | Chassis Fan #1 | 1200\n" +
+            "RAM | Test Memory | Load | Memory | 41.5\n";
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "sensors-" + Guid.NewGuid().ToString("N"));
+        private readonly string _oldDir = Environment.CurrentDirectory;
+
+        public DetectorTests()
+        {
+            Directory.CreateDirectory(_folder);
+            Environment.SetEnvironmentVariable("CAMV2_SENSORS_FILE", Path.Combine(_folder, "sensors.txt"));
+            Environment.CurrentDirectory = GlobalSettings.BasePath;
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = _oldDir;
+            Environment.SetEnvironmentVariable("CAMV2_SENSORS_FILE", null);
+            Directory.Delete(_folder, true);
+        }
+
+        private void WriteSensors(string text)
+        {
+            File.WriteAllText(Path.Combine(_folder, "sensors.txt"), text);
+        }
+
+        private static HardwareDetector.Computer StartDetector()
+        {
+            HardwareDetector.Computer computer = new HardwareDetector.Computer();
+            computer.SetSDK(new CPUIDSDK());
+            computer.BuildAllComponents();
+            // With a host IP set, Update() starts no address lookup (the public one goes off-machine).
+            computer._aComputer.NetStatus.HostIP = "127.0.0.1";
+            return computer;
+        }
+
+        [Fact]
+        public void UpdateFillsMyComputerFromTheSensorsFileAndFollowsItsEdits()
+        {
+            HardwareDetectionOptions.TopApp = false;
+            try
+            {
+                WriteSensors(Sample);
+                HardwareDetector.Computer computer = StartDetector();
+                computer.Update();
+                MyComputer report = computer._aComputer;
+
+                Assert.Equal(new[] { "Test CPU", "Test CPU" }, report.CPUs.Select(a => a.Name));
+                Assert.Equal(new[] { 3400.0, 3500.0 }, report.CPUs.Select(a => a.Clock));
+                Assert.Equal(new[] { 12.5, 30.0 }, report.CPUs.Select(a => a.Load));
+                Assert.Equal(new[] { 45.0, 47.5 }, report.CPUs.Select(a => a.Temperature));
+                Assert.Equal(-1, report.CPUs[0].Power_Package);
+                Assert.Equal(new[] { 38.0 }, report.MainBoard.Temperature);
+                Assert.Equal(1200, report.MainBoard.Fans[0].Speed);
+                Assert.Equal(1200, report.CPUs[1].Fans[0].Speed);
+                Assert.Equal(41.5, report.RAM.Load);
+
+                // Edited: other readings, no CPU temperature and no fan.
+                WriteSensors(Sample
+                    .Replace("3400", "3900").Replace("| 30", "| 99").Replace("41.5", "80")
+                    .Replace("CPU | Test CPU | Temperature", "#").Replace("SuperIO | Test SuperIO | Fan", "#"));
+                computer.Update();
+
+                Assert.Equal(new[] { 3900.0, 3500.0 }, report.CPUs.Select(a => a.Clock));
+                Assert.Equal(new[] { 12.5, 99.0 }, report.CPUs.Select(a => a.Load));
+                Assert.Equal(new[] { -1.0, -1.0 }, report.CPUs.Select(a => a.Temperature));
+                Assert.Equal(-1, report.MainBoard.Fans[0].Speed);
+                Assert.Equal(80, report.RAM.Load);
+            }
+            finally
+            {
+                HardwareDetectionOptions.TopApp = true;
+            }
+        }
+
+        [Fact]
+        public void TopAppsListNamesTheBusyProcess()
+        {
+            // This process is kept busy: Mono reads no processor time for a running child process.
+            WriteSensors(Sample);
+            bool stop = false;
+            Thread spin = new Thread(() => { while (!Volatile.Read(ref stop)) { } });
+            spin.Start();
+            try
+            {
+                HardwareDetector.Computer computer = StartDetector();
+                computer.Update();
+
+                // The top-apps worker samples twice, 1.5 s apart; the RAM list is filled last.
+                Top5[] ram = computer._aComputer.RAM.RAMtop5;
+                for (int i = 0; i < 100 && ram[4].Name == null; i++)
+                    Thread.Sleep(100);
+
+                string name = Process.GetCurrentProcess().ProcessName;
+                Assert.Contains(computer._aComputer.CPUs[0].CPUtop5, a => a.Name == name && a.Value >= 50.0 / Environment.ProcessorCount);
+            }
+            finally
+            {
+                Volatile.Write(ref stop, true);
+                spin.Join();
+            }
+        }
+    }
+}
