@@ -14,12 +14,31 @@ if ! command -v mono >/dev/null 2>&1 || ! command -v ip >/dev/null 2>&1; then
 fi
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 dotnet build CAMV2.sln
+# Azurite, the local Azure Storage service of the cloud storage tests (package.json), started by
+# start_azurite with the command prefix given (the namespace's) and stopped on exit.
+if ! command -v npm >/dev/null 2>&1; then
+    $SUDO apt-get update
+    DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y nodejs npm
+fi
+[ -x node_modules/.bin/azurite-table ] || npm ci --no-audit --no-fund
+start_azurite() {
+    "$@" node_modules/.bin/azurite-table --inMemoryPersistence --disableTelemetry --silent &
+    AZURITE_PID=$!
+    until "$@" node -e "require('net').connect(10002, '127.0.0.1').on('connect', () => process.exit(0)).on('error', () => process.exit(1))"; do
+        kill -0 $AZURITE_PID
+        sleep 0.2
+    done
+    export CAMV2_TEST_AZURITE=1
+}
 NS=camv2-test-$$
 if [ "$(id -u)" = 0 ] && ip netns add "$NS" 2>/dev/null; then
-    trap 'ip netns del "$NS"' EXIT
+    trap 'kill $AZURITE_PID; ip netns del "$NS"' EXIT
     ip netns exec "$NS" ip link set lo up
+    start_azurite ip netns exec "$NS"
     CAMV2_TEST_NETNS=$NS ip netns exec "$NS" dotnet test CAMV2.sln --no-build
 else
     echo "No network namespace could be made: the tests that start the server are skipped." >&2
+    trap 'kill $AZURITE_PID' EXIT
+    start_azurite
     dotnet test CAMV2.sln --no-build
 fi
