@@ -7,6 +7,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
 using System.Threading;
 using static CAMV2.Data.HardwareStructure;
 
@@ -22,6 +25,12 @@ namespace CAMV2.Core
         /// Port of the web host; the firewall rule opens the same port.
         /// </summary>
         public const string ServerUrl = "http://*:9143/";
+
+        /// <summary>
+        /// The in-game overlay reaches CAMRemoteObject at ipc://CAMV2/CAMRemoteObject.
+        /// </summary>
+        public const string RemotingPortName = "CAMV2";
+        public const string RemotingObjectUri = "CAMRemoteObject";
 
         public const string _notificationSettingPath = "NotificationSettings.xml";
         public const string _notificationSettingPathDamaged = "NotificationSettings_damaged.xml";
@@ -83,6 +92,8 @@ namespace CAMV2.Core
             XMLProcessHelper.LoadXMLRecord(ref HuePlusSettingsList, "HuePlusSettingsV2.xml", "HuePlusSettingsV2_damaged.xml");
             HuePlusAudioProcessor.HuePlusSettingsList = HuePlusSettingsList;
 
+            StartRemoting();
+
             WebApp.Start<Startup>(ServerUrl);
             try
             {
@@ -95,6 +106,15 @@ namespace CAMV2.Core
             RecordFlow.SaveServerStartReport("Server started on " + ServerUrl);
 
             BoardcastHelper.StartBoardcasting();
+        }
+
+        /// <summary>
+        /// Serves one CAMRemoteObject to the in-game overlay over an IPC channel.
+        /// </summary>
+        private static void StartRemoting()
+        {
+            ChannelServices.RegisterChannel(new IpcChannel(RemotingPortName), false);
+            RemotingConfiguration.RegisterWellKnownServiceType(typeof(CAMRemoteObject), RemotingObjectUri, WellKnownObjectMode.Singleton);
         }
 
         /// <summary>
