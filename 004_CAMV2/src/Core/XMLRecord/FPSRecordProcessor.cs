@@ -297,10 +297,8 @@ namespace CAMV2.Core.XMLRecord
                     CurrentGame = recordLists[0][0].GameName;
                     CurrentGameMaxMinLatestTime = DeepCloneHelper.DeepClone<DateTime>(recordLists[0][0].RecordTime);
                     CurrentGameAverageFps = 0;
-                    // Starts at 1, not 0, so the sum is divided by (matches + 1): three samples of
-                    // 60 give 180 / 4 = 45, and with no match the result is 0 rather than a
-                    // division by zero.
-                    int result = 1;
+                    // With no match the sum stays 0 and is not divided.
+                    int result = 0;
 
                     for (int i = 0; i < recordLists.Count; i++)
                     {
@@ -316,7 +314,8 @@ namespace CAMV2.Core.XMLRecord
                         }
                     }
 
-                    CurrentGameAverageFps /= result;
+                    if (result > 0)
+                        CurrentGameAverageFps /= result;
                     CurrentGameAverageFps = Math.Round(CurrentGameAverageFps, 1);
                 }
             }
@@ -445,9 +444,8 @@ namespace CAMV2.Core.XMLRecord
                 if (CreatMinListDone
                     && (recordLists[0][0].RecordTime - FPSRecordListsPerMin[0].RecordTime).TotalSeconds >= 60)
                 {
-                    // This inserts the record object itself, not a copy, so the averaging below
-                    // also changes recordLists[0][0].RawFPS.
-                    FPSRecordListsPerMin.Insert(0, recordLists[0][0]);
+                    // A copy, so the averaging below leaves the record's own sample as it came.
+                    FPSRecordListsPerMin.Insert(0, DeepCloneHelper.DeepClone<FPSDataEntity>(recordLists[0][0]));
                     int iAverageCount = 1;
                     for (int j = 1; j < recordLists[0].Count; j++)
                     {
