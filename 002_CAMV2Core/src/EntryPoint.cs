@@ -93,6 +93,7 @@ namespace CAMV2.Core
                 ErrorXMLProcess.ExceptionProcess(error);
             }
             RecordFlow.SaveServerStartReport("Server started on " + ServerUrl);
+            new Thread(RecordEveryMinute) { IsBackground = true }.Start();
 
             BoardcastHelper.StartBoardcasting();
         }
@@ -113,6 +114,37 @@ namespace CAMV2.Core
                     ErrorXMLProcess.ExceptionProcess(error);
                 }
                 Thread.Sleep(1000);
+            }
+        }
+
+        /// <summary>
+        /// Once a minute stores a graph point of the current readings and puts the snapshot first
+        /// in the minute list (one a minute, the last 60), which DataHistory-Minute.json keeps over
+        /// a restart.
+        /// </summary>
+        private static void RecordEveryMinute()
+        {
+            while (true)
+            {
+                Thread.Sleep(60000);
+                try
+                {
+                    _graphProcess.SaveXML(new GraphXMLStructure(), _computer);
+
+                    List<MyComputer> minutes = new List<MyComputer>(MinDataList);
+                    if (minutes.Count == 0)
+                        XMLProcessHelper.LoadJsonRecord(ref minutes, ConstStrings.MinuteListDataPath, ConstStrings.MinuteListDataPathDamaged);
+                    if (minutes == null)
+                        minutes = new List<MyComputer>();
+                    minutes.Insert(0, _computer._aComputer.DeepClone());
+                    CheckIfDataContiuous.SetByMinute(minutes, ConstStrings.MinuteCounts);
+                    MinDataList = minutes;
+                    XMLProcessHelper.SaveJsonRecord(MinDataList, ConstStrings.MinuteListDataPath);
+                }
+                catch (Exception error)
+                {
+                    ErrorXMLProcess.ExceptionProcess(error);
+                }
             }
         }
     }
