@@ -76,6 +76,7 @@ namespace CAMV2.Core
             _graphProcess = new GraphXMLRecord();
 
             ComputerDataHub.InternalGetNotificationSettings();
+            _notificationProcess.SetAlertLimits(BasicNotificaionSettings);
             ComputerDataHub.GetGridNotificationSettings();
             ComputerDataHub.GetKrakenNotificationSettings();
             XMLProcessHelper.LoadXMLRecord(ref KrakenSettingsList, "KrakenSettingsV2.xml", "KrakenSettingsV2_damaged.xml");
@@ -98,7 +99,8 @@ namespace CAMV2.Core
         }
 
         /// <summary>
-        /// Reads the hardware once a second.
+        /// Reads the hardware once a second, then checks the readings against the alert limits
+        /// (the notification controller is created just after this thread starts).
         /// </summary>
         private static void UpdateLoop()
         {
@@ -107,6 +109,7 @@ namespace CAMV2.Core
                 try
                 {
                     _computer.Update();
+                    _notificationProcess?.CheckNotifications(_computer._aComputer);
                 }
                 catch (Exception error)
                 {
