@@ -139,7 +139,6 @@ namespace CAMV2.Tests
         [Fact]
         public void ARegisteredCheckRunsEachPassWithItsLimitInForce()
         {
-            Environment.SetEnvironmentVariable("CAMV2_SENSORS_FILE", Path.Combine(GlobalSettings.BasePath, "no-sensors.txt"));
             var detector = new HardwareDetector.Computer();
             var cooler = new Kraken { Name = "Test Cooler", WaterTemperature = 45, WaterTempNotification = true, WaterTempNotifyUpperLimit = 50 };
             detector._aComputer.KrakenCooler = new[] { cooler };
@@ -159,7 +158,6 @@ namespace CAMV2.Tests
             finally
             {
                 detector._aComputer.KrakenCooler = new Kraken[0];
-                Environment.SetEnvironmentVariable("CAMV2_SENSORS_FILE", null);
             }
         }
 
