@@ -256,7 +256,6 @@ namespace CAMV2.Tests
                 new XmlSerializer(typeof(T)).Serialize(writer, value);
         }
 
-
         [ServerFact]
         public void SetNotificationSettingsSavesTheSettingsAndPutsTheirLimitsInForce()
         {
