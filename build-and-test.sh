@@ -12,6 +12,12 @@ if ! command -v mono >/dev/null 2>&1 || ! command -v ip >/dev/null 2>&1; then
     $SUDO apt-get update
     DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y mono-complete iproute2
 fi
+# The cooler stand-in (stubs/SiUSBXp) is a native library built from C; the build copies it beside CAMV2.dll.
+if ! command -v gcc >/dev/null 2>&1; then
+    $SUDO apt-get update
+    DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y gcc
+fi
+gcc -shared -fPIC -o stubs/SiUSBXp/libSiUSBXp.so stubs/SiUSBXp/siusbxp.c
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 dotnet build CAMV2.sln
 NS=camv2-test-$$
