@@ -83,6 +83,8 @@ namespace CAMV2.Core
             XMLProcessHelper.LoadXMLRecord(ref HuePlusSettingsList, "HuePlusSettingsV2.xml", "HuePlusSettingsV2_damaged.xml");
             HuePlusAudioProcessor.HuePlusSettingsList = HuePlusSettingsList;
 
+            new Thread(KrakenLoop) { IsBackground = true }.Start();
+
             WebApp.Start<Startup>(ServerUrl);
             try
             {
@@ -107,6 +109,43 @@ namespace CAMV2.Core
                 try
                 {
                     _computer.Update();
+                }
+                catch (Exception error)
+                {
+                    ErrorXMLProcess.ExceptionProcess(error);
+                }
+                Thread.Sleep(1000);
+            }
+        }
+
+        /// <summary>
+        /// The cooler loop: once a second follows the number of coolers (reopening them and applying
+        /// their saved notification settings when it changes), then runs a pass of the cooler
+        /// controller with the cooler settings in force.
+        /// </summary>
+        private static void KrakenLoop()
+        {
+            bool firstPass = true;
+            while (true)
+            {
+                try
+                {
+                    // The first call also opens the coolers found; later calls only count them.
+                    _controlKraken.GetKrakenCountsAndDynamicID();
+                    bool countChanged = KrakenControl.KrakenCount != KrakenControl.PreviousKrakenCount;
+                    if (countChanged)
+                    {
+                        _controlKraken.IfKrakenCountsChange();
+                        if (KrakenControl.KrakenCount == 0)
+                            _computer._aComputer.KrakenCooler = null;
+                    }
+                    if (countChanged || firstPass)
+                        ComputerDataHub.GetKrakenNotificationSettings();
+                    firstPass = false;
+                    lock (LockForKrakenSetting)
+                    {
+                        _controlKraken.UpdateKraken(KrakenSettingsList);
+                    }
                 }
                 catch (Exception error)
                 {

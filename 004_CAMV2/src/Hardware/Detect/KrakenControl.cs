@@ -28,6 +28,7 @@ namespace CAMV2.Hardware.Detect
         public KrakenControl(HardwareDetector.Computer hd)
         {
             _detector = hd;
+            AddRainbowColors();
         }
         private static int _rainbowIndex = 0;
         private static List<RainbowColors> _rainbowColor = new List<RainbowColors>();
@@ -827,6 +828,107 @@ namespace CAMV2.Hardware.Detect
                     break;
                 }
             }
+        }
+
+        /// <summary>
+        /// One pass of the cooler loop over every open cooler: reads its readings, applies its
+        /// settings to its packages and writes each package whose content is due. The LED package
+        /// is written when the LED settings changed (IfChangeLED) or, in rainbow mode, every pass
+        /// with the next colour. The speed profile is written when the mode, the manual speed or the
+        /// custom curve changed; the fan and pump override when the speed for the current
+        /// temperature changed. All of them are written once after the cooler is opened
+        /// (IfWriteIsDone), as an unchanged settings list clears the marks of the reopen. Modes are the
+        /// V2 codes (manual, silent, performance); any other mode follows the custom curve
+        /// CustomerMode. Every curve has one speed for each 5 degrees.
+        /// </summary>
+        public void UpdateKraken(List<KrakenXMLOverview> krakenSettingsList)
+        {
+            if (KrakenCount == 0 || _detector._aComputer.KrakenCooler == null) return;
+            if (krakenSettingsList.Count > 0)
+            {
+                SetIfLEDSettingsChanged(krakenSettingsList);
+                SetSettingsToLEDPackage(krakenSettingsList);
+            }
+            for (int i = 0; i < _detector._aComputer.KrakenCooler.Length; i++)
+            {
+                var cooler = _detector._aComputer.KrakenCooler[i];
+                ReadKraken(i);
+                if (i < krakenSettingsList.Count && krakenSettingsList[i].RainbowIsChecked)
+                {
+                    SetRainbowColorOn(ref _detector._aComputer, i);
+                    SetRainbowColor(ref _detector._aComputer, i);
+                    WritePackage(i, cooler.RunTimePackage);
+                }
+                else if (IfChangeLED[i] || cooler.IfRainbowColor || !IfWriteIsDone[i])
+                {
+                    cooler.IfRainbowColor = false;
+                    WritePackage(i, cooler.RunTimePackage);
+                    IfChangeLED[i] = false;
+                }
+                if (i < krakenSettingsList.Count) UpdateSpeed(krakenSettingsList[i], i);
+                IfWriteIsDone[i] = true;
+            }
+            AddRainbowIndexCounter();
+        }
+
+        private void UpdateSpeed(KrakenXMLOverview settings, int which)
+        {
+            var cooler = _detector._aComputer.KrakenCooler[which];
+            int mode = settings.AutoModeTab;
+            byte[] table = mode == ConstStrings.V2KrakenSilentMode ? ConstStrings.KrakenSilentSpeedLevels
+                : mode == ConstStrings.V2KrakenPerformanceMode ? ConstStrings.KrakenPerformanceSpeedLevels : null;
+            bool ifCustomMode = mode != ConstStrings.V2KrakenManualMode && table == null;
+            int[] custom = settings.CustomerMode ?? new int[0];
+            bool profileChanged = !IfWriteIsDone[which] || PreviMode[which] != mode
+                || (mode == ConstStrings.V2KrakenManualMode && PreviManualSpeed[which] != settings.ManualRPMValue)
+                || (ifCustomMode && IfCustomNodesDifferent(custom, PreviCustomNodes[which].Custom));
+            byte previFan = cooler.OverrideFanPackage[1];
+            byte previPump = cooler.OverridePumpPackage[1];
+            if (mode == ConstStrings.V2KrakenManualMode)
+            {
+                SetFanSpeed(ref _detector._aComputer, which, (byte)settings.ManualRPMValue);
+                SetOverrideFanPumpSpeed(ref _detector._aComputer, which, (byte)settings.ManualRPMValue);
+                cooler.SetSpeedPercent = settings.ManualRPMValue.ToString();
+            }
+            else
+            {
+                byte[] nodes = ifCustomMode ? Array.ConvertAll(custom, node => (byte)node) : table;
+                SetProfilePackage(ref _detector._aComputer, which, table, custom, ifCustomMode);
+                SetProfilePackageInMode(ref _detector._aComputer, which, nodes.Length, 5, table, nodes, ifCustomMode, settings.SpeedChangeWith);
+            }
+            if (profileChanged)
+            {
+                WritePackage(which, cooler.ProfilePackageFanRPM);
+                PreviMode[which] = mode;
+                PreviManualSpeed[which] = settings.ManualRPMValue;
+                PreviCustomNodes[which].Custom = (int[])custom.Clone();
+            }
+            if (profileChanged || cooler.OverrideFanPackage[1] != previFan || cooler.OverridePumpPackage[1] != previPump)
+            {
+                WritePackage(which, cooler.OverrideFanPackage);
+                WritePackage(which, cooler.OverridePumpPackage);
+            }
+        }
+
+        /// <summary>
+        /// Reads the cooler's frame when its queue holds one, and takes the water temperature, fan
+        /// and pump speeds from it.
+        /// </summary>
+        private void ReadKraken(int which)
+        {
+            var cooler = _detector._aComputer.KrakenCooler[which];
+            if (KrakenAPI.SI_CheckRXQueue(cooler.DynamicID, ref BytesInQueue, ref QueueStatus) == 0 && BytesInQueue > 0 &&
+                KrakenAPI.SI_Read(cooler.DynamicID, cooler.ReadBytes, (uint)cooler.ReadBytes.Length, ref BytesRead, IntPtr.Zero) == 0)
+            {
+                GetTemperature(ref _detector._aComputer, which);
+                GetFanSpeed(ref _detector._aComputer, which);
+                GetPumpSpeed(ref _detector._aComputer, which);
+            }
+        }
+
+        private void WritePackage(int which, byte[] package)
+        {
+            KrakenAPI.SI_Write(_detector._aComputer.KrakenCooler[which].DynamicID, package, (uint)package.Length, ref BytesWritten, IntPtr.Zero);
         }
     }
 }
