@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Serialization;
 using CAMV2.Core.XMLRecord;
 using CAMV2.Hardware;
 using CAMV2.Hardware.Detect;
+using DataXMLRecord;
 using Microsoft.AspNet.SignalR.Client;
 using Xunit;
 using static CAMV2.Data.HardwareStructure;
@@ -185,6 +187,35 @@ namespace CAMV2.Tests
                 Assert.Equal(31.5, report.KrakenCooler[0].WaterTemperature);
                 Assert.Equal(1200, report.KrakenCooler[0].FanSpeed);
                 Assert.Equal(1500, report.KrakenCooler[0].PumpSpeed);
+            }
+        }
+
+        [ServerFact]
+        public void APumpSpeedUnderItsSavedNotifyLimitRecordsOneAlert()
+        {
+            var notify = new List<KrakenNotifySettingXMLStructure>
+            {
+                new KrakenNotifySettingXMLStructure { NameAndPort = "Kraken", PumpNotify = true, PumpRpmLowerLimit = 2000, FanRpmLowerLimit = 400, WaterTempUpperLimit = 60 }
+            };
+            Action<string> prepare = folder =>
+            {
+                File.WriteAllText(Path.Combine(folder, "cooler-reads.txt"), Frame + "\n");
+                using (var file = File.Create(Path.Combine(folder, "KrakenNotificationSettings.xml")))
+                    new XmlSerializer(notify.GetType()).Serialize(file, notify);
+            };
+            var environment = new Dictionary<string, string> { { "CAMV2_COOLER_COUNT", "1" } };
+            using (new ServerProcess("CPU | Test CPU | Temperature | CPU Core #1 | 41\n", environment, null, prepare))
+            using (var connection = new HubConnection(ServerProcess.LocalUrl))
+            {
+                var hub = connection.CreateHubProxy("ComputerHub");
+                connection.Start().Wait();
+                // The pump check holds its alerts for its first four passes while the pump spins up.
+                Thread.Sleep(9000);
+
+                NotificationXMLStructure alert = hub.Invoke<List<NotificationXMLStructure>>("GetNotifications", 0).Result.Single();
+                Assert.Equal(AlertType.KrakenPump, alert.Type);
+                Assert.Equal(1500, alert.Value);
+                Assert.Equal(2000, alert.LimitValue);
             }
         }
     }
