@@ -70,7 +70,7 @@ namespace CAMV2.Core
             new Thread(UpdateLoop) { IsBackground = true }.Start();
 
             _controlKraken = new KrakenControl(_computer);
-            _controlGrid = new GridControl();
+            _controlGrid = new GridControl(_computer);
             _controlPrism = new HuePlusControl();
             _notificationProcess = new NotificationXMLRecord();
             _graphProcess = new GraphXMLRecord();
@@ -82,6 +82,7 @@ namespace CAMV2.Core
             XMLProcessHelper.LoadXMLRecord(ref GridSettingsList, "GridSettingsV2.xml", "GridSettingsV2_damaged.xml");
             XMLProcessHelper.LoadXMLRecord(ref HuePlusSettingsList, "HuePlusSettingsV2.xml", "HuePlusSettingsV2_damaged.xml");
             HuePlusAudioProcessor.HuePlusSettingsList = HuePlusSettingsList;
+            _controlGrid.Start(() => GridSettingsList);
 
             WebApp.Start<Startup>(ServerUrl);
             try

@@ -1,0 +1,186 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using CAMV2.Core.XMLRecord;
+using CAMV2.Hardware;
+using CAMV2.Hardware.Detect;
+using Microsoft.AspNet.SignalR.Client;
+using Xunit;
+using static CAMV2.Data.HardwareStructure;
+
+namespace CAMV2.Tests
+{
+    /// <summary>
+    /// The fan hub: GridControl on the MyProtocol stand-in, with one hub "Grid" on COM3 whose
+    /// answers come from a readings file and whose written frames land in a frames file.
+    /// </summary>
+    public class FanHubTests : IDisposable
+    {
+        private const string Sensors = "CPU | Test CPU | Temperature | CPU Core #1 | 62\n";
+
+        // Input 12.00 V at 1.5 A; fan 1 at 1200 RPM, 12.00 V, 0.2 A.
+        private const string Readings =
+            "COM3 | 01 00 | 00 00 04 B0 05 DC\n" +
+            "COM3 | 01 01 | 04 B0 04 B0 00 C8\n";
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "fanhub-" + Guid.NewGuid().ToString("N"));
+        private readonly string _oldDir = Environment.CurrentDirectory;
+
+        public FanHubTests()
+        {
+            Directory.CreateDirectory(_folder);
+            Environment.SetEnvironmentVariable("CAMV2_SERIAL_PRODUCTS", "Grid=COM3");
+            Environment.SetEnvironmentVariable("CAMV2_SERIAL_FRAMES_FILE", Path.Combine(_folder, "frames.txt"));
+            Environment.SetEnvironmentVariable("CAMV2_SERIAL_READINGS_FILE", Path.Combine(_folder, "readings.txt"));
+            Environment.CurrentDirectory = GlobalSettings.BasePath;
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = _oldDir;
+            Environment.SetEnvironmentVariable("CAMV2_SERIAL_PRODUCTS", null);
+            Environment.SetEnvironmentVariable("CAMV2_SERIAL_FRAMES_FILE", null);
+            Environment.SetEnvironmentVariable("CAMV2_SERIAL_READINGS_FILE", null);
+            Directory.Delete(_folder, true);
+        }
+
+        private string[] Frames()
+        {
+            string path = Path.Combine(_folder, "frames.txt");
+            return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
+        }
+
+        /// <summary>
+        /// The settings of this test's stand-in files, for the server it starts.
+        /// </summary>
+        private static Dictionary<string, string> SerialEnvironment()
+        {
+            return new[] { "CAMV2_SERIAL_PRODUCTS", "CAMV2_SERIAL_FRAMES_FILE", "CAMV2_SERIAL_READINGS_FILE" }
+                .ToDictionary(name => name, name => Environment.GetEnvironmentVariable(name));
+        }
+
+        private static GridXMLOverview Setting(int[] modes, int[] manual, string follow)
+        {
+            return new GridXMLOverview
+            {
+                NameAndPort = "Grid",
+                ChannelModeIndex = modes,
+                V2ManualRPMValue = manual,
+                ChannelSpeedChangeWith = Enumerable.Repeat(follow, modes.Length).ToArray()
+            };
+        }
+
+        private static HardwareDetector.Computer Computer(double cpuTemperature, double gpuTemperature)
+        {
+            var computer = new HardwareDetector.Computer();
+            computer._aComputer.CPUs = new[] { new CPU { Temperature = cpuTemperature } };
+            computer._aComputer.GPUs = new[] { new GPU { Temperature = gpuTemperature }, new GPU { Temperature = -1 } };
+            return computer;
+        }
+
+        [ServerFact]
+        public void FanSpeedSettingReachesTheHubOnce()
+        {
+            using (new ServerProcess(Sensors, SerialEnvironment()))
+            using (var connection = new HubConnection(ServerProcess.LocalUrl))
+            {
+                var hub = connection.CreateHubProxy("ComputerHub");
+                connection.Start().Wait();
+                var setting = Setting(new[] { 0 }, new[] { 40 }, "CPU");
+                hub.Invoke("UpdateServerGridSetting", new List<GridXMLOverview> { setting }).Wait();
+                Thread.Sleep(3500);
+
+                Assert.Equal(new[] { "COM3 02 01 28" }, Frames());
+            }
+        }
+
+        [ServerFact]
+        public void HubReadingsAppearInTheReport()
+        {
+            File.WriteAllText(Path.Combine(_folder, "readings.txt"), Readings);
+            using (new ServerProcess(Sensors, SerialEnvironment()))
+            using (var connection = new HubConnection(ServerProcess.LocalUrl))
+            {
+                var hub = connection.CreateHubProxy("ComputerHub");
+                MyComputer report = null;
+                hub.On<MyComputer>("Report", a => report = a);
+                connection.Start().Wait();
+                hub.Invoke("StartReport").Wait();
+                Thread.Sleep(3000);
+
+                GridPlus grid = report.GridFanHub.Single();
+                Assert.Equal(1200, grid.RPM[1]);
+                Assert.Equal(12.0, grid.ChannelDCVoltage[0]);
+                Assert.Equal(18.0, grid.Watt[0]);
+            }
+        }
+
+        [Theory]
+        [InlineData(0, "CPU", 40)]   // manual: its own value
+        [InlineData(1, "CPU", 65)]   // silent at the CPU's 62 degrees
+        [InlineData(2, "CPU", 90)]   // performance at 62 degrees
+        [InlineData(2, "GPU", 55)]   // performance at the GPU's 37 degrees (the -1 left out)
+        public void ChannelModeGivesTheFrameOfItsSpeed(int mode, string follow, int percent)
+        {
+            var control = new GridControl(Computer(62, 37));
+            control.SetSettingsToFanSpeed(new List<GridXMLOverview> { Setting(new[] { 3, mode }, new[] { 0, 40 }, follow) });
+            control.WriteFanSpeedIfChanged();
+
+            // Fan 1's mode 3 is none of the three: nothing is written for it.
+            Assert.Equal(new[] { "COM3 02 02 " + percent.ToString("X2") }, Frames());
+        }
+
+        [Fact]
+        public void SpeedIsWrittenOnlyWhenItChanges()
+        {
+            var control = new GridControl(Computer(62, 37));
+            var settings = new List<GridXMLOverview> { Setting(new[] { 0 }, new[] { 40 }, "CPU") };
+            for (int pass = 0; pass < 3; pass++)
+            {
+                control.SetSettingsToFanSpeed(settings);
+                control.WriteFanSpeedIfChanged();
+            }
+            settings[0].V2ManualRPMValue = new[] { 120 };
+            control.SetSettingsToFanSpeed(settings);
+            control.WriteFanSpeedIfChanged();
+
+            Assert.Equal(new[] { "COM3 02 01 28", "COM3 02 01 64" }, Frames());
+        }
+
+        [Fact]
+        public void NotifySettingMapsOntoTheHubsLimits()
+        {
+            var computer = Computer(62, 37);
+            new GridControl(computer).SetGridNotifySetting(new GridNotifySettingXMLStructure
+            {
+                WattNotify = true, WattUpperLimit = 25,
+                VoltageNotify = true, VoltageLowerLimit = 11, VoltageUpperLimit = 12.6,
+                Fan2Notify = true, Fan6Notify = true, RpmLowerLimit2 = 300, RpmLowerLimit6 = 600
+            }, 0);
+
+            GridPlus grid = computer._aComputer.GridFanHub[0];
+            Assert.Equal((true, 25.0), (grid.WattNotification, grid.WattNotifyUpperLimit));
+            Assert.Equal((true, 11.0, 12.6), (grid.VoltageNotification, grid.VoltageNotifyLowerLimit, grid.VoltageNotifyUpperLimit));
+            Assert.Equal(new[] { false, true, false, false, false, true }, grid.ChannelFanNotification);
+            Assert.Equal(new[] { 0, 300, 0, 0, 0, 600 }, grid.RpmNotifyLowerLimit);
+        }
+
+        [Fact]
+        public void ReadingsFillEachChannelAndSilentChannelsReadAsNotConnected()
+        {
+            File.WriteAllText(Path.Combine(_folder, "readings.txt"), Readings);
+            var computer = Computer(62, 37);
+            var control = new GridControl(computer);
+            control.GetReadings();
+
+            GridPlus grid = computer._aComputer.GridFanHub.Single();
+            Assert.Equal(new[] { true, true, false, false, false, false, false }, grid.IsChannelConnected);
+            Assert.Equal(new[] { 0, 1200, 0, 0, 0, 0, 0 }, grid.RPM);
+            Assert.Equal(new[] { 12.0, 12.0, 0, 0, 0, 0, 0 }, grid.ChannelDCVoltage);
+            Assert.Equal(new[] { 1.5, 0.2, 0, 0, 0, 0, 0 }, grid.DCAmpere);
+            Assert.Equal(new[] { 18.0, 2.4, 0, 0, 0, 0, 0 }, grid.Watt);
+        }
+    }
+}
