@@ -71,7 +71,7 @@ namespace CAMV2.Core
 
             _controlKraken = new KrakenControl(_computer);
             _controlGrid = new GridControl(_computer);
-            _controlPrism = new HuePlusControl();
+            _controlPrism = new HuePlusControl(_computer);
             _notificationProcess = new NotificationXMLRecord();
             _graphProcess = new GraphXMLRecord();
 
@@ -83,6 +83,7 @@ namespace CAMV2.Core
             XMLProcessHelper.LoadXMLRecord(ref HuePlusSettingsList, "HuePlusSettingsV2.xml", "HuePlusSettingsV2_damaged.xml");
             HuePlusAudioProcessor.HuePlusSettingsList = HuePlusSettingsList;
             _controlGrid.Start(() => GridSettingsList);
+            _controlPrism.Start();
 
             WebApp.Start<Startup>(ServerUrl);
             try
