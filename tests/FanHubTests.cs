@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Serialization;
 using CAMV2.Core.XMLRecord;
 using CAMV2.Hardware;
 using CAMV2.Hardware.Detect;
 using Microsoft.AspNet.SignalR.Client;
 using Xunit;
+using AlertType = DataXMLRecord.AlertType;
+using NotificationXMLStructure = DataXMLRecord.NotificationXMLStructure;
 using static CAMV2.Data.HardwareStructure;
 
 namespace CAMV2.Tests
@@ -117,6 +120,36 @@ namespace CAMV2.Tests
             }
         }
 
+        /// <summary>
+        /// Voltage alert on, between 11 and 12.6 V.
+        /// </summary>
+        private static GridNotifySettingXMLStructure VoltageAlert()
+        {
+            return new GridNotifySettingXMLStructure { NameAndPort = "Grid", VoltageNotify = true, VoltageLowerLimit = 11, VoltageUpperLimit = 12.6 };
+        }
+
+        [ServerFact]
+        public void VoltageOutsideItsLimitsRecordsOneAlert()
+        {
+            // The hub's input at 10.00 V.
+            File.WriteAllText(Path.Combine(_folder, "readings.txt"), "COM3 | 01 00 | 00 00 03 E8 05 DC\n");
+            Action<string> prepare = folder =>
+            {
+                using (var writer = new StreamWriter(Path.Combine(folder, "GridNotificationSettings.xml")))
+                    new XmlSerializer(typeof(List<GridNotifySettingXMLStructure>)).Serialize(writer, new List<GridNotifySettingXMLStructure> { VoltageAlert() });
+            };
+            using (new ServerProcess(Sensors, SerialEnvironment(), prepare: prepare))
+            using (var connection = new HubConnection(ServerProcess.LocalUrl))
+            {
+                var hub = connection.CreateHubProxy("ComputerHub");
+                connection.Start().Wait();
+                Thread.Sleep(4000);
+
+                var alert = hub.Invoke<List<NotificationXMLStructure>>("GetNotifications", 0).Result.Single();
+                Assert.Equal((AlertType.GridVoltageRange, "Grid", 10.0, 11.0), (alert.Type, alert.Name, alert.Value, alert.LimitValue));
+            }
+        }
+
         [Theory]
         [InlineData(0, "CPU", 40)]   // manual: its own value
         [InlineData(1, "CPU", 65)]   // silent at the CPU's 62 degrees
@@ -181,6 +214,49 @@ namespace CAMV2.Tests
             Assert.Equal(new[] { 12.0, 12.0, 0, 0, 0, 0, 0 }, grid.ChannelDCVoltage);
             Assert.Equal(new[] { 1.5, 0.2, 0, 0, 0, 0, 0 }, grid.DCAmpere);
             Assert.Equal(new[] { 18.0, 2.4, 0, 0, 0, 0, 0 }, grid.Watt);
+        }
+
+        [Fact]
+        public void VoltageAlertIsCheckedOnlyWhenOnAndReadFromTheHub()
+        {
+            string readings = Path.Combine(_folder, "readings.txt");
+            var computer = Computer(62, 37);
+            var control = new GridControl(computer);
+            var notification = new NotificationXMLRecord();
+            Func<List<NotificationXMLStructure>> recorded = () =>
+            {
+                var records = new List<NotificationXMLStructure>();
+                XMLProcessHelper.LoadXMLRecord(ref records, "NotificationRecords.xml", "NotificationRecords_damaged.xml");
+                return records.Where(a => a.Type == AlertType.GridVoltageRange).ToList();
+            };
+            Action<string> pass = answer =>
+            {
+                File.WriteAllText(readings, answer == null ? "" : "COM3 | 01 00 | 00 00 " + answer + " 05 DC\n");
+                control.GetReadings();
+                notification.CheckNotifications(computer._aComputer);
+            };
+            File.Delete("NotificationRecords.xml");
+            try
+            {
+                control.SetGridNotifySetting(VoltageAlert(), 0);
+                control.AddGridNotification();
+                pass("04 B0");   // 12 V
+                pass("03 E8");   // 10 V
+                pass("03 E8");
+                Assert.Single(recorded());
+
+                pass("04 B0");
+                pass(null);      // no reading (0 V): not checked
+                computer._aComputer.GridFanHub[0].VoltageNotification = false;
+                pass("05 14");   // 13 V, alert off
+                Assert.Single(recorded());
+            }
+            finally
+            {
+                // The check stays registered for the test run: leave it no hub to check.
+                computer._aComputer.GridFanHub = new GridPlus[0];
+                File.Delete("NotificationRecords.xml");
+            }
         }
     }
 }
