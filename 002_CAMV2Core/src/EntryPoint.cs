@@ -79,8 +79,8 @@ namespace CAMV2.Core
             new Thread(UpdateLoop) { IsBackground = true }.Start();
 
             _controlKraken = new KrakenControl(_computer);
-            _controlGrid = new GridControl();
-            _controlPrism = new HuePlusControl();
+            _controlGrid = new GridControl(_computer);
+            _controlPrism = new HuePlusControl(_computer);
             _notificationProcess = new NotificationXMLRecord();
             _graphProcess = new GraphXMLRecord();
 
@@ -92,6 +92,8 @@ namespace CAMV2.Core
             XMLProcessHelper.LoadXMLRecord(ref GridSettingsList, "GridSettingsV2.xml", "GridSettingsV2_damaged.xml");
             XMLProcessHelper.LoadXMLRecord(ref HuePlusSettingsList, "HuePlusSettingsV2.xml", "HuePlusSettingsV2_damaged.xml");
             HuePlusAudioProcessor.HuePlusSettingsList = HuePlusSettingsList;
+            _controlGrid.Start(() => GridSettingsList);
+            _controlPrism.Start();
 
             new Thread(KrakenLoop) { IsBackground = true }.Start();
             StartRemoting();
