@@ -1869,7 +1869,7 @@ namespace CAMV2.Hardware.Detect
                     try
                     {
                         WebClient client = new WebClient();
-                        string publicIp = client.DownloadString("http://icanhazip.com/");
+                        string publicIp = client.DownloadString(System.Configuration.ConfigurationManager.AppSettings["PublicIPUrl"]);
                         _aComputer.NetStatus.PublicIP = publicIp;
                     }
                     catch

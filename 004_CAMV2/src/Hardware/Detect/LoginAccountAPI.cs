@@ -9,6 +9,7 @@ using System.Net;
 using CAMV2.Core.XMLRecord;
 using System.Threading;
 using System.Web;
+using System.Configuration;
 
 namespace CAMV2.Hardware.Detect
 {
@@ -37,7 +38,7 @@ namespace CAMV2.Hardware.Detect
         public const string NoLocalHostName = "NoLocalHostName";
         public const string NeedConfirm = "NeedConfirm";
         public const string ErrorOccur = "ErrorOccur";
-        public static MobileServiceClient _client = new MobileServiceClient("https://camservice.example/", /*X-ZUMO-APPLICATION*/"<APPLICATION_KEY>");
+        public static MobileServiceClient _client = new MobileServiceClient(ConfigurationManager.AppSettings["MobileServiceUrl"], /*X-ZUMO-APPLICATION*/"<APPLICATION_KEY>");
         public static bool ChangePCStatusDone = false;
 
         public class AccountType
@@ -61,7 +62,7 @@ namespace CAMV2.Hardware.Detect
                 wc.Credentials = new NetworkCredential("<API_KEY>"/*AppKey*/, string.Empty);
                 if (accountType == LoginAccountAPI.AccountType.Facebook)
                 {
-                    var response = wc.DownloadString(string.Format("https://api.vendor.example/v1/facebook_auth?email={0}&social_id={1}", mailAddress, socialID));
+                    var response = wc.DownloadString(string.Format(ConfigurationManager.AppSettings["AccountFacebookAuthUrl"], mailAddress, socialID));
                     JObject o = JObject.Parse(response);
                     message.Status = o["status"].ToString() == "200" ? "True" : null;
                     if (message.Status == "True")
@@ -77,7 +78,7 @@ namespace CAMV2.Hardware.Detect
                 }
                 else if (accountType == LoginAccountAPI.AccountType.Google)
                 {
-                    var response = wc.DownloadString(string.Format("https://api.vendor.example/v1/google_auth?email={0}&social_id={1}", mailAddress, socialID));
+                    var response = wc.DownloadString(string.Format(ConfigurationManager.AppSettings["AccountGoogleAuthUrl"], mailAddress, socialID));
 
                     JObject o = JObject.Parse(response);
                     message.Status = o["status"].ToString() == "200" ? "True" : null;
@@ -108,7 +109,7 @@ namespace CAMV2.Hardware.Detect
                 WebClient wc = new WebClient();
                 wc.Credentials = new NetworkCredential("<API_KEY>"/*AppKey*/, string.Empty);
 
-                var response = wc.DownloadString(string.Format("https://api.vendor.example/v1/auth?email={0}&password={1}", mailAddress, password));
+                var response = wc.DownloadString(string.Format(ConfigurationManager.AppSettings["AccountAuthUrl"], mailAddress, password));
                 JObject o = JObject.Parse(response);
                 message.Status = o["status"].ToString() == "200" ? "True" : null;
                 if (message.Status == "True")
@@ -158,7 +159,7 @@ namespace CAMV2.Hardware.Detect
                 WebClient wc = new WebClient();
                 wc.Credentials = new NetworkCredential("<API_KEY>"/*AppKey*/, string.Empty);
 
-                var response = wc.DownloadString(string.Format("https://api.vendor.example/v1/users/{0}?token={1}", sid, token));
+                var response = wc.DownloadString(string.Format(ConfigurationManager.AppSettings["AccountUserUrl"], sid, token));
                 JObject o = JObject.Parse(response);
                 if (o.Value<int>("status") == 200)
                     return o.Value<string>("username");
