@@ -27,9 +27,12 @@ namespace CAMV2.Tests
             _process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" 9150 \"" + _file + "\"")
             {
                 UseShellExecute = false,
-                RedirectStandardInput = true
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
             });
-            WaitFor(s => true);
+            // It writes one line once it listens, and none if the port is taken.
+            if (_process.StandardOutput.ReadLine() == null)
+                throw new InvalidOperationException("the stand-in did not start (port 9150 taken?)");
         }
 
         public static string Get(string path)

@@ -4,6 +4,7 @@ using Microsoft.AspNet.SignalR.Client.Hubs;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 
 namespace CAMV2.Core
@@ -16,12 +17,12 @@ namespace CAMV2.Core
         public static List<KrakenXMLOverview> KrakenSettingsList = new List<KrakenXMLOverview>();
         public static List<GridXMLOverview> GridSettingsList = new List<GridXMLOverview>();
         /// <summary>
-        /// Opens the long-lived hub connection that receives commands; async void means failures in
-        /// Start or Invoke are not observed by the caller.
+        /// Opens the long-lived hub connection that receives commands; a failure to connect or to
+        /// register is logged.
         /// </summary>
         public static async void RegisterServer(string account, string hostIp, string hostName)
         {
-            _serverConn = new HubConnection("http://remote-hub.example");
+            _serverConn = new HubConnection(ConfigurationManager.AppSettings["RemoteCommandHubUrl"]);
             _serverConn.Headers.Add("user", account);
             // The hub identifies this machine by address and host name joined with an underscore.
             _serverConn.Headers.Add("ip", hostIp+"_"+hostName);
@@ -43,10 +44,12 @@ namespace CAMV2.Core
                 if (command == "Grid")
                 {
                     GetGridSettings(parameters);
+                    new ComputerDataHub().UpdateServerGridSetting(GridSettingsList);
                 }
                 else if (command == "Kraken")
                 {
                     GetKrakenSettings(parameters);
+                    new ComputerDataHub().UpdateServerKrakenSetting(KrakenSettingsList);
                 }
 
             });
@@ -58,9 +61,16 @@ namespace CAMV2.Core
                 await _commandProxy.Invoke("SendCommandWithResponse_Response", "done(response)", callid);
             });
 
-            await _serverConn.Start();
-            // Registration must follow Start, since Invoke needs an open connection.
-            await _commandProxy.Invoke("RegisterServer");
+            try
+            {
+                await _serverConn.Start();
+                // Registration must follow Start, since Invoke needs an open connection.
+                await _commandProxy.Invoke("RegisterServer");
+            }
+            catch (Exception error)
+            {
+                ErrorXMLProcess.ExceptionProcess(error);
+            }
 
             
         }
@@ -80,13 +90,20 @@ namespace CAMV2.Core
         /// </summary>
         public static async void ClientChangeComponentSetting(string account, string hostIp, string hostName, string component, Dictionary<string, string> settings)
         {
-            HubConnection serverConn = new HubConnection("http://remote-hub.example");
+            HubConnection serverConn = new HubConnection(ConfigurationManager.AppSettings["RemoteCommandHubUrl"]);
             serverConn.Headers.Add("user", account);
             serverConn.Headers.Add("ip", hostIp + "_" + hostName);
             IHubProxy commandProxy = serverConn.CreateHubProxy("ProxyCommandHub");
 
-            await serverConn.Start();
-            await commandProxy.Invoke("SendCommand", component, settings);
+            try
+            {
+                await serverConn.Start();
+                await commandProxy.Invoke("SendCommand", component, settings);
+            }
+            catch (Exception error)
+            {
+                ErrorXMLProcess.ExceptionProcess(error);
+            }
             serverConn.Stop();
         }
 

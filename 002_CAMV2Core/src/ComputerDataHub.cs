@@ -831,6 +831,7 @@ namespace CAMV2.Core
             {
                 _currentUser = mailAddress;
                 _password = logInfo.Token;
+                EntryPoint.RegisterForRemoteCommands(mailAddress);
             }
             return result;
         }
@@ -842,6 +843,7 @@ namespace CAMV2.Core
             {
                 _currentUser = mailAddress;
                 _password = logInfo.Token;
+                EntryPoint.RegisterForRemoteCommands(mailAddress);
             }
             return result;
         }
@@ -876,6 +878,7 @@ namespace CAMV2.Core
             {
                 LoginAccountAPI.IfSetThisPcLink = ifAccountLogin;
                 LoginAccountAPI.SaveAccountIfNotExist("");
+                CallBackEndService.StopConn();
                 if (GetClientIpAddress() == "::1")
                 {
                     _currentUser = string.Empty;

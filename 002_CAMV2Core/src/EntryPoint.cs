@@ -93,6 +93,7 @@ namespace CAMV2.Core
                 ErrorXMLProcess.ExceptionProcess(error);
             }
             RecordFlow.SaveServerStartReport("Server started on " + ServerUrl);
+            RegisterSavedAccountForRemoteCommands();
 
             BoardcastHelper.StartBoardcasting();
         }
@@ -114,6 +115,27 @@ namespace CAMV2.Core
                 }
                 Thread.Sleep(1000);
             }
+        }
+
+        /// <summary>
+        /// Registers this PC at the remote command hub for the account, in place of an earlier
+        /// registration.
+        /// </summary>
+        public static void RegisterForRemoteCommands(string account)
+        {
+            CallBackEndService.StopConn();
+            CallBackEndService.RegisterServer(account, LoginAccountAPI.LocalHostIps, LoginAccountAPI.HostName);
+        }
+
+        /// <summary>
+        /// At the start: registers for the account signed in when the server last ran, if any.
+        /// </summary>
+        private static void RegisterSavedAccountForRemoteCommands()
+        {
+            var savedAccounts = new List<LoginAccountXmlStructure>();
+            XMLProcessHelper.LoadXMLRecord(ref savedAccounts, LoginAccountAPI.AccountsPath, LoginAccountAPI.AccountsPathDamaged);
+            if (savedAccounts.Count > 0 && !string.IsNullOrEmpty(savedAccounts[0].Account))
+                RegisterForRemoteCommands(savedAccounts[0].Account);
         }
     }
 }

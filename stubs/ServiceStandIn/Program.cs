@@ -1,9 +1,10 @@
 // Stand-in server program for the outside services the project calls (not rebuilt): the account
-// web API (/v1/auth, /v1/users/{sid}, /v1/facebook_auth, /v1/google_auth, /v1/client_ip) and the
-// Azure Mobile Services custom APIs (/api/insertuser, registercomputer5, listcomputers,
-// deleteusercomputers2, deleteusercomputer2), all on one localhost port.
-// It answers from the accounts and PCs it holds in memory (Store.cs); /standin/state answers what
-// it holds.
+// web API (/v1/auth, /v1/users/{sid}, /v1/facebook_auth, /v1/google_auth, /v1/client_ip), the Azure
+// Mobile Services custom APIs (/api/insertuser, registercomputer5, listcomputers,
+// deleteusercomputers2, deleteusercomputer2) and the remote command hub ProxyCommandHub (SignalR,
+// under /signalr), all on one localhost port.
+// It answers from the accounts and PCs it holds in memory (Store.cs), and has paths under
+// /standin/ to read what it holds and to make the hub call a registered server.
 //
 //     mono ServiceStandIn.exe PORT [FILE]
 //
@@ -40,6 +41,7 @@ namespace ServiceStandIn
     {
         public void Configuration(IAppBuilder app)
         {
+            app.MapSignalR();
             app.Use<ServiceApi>();
         }
     }

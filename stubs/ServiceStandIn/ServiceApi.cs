@@ -1,7 +1,8 @@
 // Part of the service stand-in (see Program.cs): the HTTP paths other than the hub. Parameters come
-// in the query string; answers are JSON.
+// in the query string (the command parameters of /standin/sendcommand as a JSON body); answers are JSON.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading.Tasks;
 using Microsoft.Owin;
 using Newtonsoft.Json;
@@ -11,6 +12,8 @@ namespace ServiceStandIn
 {
     public class ServiceApi : OwinMiddleware
     {
+        private static readonly TimeSpan AliveWait = TimeSpan.FromSeconds(10);
+
         public ServiceApi(OwinMiddleware next) : base(next)
         {
         }
@@ -54,6 +57,19 @@ namespace ServiceStandIn
                 answer = Store.DeleteComputers(query["email"], query["hostname"] ?? "");
             else if (path == "/standin/state")
                 answer = JToken.Parse(Store.Dump());
+            else if (path == "/standin/sendcommand")
+            {
+                var parameters = JsonConvert.DeserializeObject<Dictionary<string, string>>(ReadBody(context));
+                bool sent = Store.SendCommand(query["user"], query["ip"], query["command"], parameters);
+                status = sent ? 200 : 404;
+                answer = sent ? "sent" : "no server registered for this user and ip";
+            }
+            else if (path == "/standin/isserveralive")
+            {
+                bool? alive = await Store.AskIfAlive(query["user"], query["ip"], AliveWait);
+                status = alive == null ? 404 : 200;
+                answer = alive == null ? (JToken)"no server registered for this user and ip" : alive.Value;
+            }
             else
                 status = 404;
 
@@ -61,6 +77,12 @@ namespace ServiceStandIn
             context.Response.ContentType = "application/json";
             if (answer != null)
                 await context.Response.WriteAsync(answer.ToString(Formatting.None));
+        }
+
+        private static string ReadBody(IOwinContext context)
+        {
+            using (var reader = new StreamReader((Stream)context.Environment["owin.RequestBody"]))
+                return reader.ReadToEnd();
         }
     }
 }

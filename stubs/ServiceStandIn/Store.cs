@@ -1,8 +1,10 @@
-// Part of the service stand-in (see Program.cs): the accounts and PCs
+// Part of the service stand-in (see Program.cs): the accounts, PCs and registered servers
 // it holds, and the answers of the account web API and the Mobile Services custom APIs built from them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNet.SignalR;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -33,10 +35,19 @@ namespace ServiceStandIn
         [JsonProperty("hostnickname")] public string HostNickname;
     }
 
+    /// <summary>A server connected to ProxyCommandHub that called RegisterServer.</summary>
+    public class RegisteredServer
+    {
+        [JsonProperty("user")] public string User;
+        [JsonProperty("ip")] public string Ip;
+        [JsonIgnore] public string ConnectionId;
+    }
+
     public class State
     {
         [JsonProperty("accounts")] public List<Account> Accounts = new List<Account>();
         [JsonProperty("computers")] public List<Computer> Computers = new List<Computer>();
+        [JsonProperty("servers")] public List<RegisteredServer> Servers = new List<RegisteredServer>();
     }
 
     public static class Store
@@ -44,6 +55,8 @@ namespace ServiceStandIn
         private static readonly object _lock = new object();
         private static State _state = new State();
         private static int _lastId;
+        private static HubConnectionContext _hubClients;
+        private static readonly Dictionary<string, TaskCompletionSource<bool>> _aliveCalls = new Dictionary<string, TaskCompletionSource<bool>>();
 
         public static void Load(string json)
         {
@@ -52,6 +65,7 @@ namespace ServiceStandIn
                 var state = JsonConvert.DeserializeObject<State>(json) ?? new State();
                 state.Accounts = state.Accounts ?? new List<Account>();
                 state.Computers = state.Computers ?? new List<Computer>();
+                state.Servers = new List<RegisteredServer>();
                 foreach (var computer in state.Computers.Where(c => c.Id == null))
                     computer.Id = NewId();
                 _state = state;
@@ -166,5 +180,76 @@ namespace ServiceStandIn
             }
         }
 
+        public static bool HasAccount(string email)
+        {
+            lock (_lock)
+                return Find(email) != null;
+        }
+
+        public static void RegisterServer(string user, string ip, string connectionId, HubConnectionContext clients)
+        {
+            lock (_lock)
+            {
+                _hubClients = clients;
+                _state.Servers.RemoveAll(s => s.ConnectionId == connectionId || (s.User == user && s.Ip == ip));
+                _state.Servers.Add(new RegisteredServer { User = user, Ip = ip, ConnectionId = connectionId });
+            }
+        }
+
+        public static void UnregisterServer(string connectionId)
+        {
+            lock (_lock)
+                _state.Servers.RemoveAll(s => s.ConnectionId == connectionId);
+        }
+
+        private static RegisteredServer FindServer(string user, string ip)
+        {
+            return _state.Servers.FirstOrDefault(s => string.Equals(s.User, user, StringComparison.OrdinalIgnoreCase) && s.Ip == ip);
+        }
+
+        /// <summary>Hands SendCommand(command, parameters) to the server registered for user at ip; false if none is.</summary>
+        public static bool SendCommand(string user, string ip, string command, Dictionary<string, string> parameters)
+        {
+            lock (_lock)
+            {
+                var server = FindServer(user, ip);
+                if (server == null)
+                    return false;
+                _hubClients.Client(server.ConnectionId).SendCommand(command, parameters);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Calls IsServerAlive(callid) on the server registered for user at ip and waits for its
+        /// IsServerAlive_Response: null if no such server is registered, false if no answer came in time.
+        /// </summary>
+        public static async Task<bool?> AskIfAlive(string user, string ip, TimeSpan wait)
+        {
+            string callId = Guid.NewGuid().ToString("N");
+            var answer = new TaskCompletionSource<bool>();
+            lock (_lock)
+            {
+                var server = FindServer(user, ip);
+                if (server == null)
+                    return null;
+                _aliveCalls[callId] = answer;
+                _hubClients.Client(server.ConnectionId).IsServerAlive(callId);
+            }
+            bool answered = await Task.WhenAny(answer.Task, Task.Delay(wait)) == answer.Task;
+            lock (_lock)
+                _aliveCalls.Remove(callId);
+            return answered && answer.Task.Result;
+        }
+
+        public static void AnswerAlive(string callId, bool alive)
+        {
+            lock (_lock)
+            {
+                TaskCompletionSource<bool> call;
+                if (callId != null && _aliveCalls.TryGetValue(callId, out call))
+                    call.TrySetResult(alive);
+            }
+        }
     }
 }

@@ -69,6 +69,7 @@ namespace Owin.StandIn
                 { "owin.RequestMethod", Method },
                 { "owin.RequestPath", Path },
                 { "owin.RequestQueryString", QueryString },
+                { "owin.RequestBody", new MemoryStream(Body, false) },
                 { "server.RemoteIpAddress", RemoteEndPoint.Address.ToString() },
                 { "server.RemotePort", RemoteEndPoint.Port.ToString(CultureInfo.InvariantCulture) },
                 { "server.LocalIpAddress", LocalEndPoint.Address.ToString() },

@@ -50,7 +50,7 @@ namespace Microsoft.Owin
     {
         IOwinRequest Request { get; }
         IOwinResponse Response { get; }
-        /// <summary>Per-request values, keyed as in OWIN ("server.RemoteIpAddress", ...).</summary>
+        /// <summary>Per-request values, keyed as in OWIN ("owin.RequestPath", "owin.RequestBody", "server.RemoteIpAddress", ...).</summary>
         IDictionary<string, object> Environment { get; }
     }
 
