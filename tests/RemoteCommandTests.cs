@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using CAMV2.Core;
 using CAMV2.Core.XMLRecord;
+using CAMV2.Hardware;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -13,7 +15,7 @@ using Xunit;
 namespace CAMV2.Tests
 {
     /// <summary>
-    /// Remote commands through the remote command hub, against the service stand-in.
+    /// Remote commands through the remote command hub, and the bug report, against the service stand-in.
     /// </summary>
     public class RemoteCommandTests
     {
@@ -74,6 +76,35 @@ namespace CAMV2.Tests
 
                 string ip = (string)standIn.WaitFor(s => s["servers"].Any())["servers"].Single()["ip"];
                 Assert.Equal("true", StandInService.Get("standin/isserveralive?user=ann%40example.com&ip=" + Uri.EscapeDataString(ip)));
+            }
+        }
+
+        [Fact]
+        public void ABugReportArrivesWithTheLogFilesAttached()
+        {
+            using (var standIn = new StandInService("{}"))
+            {
+                Environment.CurrentDirectory = GlobalSettings.BasePath;
+                Environment.SetEnvironmentVariable("CAMV2_USERVOICE_URL", StandInService.Url);
+                File.WriteAllText("ErrorLog-ClientSide.xml", "<Errors>client side</Errors>");
+                File.WriteAllText("FlowRecord-DetectKraken.xml", "<Flow>kraken</Flow>");
+                try
+                {
+                    UserVoiceReport.PostBugReport("ann@example.com", "The cooler stays red");
+
+                    JToken ticket = standIn.State()["tickets"].Single();
+                    Assert.Equal("ann@example.com", (string)ticket["email"]);
+                    Assert.Equal("The cooler stays red", (string)ticket["message"]);
+                    var attached = ticket["attachments"].ToDictionary(a => (string)a["name"], a => Encoding.UTF8.GetString(Convert.FromBase64String((string)a["data"])));
+                    Assert.Equal("<Errors>client side</Errors>", attached["ErrorLog-ClientSide"]);
+                    Assert.Equal("<Flow>kraken</Flow>", attached["FlowRecord-DetectKraken"]);
+                }
+                finally
+                {
+                    File.Delete("ErrorLog-ClientSide.xml");
+                    File.Delete("FlowRecord-DetectKraken.xml");
+                    Environment.SetEnvironmentVariable("CAMV2_USERVOICE_URL", null);
+                }
             }
         }
     }

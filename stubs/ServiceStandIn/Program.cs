@@ -1,9 +1,9 @@
 // Stand-in server program for the outside services the project calls (not rebuilt): the account
 // web API (/v1/auth, /v1/users/{sid}, /v1/facebook_auth, /v1/google_auth, /v1/client_ip), the Azure
 // Mobile Services custom APIs (/api/insertuser, registercomputer5, listcomputers,
-// deleteusercomputers2, deleteusercomputer2) and the remote command hub ProxyCommandHub (SignalR,
-// under /signalr), all on one localhost port.
-// It answers from the accounts and PCs it holds in memory (Store.cs), and has paths under
+// deleteusercomputers2, deleteusercomputer2), the remote command hub ProxyCommandHub (SignalR, under
+// /signalr) and the UserVoice ticket API (/api/v1/tickets.json), all on one localhost port.
+// It answers from the accounts, PCs and tickets it holds in memory (Store.cs), and has paths under
 // /standin/ to read what it holds and to make the hub call a registered server.
 //
 //     mono ServiceStandIn.exe PORT [FILE]

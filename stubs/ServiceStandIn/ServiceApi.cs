@@ -1,5 +1,6 @@
 // Part of the service stand-in (see Program.cs): the HTTP paths other than the hub. Parameters come
-// in the query string (the command parameters of /standin/sendcommand as a JSON body); answers are JSON.
+// in the query string (a ticket and the command parameters of /standin/sendcommand as JSON bodies);
+// answers are JSON.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,6 +56,8 @@ namespace ServiceStandIn
                 answer = Store.DeleteComputers(query["email"], null);
             else if (path == "/api/deleteusercomputer2")
                 answer = Store.DeleteComputers(query["email"], query["hostname"] ?? "");
+            else if (path == "/api/v1/tickets.json")
+                answer = Store.AddTicket(JObject.Parse(ReadBody(context)));
             else if (path == "/standin/state")
                 answer = JToken.Parse(Store.Dump());
             else if (path == "/standin/sendcommand")

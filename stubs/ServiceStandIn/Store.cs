@@ -1,4 +1,4 @@
-// Part of the service stand-in (see Program.cs): the accounts, PCs and registered servers
+// Part of the service stand-in (see Program.cs): the accounts, PCs, tickets and registered servers
 // it holds, and the answers of the account web API and the Mobile Services custom APIs built from them.
 using System;
 using System.Collections.Generic;
@@ -47,6 +47,7 @@ namespace ServiceStandIn
     {
         [JsonProperty("accounts")] public List<Account> Accounts = new List<Account>();
         [JsonProperty("computers")] public List<Computer> Computers = new List<Computer>();
+        [JsonProperty("tickets")] public List<JObject> Tickets = new List<JObject>();
         [JsonProperty("servers")] public List<RegisteredServer> Servers = new List<RegisteredServer>();
     }
 
@@ -65,6 +66,7 @@ namespace ServiceStandIn
                 var state = JsonConvert.DeserializeObject<State>(json) ?? new State();
                 state.Accounts = state.Accounts ?? new List<Account>();
                 state.Computers = state.Computers ?? new List<Computer>();
+                state.Tickets = state.Tickets ?? new List<JObject>();
                 state.Servers = new List<RegisteredServer>();
                 foreach (var computer in state.Computers.Where(c => c.Id == null))
                     computer.Id = NewId();
@@ -177,6 +179,19 @@ namespace ServiceStandIn
                 int removed = _state.Computers.RemoveAll(c => string.Equals(c.Email, email, StringComparison.OrdinalIgnoreCase)
                     && (hostName == null || c.HostName == hostName));
                 return new JObject { { "message", "OK" }, { "removed", removed } };
+            }
+        }
+
+        /// <summary>Stores the posted {email, ticket} with an id and answers {ticket: what was stored}.</summary>
+        public static JObject AddTicket(JObject body)
+        {
+            lock (_lock)
+            {
+                var ticket = (body["ticket"] as JObject ?? new JObject()).DeepClone() as JObject;
+                ticket["id"] = NewId();
+                ticket["email"] = body["email"];
+                _state.Tickets.Add(ticket);
+                return new JObject { { "ticket", ticket.DeepClone() } };
             }
         }
 
