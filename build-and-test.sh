@@ -8,24 +8,21 @@ set -e
 cd "$(dirname "$0")"
 SUDO=
 [ "$(id -u)" = 0 ] || SUDO=sudo
-if ! command -v mono >/dev/null 2>&1 || ! command -v ip >/dev/null 2>&1; then
+MISSING=
+command -v mono >/dev/null 2>&1 || MISSING="$MISSING mono-complete"
+command -v ip >/dev/null 2>&1 || MISSING="$MISSING iproute2"
+command -v gcc >/dev/null 2>&1 || MISSING="$MISSING gcc"
+command -v npm >/dev/null 2>&1 || MISSING="$MISSING nodejs npm"
+if [ -n "$MISSING" ]; then
     $SUDO apt-get update
-    DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y mono-complete iproute2
+    DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y $MISSING
 fi
 # The cooler stand-in (stubs/SiUSBXp) is a native library built from C; the build copies it beside CAMV2.dll.
-if ! command -v gcc >/dev/null 2>&1; then
-    $SUDO apt-get update
-    DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y gcc
-fi
 gcc -shared -fPIC -o stubs/SiUSBXp/libSiUSBXp.so stubs/SiUSBXp/siusbxp.c
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 dotnet build CAMV2.sln
 # Azurite, the local Azure Storage service of the cloud storage tests (package.json), started by
 # start_azurite with the command prefix given (the namespace's) and stopped on exit.
-if ! command -v npm >/dev/null 2>&1; then
-    $SUDO apt-get update
-    DEBIAN_FRONTEND=noninteractive $SUDO apt-get install -y nodejs npm
-fi
 [ -x node_modules/.bin/azurite-table ] || npm ci --no-audit --no-fund
 start_azurite() {
     "$@" node_modules/.bin/azurite-table --inMemoryPersistence --disableTelemetry --silent &
