@@ -47,25 +47,19 @@ namespace CAMV2.Tests
     /// Settings upload (S8) and the GPU database (S15) against the storage account of the
     /// "StorageConnectionString" setting (this project's App.config and the server's: Azurite).
     /// </summary>
-    public class CloudStorageTests : IDisposable
+    public class CloudStorageTests : BasePathTest
     {
         private const string Account = "tester@example.com";
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "cloud-" + Guid.NewGuid().ToString("N"));
-        private readonly string _oldDir = Environment.CurrentDirectory;
 
         public CloudStorageTests()
         {
-            Directory.CreateDirectory(_folder);
-            Environment.SetEnvironmentVariable("CAMV2_SENSORS_FILE", Path.Combine(_folder, "sensors.txt"));
-            Environment.CurrentDirectory = GlobalSettings.BasePath;
+            SetSetting("CAMV2_SENSORS_FILE", Path.Combine(_folder, "sensors.txt"));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             File.Delete(LoginAccountAPI.AccountsPath);
-            Environment.CurrentDirectory = _oldDir;
-            Environment.SetEnvironmentVariable("CAMV2_SENSORS_FILE", null);
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         private static CloudTable Table(string name)

@@ -19,36 +19,25 @@ namespace CAMV2.Tests
     /// opens them, then passes of KrakenControl.UpdateKraken; what reaches a cooler is read back
     /// from the stand-in's record of writes.
     /// </summary>
-    public class CoolerTests : IDisposable
+    public class CoolerTests : BasePathTest
     {
         // Fan 0x04B0 = 1200 rpm (bytes 0-1), pump 0x05DC = 1500 rpm (bytes 8-9), water 31 + 5/10 (bytes 10, 14).
         private const string Frame = "04 B0 00 00 00 00 00 00 05 DC 1F 00 00 00 05";
         private const string LedLine = "0 10 01 02 03 00 00 00 FF 00 00 32 02 03 01 00 01 01 00 01";
 
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "cooler-" + Guid.NewGuid().ToString("N"));
-        private readonly string _oldDir = Environment.CurrentDirectory;
         private HardwareDetector.Computer _computer;
 
-        public CoolerTests()
+        public override void Dispose()
         {
-            Directory.CreateDirectory(_folder);
-            Environment.CurrentDirectory = GlobalSettings.BasePath;
-        }
-
-        public void Dispose()
-        {
-            Environment.CurrentDirectory = _oldDir;
-            foreach (string name in new[] { "CAMV2_COOLER_COUNT", "CAMV2_COOLER_WRITES", "CAMV2_COOLER_READS" })
-                Environment.SetEnvironmentVariable(name, null);
             File.Delete(Path.Combine(GlobalSettings.BasePath, RecordFlow.DetectKrakenLedSettingPath));
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         private KrakenControl OpenCoolers(int count)
         {
-            Environment.SetEnvironmentVariable("CAMV2_COOLER_COUNT", count.ToString());
-            Environment.SetEnvironmentVariable("CAMV2_COOLER_WRITES", Path.Combine(_folder, "writes.txt"));
-            Environment.SetEnvironmentVariable("CAMV2_COOLER_READS", Path.Combine(_folder, "reads.txt"));
+            SetSetting("CAMV2_COOLER_COUNT", count.ToString());
+            SetSetting("CAMV2_COOLER_WRITES", Path.Combine(_folder, "writes.txt"));
+            SetSetting("CAMV2_COOLER_READS", Path.Combine(_folder, "reads.txt"));
             _computer = new HardwareDetector.Computer();
             KrakenControl control = new KrakenControl(_computer);
             control.GetKrakenCountsAndDynamicID();

@@ -14,7 +14,7 @@ namespace CAMV2.Tests
     /// The detector as the server runs it: built once, then Update() passes, reading the
     /// sensors file named by CAMV2_SENSORS_FILE.
     /// </summary>
-    public class DetectorTests : IDisposable
+    public class DetectorTests : BasePathTest
     {
         private const string Sample =
             "CPU | Test CPU | Clock | CPU Core #1 | 3400\n" +
@@ -28,21 +28,9 @@ namespace CAMV2.Tests
             "SuperIO | Test SuperIO | Fan | Chassis Fan #1 | 1200\n" +
             "RAM | Test Memory | Load | Memory | 41.5\n";
 
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "sensors-" + Guid.NewGuid().ToString("N"));
-        private readonly string _oldDir = Environment.CurrentDirectory;
-
         public DetectorTests()
         {
-            Directory.CreateDirectory(_folder);
-            Environment.SetEnvironmentVariable("CAMV2_SENSORS_FILE", Path.Combine(_folder, "sensors.txt"));
-            Environment.CurrentDirectory = GlobalSettings.BasePath;
-        }
-
-        public void Dispose()
-        {
-            Environment.CurrentDirectory = _oldDir;
-            Environment.SetEnvironmentVariable("CAMV2_SENSORS_FILE", null);
-            Directory.Delete(_folder, true);
+            SetSetting("CAMV2_SENSORS_FILE", Path.Combine(_folder, "sensors.txt"));
         }
 
         private void WriteSensors(string text)

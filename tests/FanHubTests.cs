@@ -19,7 +19,7 @@ namespace CAMV2.Tests
     /// The fan hub: GridControl on the MyProtocol stand-in, with one hub "Grid" on COM3 whose
     /// answers come from a readings file and whose written frames land in a frames file.
     /// </summary>
-    public class FanHubTests : IDisposable
+    public class FanHubTests : BasePathTest
     {
         private const string Sensors = "CPU | Test CPU | Temperature | CPU Core #1 | 62\n";
 
@@ -28,25 +28,11 @@ namespace CAMV2.Tests
             "COM3 | 01 00 | 00 00 04 B0 05 DC\n" +
             "COM3 | 01 01 | 04 B0 04 B0 00 C8\n";
 
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "fanhub-" + Guid.NewGuid().ToString("N"));
-        private readonly string _oldDir = Environment.CurrentDirectory;
-
         public FanHubTests()
         {
-            Directory.CreateDirectory(_folder);
-            Environment.SetEnvironmentVariable("CAMV2_SERIAL_PRODUCTS", "Grid=COM3");
-            Environment.SetEnvironmentVariable("CAMV2_SERIAL_FRAMES_FILE", Path.Combine(_folder, "frames.txt"));
-            Environment.SetEnvironmentVariable("CAMV2_SERIAL_READINGS_FILE", Path.Combine(_folder, "readings.txt"));
-            Environment.CurrentDirectory = GlobalSettings.BasePath;
-        }
-
-        public void Dispose()
-        {
-            Environment.CurrentDirectory = _oldDir;
-            Environment.SetEnvironmentVariable("CAMV2_SERIAL_PRODUCTS", null);
-            Environment.SetEnvironmentVariable("CAMV2_SERIAL_FRAMES_FILE", null);
-            Environment.SetEnvironmentVariable("CAMV2_SERIAL_READINGS_FILE", null);
-            Directory.Delete(_folder, true);
+            SetSetting("CAMV2_SERIAL_PRODUCTS", "Grid=COM3");
+            SetSetting("CAMV2_SERIAL_FRAMES_FILE", Path.Combine(_folder, "frames.txt"));
+            SetSetting("CAMV2_SERIAL_READINGS_FILE", Path.Combine(_folder, "readings.txt"));
         }
 
         private string[] Frames()

@@ -17,22 +17,15 @@ namespace CAMV2.Tests
     /// History: the graph points stored a minute apart in GraphXMLfile{Y}y{M}m.xml and the minute,
     /// hour, day and year lists built from them.
     /// </summary>
-    public class HistoryTests : IDisposable
+    public class HistoryTests : BasePathTest
     {
         const string Sensors = "CPU | Test CPU | Load | CPU Core #1 | 25\nCPU | Test CPU | Temperature | CPU Core #1 | 41\n";
 
-        private readonly string _oldDir = Environment.CurrentDirectory;
-
-        public HistoryTests()
-        {
-            Environment.CurrentDirectory = GlobalSettings.BasePath;
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             foreach (string file in Directory.GetFiles(GlobalSettings.BasePath, "GraphXMLfile*"))
                 File.Delete(file);
-            Environment.CurrentDirectory = _oldDir;
+            base.Dispose();
         }
 
         /// <summary>

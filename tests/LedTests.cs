@@ -17,30 +17,17 @@ namespace CAMV2.Tests
     /// "HuePlus" on COM4 (one stripe on channel 1, two on channel 2) whose written frames land in
     /// a frames file, and the sound level in a file of its own.
     /// </summary>
-    public class LedTests : IDisposable
+    public class LedTests : BasePathTest
     {
         private const string Readings = "COM4 | 01 01 | 01\nCOM4 | 01 02 | 02\n";
 
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "led-" + Guid.NewGuid().ToString("N"));
-        private readonly string _oldDir = Environment.CurrentDirectory;
-
         public LedTests()
         {
-            Directory.CreateDirectory(_folder);
             File.WriteAllText(Path.Combine(_folder, "readings.txt"), Readings);
-            Environment.SetEnvironmentVariable("CAMV2_SERIAL_PRODUCTS", "HuePlus=COM4");
-            Environment.SetEnvironmentVariable("CAMV2_SERIAL_FRAMES_FILE", Path.Combine(_folder, "frames.txt"));
-            Environment.SetEnvironmentVariable("CAMV2_SERIAL_READINGS_FILE", Path.Combine(_folder, "readings.txt"));
-            Environment.SetEnvironmentVariable("CAMV2_SOUND_LEVEL_FILE", Path.Combine(_folder, "soundlevel.txt"));
-            Environment.CurrentDirectory = GlobalSettings.BasePath;
-        }
-
-        public void Dispose()
-        {
-            Environment.CurrentDirectory = _oldDir;
-            foreach (string name in SerialEnvironment().Keys)
-                Environment.SetEnvironmentVariable(name, null);
-            Directory.Delete(_folder, true);
+            SetSetting("CAMV2_SERIAL_PRODUCTS", "HuePlus=COM4");
+            SetSetting("CAMV2_SERIAL_FRAMES_FILE", Path.Combine(_folder, "frames.txt"));
+            SetSetting("CAMV2_SERIAL_READINGS_FILE", Path.Combine(_folder, "readings.txt"));
+            SetSetting("CAMV2_SOUND_LEVEL_FILE", Path.Combine(_folder, "soundlevel.txt"));
         }
 
         private static Dictionary<string, string> SerialEnvironment()

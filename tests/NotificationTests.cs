@@ -19,15 +19,13 @@ namespace CAMV2.Tests
     /// Notification settings and alerts: the rules in-process (records beside the test runner, as
     /// the server keeps them beside itself), the hub jobs on a started server.
     /// </summary>
-    public class NotificationTests : IDisposable
+    public class NotificationTests : BasePathTest
     {
         private const string Records = "NotificationRecords.xml";
-        private readonly string _oldDir = Environment.CurrentDirectory;
         private readonly NotificationXMLRecord _notification = new NotificationXMLRecord();
 
         public NotificationTests()
         {
-            Environment.CurrentDirectory = GlobalSettings.BasePath;
             File.Delete(Records);
             // The states are shared by every instance: a pass without readings starts each reading
             // of the notifications switched on over as in limit.
@@ -35,11 +33,11 @@ namespace CAMV2.Tests
             _notification.CheckNotifications(new MyComputer());
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _notification.SetAlertLimits(new NotificationSettingXMLStructure());
             File.Delete(Records);
-            Environment.CurrentDirectory = _oldDir;
+            base.Dispose();
         }
 
         private static string Sensors(double cpuTemperature)
