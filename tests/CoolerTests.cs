@@ -180,6 +180,27 @@ namespace CAMV2.Tests
         }
 
         [ServerFact]
+        public void ACoolerWithoutAFrameRaisesNoAlertUntilItsFrameLeavesTheLimit()
+        {
+            var environment = new Dictionary<string, string> { { "CAMV2_COOLER_COUNT", "1" } };
+            using (var server = new ServerProcess("CPU | Test CPU | Temperature | CPU Core #1 | 41\n", environment))
+            using (var connection = new HubConnection(ServerProcess.LocalUrl))
+            {
+                var hub = connection.CreateHubProxy("ComputerHub");
+                connection.Start().Wait();
+                // A new install watches the water temperature, up to 60 degrees; the readings stay -1.
+                Thread.Sleep(4000);
+                Assert.Empty(hub.Invoke<List<NotificationXMLStructure>>("GetNotifications", 0).Result);
+
+                File.WriteAllText(Path.Combine(server.Folder, "cooler-reads.txt"), Frame.Replace(" 1F ", " 3D ") + "\n");
+                Thread.Sleep(3000);
+                NotificationXMLStructure alert = hub.Invoke<List<NotificationXMLStructure>>("GetNotifications", 0).Result.Single();
+                Assert.Equal(AlertType.KrakenWaterTemp, alert.Type);
+                Assert.Equal(61.5, alert.Value);
+            }
+        }
+
+        [ServerFact]
         public void APumpSpeedUnderItsSavedNotifyLimitRecordsOneAlert()
         {
             var notify = new List<KrakenNotifySettingXMLStructure>

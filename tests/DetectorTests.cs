@@ -23,10 +23,15 @@ namespace CAMV2.Tests
             "CPU | Test CPU | Load | CPU Core #2 | 30\n" +
             "CPU | Test CPU | Temperature | CPU Core #1 | 45\n" +
             "CPU | Test CPU | Temperature | CPU Core #2 | 47.5\n" +
+            "CPU | Test CPU | Info | Code Name | Haswell\n" +
+            "CPU | Test CPU | Info | TDP | 84\n" +
             "Mainboard | Test Board\n" +
             "SuperIO | Test SuperIO | Temperature | Motherboard | 38\n" +
             "SuperIO | Test SuperIO | Fan | Chassis Fan #1 | 1200\n" +
-            "RAM | Test Memory | Load | Memory | 41.5\n";
+            "RAM | Test Memory | Load | Memory | 41.5\n" +
+            "RAM | Test Memory | Info | Memory Size | 16000\n" +
+            "RAM | Test Memory | Info | CAS Latency | 11\n" +
+            "RAM | Test Memory | Clock | Memory | 800\n";
 
         public DetectorTests()
         {
@@ -68,6 +73,13 @@ namespace CAMV2.Tests
                 Assert.Equal(1200, report.MainBoard.Fans[0].Speed);
                 Assert.Equal(1200, report.CPUs[1].Fans[0].Speed);
                 Assert.Equal(41.5, report.RAM.Load);
+                // The CPUID SDK's facts, whatever WMI (which Mono lacks) gives before them.
+                Assert.Equal("Haswell", report.CPUs[0].CodeName);
+                Assert.Equal("84", report.CPUs[0].ThermalDesignPower);
+                Assert.Equal(2, report.CPUs[0].CoreCount);
+                Assert.Equal(6.64, report.RAM.UsedMemory);
+                Assert.Equal("11", report.RAM.CASLatency);
+                Assert.Equal("800", report.RAM.Frequency);
 
                 // Edited: other readings, no CPU temperature and no fan.
                 WriteSensors(Sample

@@ -19,7 +19,7 @@ namespace CAMV2.Tests
     /// </summary>
     public class HistoryTests : BasePathTest
     {
-        const string Sensors = "CPU | Test CPU | Load | CPU Core #1 | 25\nCPU | Test CPU | Temperature | CPU Core #1 | 41\n";
+        const string Sensors = "CPU | Test CPU | Load | CPU Core #1 | 25\nCPU | Test CPU | Temperature | CPU Core #1 | 41\nRAM | Test Memory | Load | Memory | 41.5\n";
 
         public override void Dispose()
         {
@@ -176,6 +176,7 @@ namespace CAMV2.Tests
                 GraphXMLStructure thisHour = hub.Invoke<List<GraphXMLStructure>>("GetHourList").Result[0];
                 Assert.Equal(41, thisHour.NowTime.Cpus[0].Temperature);
                 Assert.Equal(25, thisHour.NowTime.Cpus[0].Load);
+                Assert.Equal(41.5, thisHour.NowTime.Ram.Load);
             }
         }
 
@@ -183,7 +184,12 @@ namespace CAMV2.Tests
         public void AnHourPointAveragesEachReadingOverThePointsThatHaveIt()
         {
             DateTime hour = HourOf(DateTime.Now.AddHours(-1));
-            Store(GlobalSettings.BasePath, new[] { Point(hour.AddMinutes(2), 40, 60), Point(hour.AddMinutes(1), 50) });
+            GraphXMLStructure[] points = { Point(hour.AddMinutes(2), 40, 60), Point(hour.AddMinutes(1), 50) };
+            // Points of a PC with two memory modules.
+            points[0].NowTime.Ram.Slot = points[1].NowTime.Ram.Slot = 2;
+            points[0].NowTime.Ram.Load = 30;
+            points[1].NowTime.Ram.Load = 50;
+            Store(GlobalSettings.BasePath, points);
             var list = new List<GraphXMLStructure>();
 
             new GraphXMLRecord().GetPeriodPoints("Hour", 24, list, null);
@@ -191,6 +197,7 @@ namespace CAMV2.Tests
             GraphXMLStructure point = Assert.Single(list);
             Assert.Equal(hour, Time(point));
             Assert.Equal(new[] { 45.0, 60.0 }, point.NowTime.Cpus.Select(cpu => cpu.Temperature));
+            Assert.Equal(40, point.NowTime.Ram.Load);
         }
 
         [Fact]

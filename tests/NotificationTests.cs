@@ -111,6 +111,12 @@ namespace CAMV2.Tests
         }
 
         [Fact]
+        public void ANewInstallHasAnEmptyFirstPageOfNotifications()
+        {
+            Assert.Empty(new Core.ComputerDataHub().GetNotifications(0));
+        }
+
+        [Fact]
         public void TheSettingsGiveTheLimitsAndSwitches()
         {
             MyComputer computer = Snapshot(90);

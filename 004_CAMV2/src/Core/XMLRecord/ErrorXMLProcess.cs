@@ -41,8 +41,9 @@ namespace CAMV2.Core.XMLRecord
             errorLog.Minute = DateTime.Now.Minute;
             errorLog.ErrorType = e.GetType().ToString();
             errorLog.ErrorMessage = e.Message;
-            // TargetSite is null when the exception was never thrown, which would throw here.
-            errorLog.OccurAt = e.TargetSite.Name;
+            // TargetSite is null when the exception was never thrown (and under Mono for some the
+            // runtime raises); the throwing method is then left empty.
+            errorLog.OccurAt = e.TargetSite?.Name;
             // Stack trace of the exception, stored as the caller text.
             errorLog.CallBy = e.StackTrace;
         }
@@ -80,7 +81,7 @@ namespace CAMV2.Core.XMLRecord
                             (ErrorLog[i].Month == DateTime.Now.Month) &&
                             (ErrorLog[i].Day == DateTime.Now.Day) &&
                             (ErrorLog[i].ErrorType == e.GetType().ToString()) &&
-                            (ErrorLog[i].OccurAt == e.TargetSite.Name))
+                            (ErrorLog[i].OccurAt == e.TargetSite?.Name))
                         {
                                 IFrecord = false; //如果上述欄位都符合指定項目，則不進行紀錄工作
                                 break; //離開迴圈
@@ -142,7 +143,7 @@ namespace CAMV2.Core.XMLRecord
                             (ErrorLog[i].Month == DateTime.Now.Month) &&
                             (ErrorLog[i].Day == DateTime.Now.Day) &&
                             (ErrorLog[i].ErrorType == e.GetType().ToString()) &&
-                            (ErrorLog[i].OccurAt == e.TargetSite.Name))
+                            (ErrorLog[i].OccurAt == e.TargetSite?.Name))
                         {
                             IFrecord = false; //如果上述欄位都符合指定項目，則不進行紀錄工作
                             break; //離開迴圈

@@ -238,10 +238,13 @@ namespace CAMV2.Core.XMLRecord
 
         /// <summary>
         /// Records an alert when the value is out of [LowerAlertValue, UpperAlertValue] while the
-        /// previous state was in limit, then leaves the new in-limit state in e.Limit.
+        /// previous state was in limit, then leaves the new in-limit state in e.Limit. A value below
+        /// zero is a reading not got: it raises nothing and leaves e.Limit as it is.
         /// </summary>
         public void Notifications(object sender, AlertChangeArgs e)
         {
+            if (e.Value < 0)
+                return;
             bool inLimit = e.Value >= e.Limit.LowerAlertValue && e.Value <= e.Limit.UpperAlertValue;
             if (!inLimit && e.Limit.IfPreviStatusInLimit)
             {

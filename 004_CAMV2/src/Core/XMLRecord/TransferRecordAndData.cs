@@ -499,6 +499,7 @@ namespace CAMV2.Core.XMLRecord
             try
             {
                 _aNode.NowTime.Ram = new Ram();
+                _aNode.NowTime.Ram.Load = Math.Round(data.RAM.Load, 2);
                 // RamSlot must contain at least one slot. Name and type are taken from slot 0
                 // only.
                 _aNode.NowTime.Ram.Name = data.RAM.RamSlot[0].Manufacturer;
@@ -508,7 +509,6 @@ namespace CAMV2.Core.XMLRecord
                 _aNode.NowTime.Ram.Capicity = 0;
                 for (int i = 0; i < data.RAM.RamSlot.Length; i++)
                     _aNode.NowTime.Ram.Capicity += Math.Round(data.RAM.RamSlot[i].Capacity / 1024.00, 0);
-                _aNode.NowTime.Ram.Load = Math.Round(data.RAM.Load, 2);
 
          
                 _aNode.NowTime.Ram.CASLatency = data.RAM.CASLatency;

@@ -1218,10 +1218,17 @@ namespace CAMV2.Hardware.Detect
                         }
                     }
 
-                    ManagementObjectSearcher searcher = new ManagementObjectSearcher("select MaxClockSpeed from Win32_Processor");
-                    foreach (ManagementBaseObject processor in searcher.Get())
+                    try
                     {
-                        _aComputer.CPUs[0].MaxClock = (uint)processor["MaxClockSpeed"];
+                        ManagementObjectSearcher searcher = new ManagementObjectSearcher("select MaxClockSpeed from Win32_Processor");
+                        foreach (ManagementBaseObject processor in searcher.Get())
+                        {
+                            _aComputer.CPUs[0].MaxClock = (uint)processor["MaxClockSpeed"];
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorXMLProcess.ExceptionProcess(ex);
                     }
 
                     _aComputer.CPUs[0].CoreCount = _aComputer.CPUs.Length;
@@ -1551,7 +1558,7 @@ namespace CAMV2.Hardware.Detect
                 {
                     _aComputer.RAM.Load = _dataHW.GetListValue(listForNewStructure, "RAM", "Load", 1, 1);
 
-                    if (_aComputer.RAM.RamSlot[0].Type == null)
+                    if (_aComputer.RAM.RamSlot.Length > 0 && _aComputer.RAM.RamSlot[0].Type == null)
                     {
                         if (_cpuid != null)
                         {
