@@ -1,9 +1,10 @@
 #!/bin/sh
 # Builds every project of CAMV2.sln and runs all tests under Mono.
 # On a clean Debian machine it first installs what is missing.
-# The tests run inside a network namespace of their own with only loopback up, because the
-# server they start announces itself to every local subnet; without root they run outside one
-# and the tests that start the server are skipped.
+# The tests run inside a network namespace of their own, because the server they start announces
+# itself to every local subnet: loopback, and a LAN card (a veth pair into a second namespace of
+# their own) so that this PC has an address; without root they run outside one and the tests
+# that start the server are skipped.
 set -e
 cd "$(dirname "$0")"
 SUDO=
@@ -35,8 +36,13 @@ start_azurite() {
 }
 NS=camv2-test-$$
 if [ "$(id -u)" = 0 ] && ip netns add "$NS" 2>/dev/null; then
-    trap 'kill $AZURITE_PID; ip netns del "$NS"' EXIT
+    trap 'kill $AZURITE_PID; ip netns del "$NS"; ip netns del "$NS-lan"' EXIT
     ip netns exec "$NS" ip link set lo up
+    ip netns add "$NS-lan"
+    ip -n "$NS" link add lan0 type veth peer name lan1 netns "$NS-lan"
+    ip -n "$NS" addr add 10.78.0.1/24 dev lan0 && ip -n "$NS" link set lan0 up
+    ip -n "$NS-lan" addr add 10.78.0.2/24 dev lan1 && ip -n "$NS-lan" link set lan1 up
+    export CAMV2_TEST_LAN_ADDRESS=10.78.0.1
     start_azurite ip netns exec "$NS"
     CAMV2_TEST_NETNS=$NS ip netns exec "$NS" dotnet test CAMV2.sln --no-build
 else

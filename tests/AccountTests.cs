@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Xml.Linq;
 using CAMV2.Core;
 using CAMV2.Hardware;
 using CAMV2.Hardware.Detect;
@@ -20,63 +21,33 @@ namespace CAMV2.Tests
     public class AccountTests
     {
         private const string Ann = "{'accounts':[{'email':'ann@example.com','password':'p&ss word','username':'Ann Lee','google':'g-123'}]}";
-        private const string ThisPc = "TESTPC";
-        private const string ThisPcIps = "192.0.2.10";
+        private const string Sensors = "CPU | Test CPU | Load | CPU Core #1 | 25\n";
+        private static readonly string ThisPc = Dns.GetHostName();
+        /// <summary>
+        /// This PC's LAN address: build-and-test.sh gives the tests' namespace a veth pair with it.
+        /// </summary>
+        private static readonly string ThisPcAddress = Environment.GetEnvironmentVariable("CAMV2_TEST_LAN_ADDRESS");
 
         private static JToken PcOf(JObject state, string email)
         {
             return state["computers"].FirstOrDefault(pc => (string)pc["email"] == email && (string)pc["hostname"] == ThisPc);
         }
 
-        private static string AccountsFile()
+        private static IHubProxy Connect(HubConnection connection)
         {
-            return File.ReadAllText(LoginAccountAPI.AccountsPath);
-        }
-
-        /// <summary>
-        /// This PC as the detector leaves it (host name and address known), signed out: in the
-        /// test runner's folder, with no saved account; the saved account is removed at the end.
-        /// </summary>
-        private sealed class SignedOutPc : IDisposable
-        {
-            public SignedOutPc()
-            {
-                // Under Mono, in the test runner's own application domain, the first HttpUtility
-                // call (the sign-in's) would look up its encoder in the ASP.NET configuration, which
-                // then takes the place of the runner's settings; with the encoder given, it looks
-                // nothing up.
-                System.Web.Util.HttpEncoder.Current = System.Web.Util.HttpEncoder.Default;
-                Environment.CurrentDirectory = GlobalSettings.BasePath;
-                File.Delete(LoginAccountAPI.AccountsPath);
-                // With no saved account this returns at once, once an update still running from
-                // an earlier sign-in has left the account lock.
-                LoginAccountAPI.UpdateThisPcIpsForLatestAccount();
-                LoginAccountAPI.PcDataOfAccount = null;
-                LoginAccountAPI.IfAnyAccountLogin = false;
-                LoginAccountAPI.IfThisPcLinked = false;
-                LoginAccountAPI.IfSetThisPcLink = false;
-                LoginAccountAPI.HostNickname = null;
-                LoginAccountAPI.HostName = ThisPc;
-                LoginAccountAPI.LocalHostIps = ThisPcIps;
-                LoginAccountAPI.MacAddress = "02005E000001";
-                LoginAccountAPI.SubnetMask = "255.255.255.0";
-            }
-
-            public void Dispose()
-            {
-                File.Delete(LoginAccountAPI.AccountsPath);
-            }
+            IHubProxy hub = connection.CreateHubProxy("ComputerHub");
+            connection.Start().Wait();
+            return hub;
         }
 
         [ServerFact]
         public void SignInIsRefusedOrAcceptedAndTheAccountsRemoteClientIsLetIn()
         {
             using (var standIn = new StandInService(Ann))
-            using (var server = new ServerProcess("CPU | Test CPU | Load | CPU Core #1 | 25\n", prepare: StandInService.PointServerAtStandIn))
+            using (var server = new ServerProcess(Sensors, prepare: StandInService.PointServerAtStandIn))
             using (var local = new HubConnection(ServerProcess.LocalUrl))
             {
-                var hub = local.CreateHubProxy("ComputerHub");
-                local.Start().Wait();
+                IHubProxy hub = Connect(local);
                 Assert.Equal("Wrong email or password.", hub.Invoke<string>("AuthenticateAccount", "ann@example.com", "wrong").Result);
                 Assert.NotEqual("True", hub.Invoke<string>("AuthenticateExternalAccount", "ann@example.com", "g-999", "Ann G", "google").Result);
                 Assert.Null(hub.Invoke<string>("GetAuthenticateToken").Result);
@@ -89,7 +60,7 @@ namespace CAMV2.Tests
                 string token = hub.Invoke<string>("GetAuthenticateToken").Result;
                 Assert.Equal((string)standIn.State()["accounts"][0]["token"], token);
                 Assert.Contains("<Account>ann@example.com</Account>", File.ReadAllText(Path.Combine(server.Folder, "Accounts.xml")));
-                Assert.Contains(hub.Invoke<AccountPcData[]>("GetAccountAllPcData", "ann@example.com").Result, pc => pc.HostName == Dns.GetHostName());
+                Assert.Contains(hub.Invoke<AccountPcData[]>("GetAccountAllPcData", "ann@example.com").Result, pc => pc.HostName == ThisPc);
 
                 using (var intruder = new HubConnection("http://127.0.0.1:9143/"))
                 {
@@ -118,42 +89,47 @@ namespace CAMV2.Tests
             }
         }
 
-        [Fact]
-        public void ThisPcIsUnlinkedLinkedRenamedAndRemovedAtTheAccount()
+        [ServerFact]
+        public void ThisPcIsLinkedWithItsAddressUnlinkedRenamedAndRemovedAtTheAccount()
         {
             using (var standIn = new StandInService(Ann))
-            using (new SignedOutPc())
+            using (var server = new ServerProcess(Sensors, prepare: StandInService.PointServerAtStandIn))
+            using (var local = new HubConnection(ServerProcess.LocalUrl))
             {
-                var hub = new ComputerDataHub();
-                Assert.Equal("True", hub.AuthenticateAccount("ann@example.com", "p&ss word"));
-                // The first sign-in on this PC adds it linked, then gives it this PC's address.
-                JToken pc = PcOf(standIn.WaitFor(s => (string)PcOf(s, "ann@example.com")?["ips"] == ThisPcIps), "ann@example.com");
-                Assert.Equal("True", (string)pc["linkstatus"]);
+                IHubProxy hub = Connect(local);
+                string accounts = Path.Combine(server.Folder, LoginAccountAPI.AccountsPath);
+                Assert.Equal("True", hub.Invoke<string>("AuthenticateAccount", "ann@example.com", "p&ss word").Result);
+                // The first sign-in on this PC adds it linked, then gives it this PC's address, and
+                // the server registers at the remote command hub as ADDRESS_HOST.
+                JObject state = standIn.WaitFor(s => (string)PcOf(s, "ann@example.com")?["ips"] == ThisPcAddress && s["servers"].Any());
+                Assert.Equal("True", (string)PcOf(state, "ann@example.com")["linkstatus"]);
+                Assert.Equal(ThisPcAddress + "_" + ThisPc, (string)state["servers"].Single()["ip"]);
 
-                hub.UnlinkSpecificPcDataOfAccount("ann@example.com", ThisPc);
+                hub.Invoke("UnlinkSpecificPcDataOfAccount", "ann@example.com", ThisPc).Wait();
                 Assert.Equal("False", (string)PcOf(standIn.State(), "ann@example.com")["linkstatus"]);
 
-                hub.UpdateThisPcDataIfLinkThisPc();
-                Assert.Equal("True", (string)PcOf(standIn.State(), "ann@example.com")["linkstatus"]);
-                Assert.Contains("<IfThisPcLinked>true</IfThisPcLinked>", AccountsFile());
+                hub.Invoke("SetIfThisPcLinked", true).Wait();
+                hub.Invoke("UpdateThisPcDataIfLinkThisPc").Wait();
+                JToken pc = PcOf(standIn.State(), "ann@example.com");
+                Assert.Equal("True", (string)pc["linkstatus"]);
+                Assert.Equal(ThisPcAddress, (string)pc["ips"]);
+                Assert.Contains("<IfThisPcLinked>true</IfThisPcLinked>", File.ReadAllText(accounts));
 
-                hub.UpdateHostNickname(ThisPc, "Desk");
+                hub.Invoke("UpdateHostNickname", ThisPc, "Desk").Wait();
                 Assert.Equal("Desk", (string)PcOf(standIn.State(), "ann@example.com")["hostnickname"]);
-                Assert.Contains(hub.GetAccountAllPcData("ann@example.com"), p => p.HostName == ThisPc && p.HostNickname == "Desk");
+                Assert.Contains(hub.Invoke<AccountPcData[]>("GetAccountAllPcData", "ann@example.com").Result, p => p.HostName == ThisPc && p.HostNickname == "Desk");
 
-                hub.SetIfThisPcLinked(false);
-                Assert.Contains("<IfThisPcLinked>false</IfThisPcLinked>", AccountsFile());
-                hub.RevomeThisPcDataIfUnlink();
+                hub.Invoke("SetIfThisPcLinked", false).Wait();
+                Assert.Contains("<IfThisPcLinked>false</IfThisPcLinked>", File.ReadAllText(accounts));
+                hub.Invoke("RevomeThisPcDataIfUnlink").Wait();
                 standIn.WaitFor(s => PcOf(s, "ann@example.com") == null);
 
-                hub.SetLoginStatus(false);
-                var saved = new List<Core.XMLRecord.LoginAccountXmlStructure>();
-                Core.XMLRecord.XMLProcessHelper.LoadXMLRecord(ref saved, LoginAccountAPI.AccountsPath, "Accounts_damaged.xml");
-                Assert.Equal(new[] { "", "ann@example.com" }, saved.Select(a => a.Account ?? ""));
+                hub.Invoke("SetLoginStatus", false).Wait();
+                Assert.Equal(new[] { "", "ann@example.com" }, XDocument.Load(accounts).Root.Elements().Select(a => (string)a.Element("Account") ?? ""));
             }
         }
 
-        [Fact]
+        [ServerFact]
         public void APcSignedInStaysLinkedOnlyWhileTheAccountHasAtMostFourLinkedPcs()
         {
             string others = string.Join(",", Enumerable.Range(1, 4).Select(i =>
@@ -163,15 +139,26 @@ namespace CAMV2.Tests
             {
                 foreach (var account in new[] { "four@example.com", "three@example.com" })
                 {
-                    using (new SignedOutPc())
+                    using (new ServerProcess(Sensors, prepare: StandInService.PointServerAtStandIn))
+                    using (var local = new HubConnection(ServerProcess.LocalUrl))
                     {
-                        Assert.Equal("True", new ComputerDataHub().AuthenticateAccount(account, "x"));
-                        JToken pc = PcOf(standIn.WaitFor(s => (string)PcOf(s, account)?["ips"] == ThisPcIps), account);
-                        bool linked = account == "three@example.com";
-                        Assert.Equal(linked ? "True" : "False", (string)pc["linkstatus"]);
-                        Assert.Equal(linked, LoginAccountAPI.IfThisPcLinked);
+                        Assert.Equal("True", Connect(local).Invoke<string>("AuthenticateAccount", account, "x").Result);
+                        JToken pc = PcOf(standIn.WaitFor(s => (string)PcOf(s, account)?["ips"] == ThisPcAddress), account);
+                        Assert.Equal(account == "three@example.com" ? "True" : "False", (string)pc["linkstatus"]);
                     }
                 }
+            }
+        }
+
+        [Fact]
+        public void RegisterAccountAddsANewAccountAndRefusesAnExistingOne()
+        {
+            using (var standIn = new StandInService(Ann))
+            {
+                var hub = new ComputerDataHub();
+                Assert.Equal("OK", hub.RegisterAccount("bob@example.com", "pw"));
+                Assert.Contains(standIn.State()["accounts"], a => (string)a["email"] == "bob@example.com" && (string)a["password"] == "pw");
+                Assert.Equal("The account already exists.", hub.RegisterAccount("ann@example.com", "pw"));
             }
         }
     }

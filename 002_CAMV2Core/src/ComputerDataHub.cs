@@ -857,7 +857,7 @@ namespace CAMV2.Core
         }
         public string RegisterAccount(string mailAddress, string password)
         {
-            return null;
+            return LoginAccountAPI.RegisterAccount(new Message(), mailAddress, password);
         }
         public AccountPcData[] GetAccountAllPcData(string mailAddress)
         {

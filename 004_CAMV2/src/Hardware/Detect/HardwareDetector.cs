@@ -1782,10 +1782,17 @@ namespace CAMV2.Hardware.Detect
 
                     if (_aComputer.NetStatus.OsVersion == null)
                     {
-                        ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
-                        foreach (ManagementObject os in searcher.Get())
+                        try
                         {
-                            _aComputer.NetStatus.OsVersion = os["Caption"].ToString();
+                            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
+                            foreach (ManagementObject os in searcher.Get())
+                            {
+                                _aComputer.NetStatus.OsVersion = os["Caption"].ToString();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorXMLProcess.ExceptionProcess(ex);
                         }
                     }
 
