@@ -33,13 +33,6 @@ namespace CAMV2.Tests
             return state["computers"].FirstOrDefault(pc => (string)pc["email"] == email && (string)pc["hostname"] == ThisPc);
         }
 
-        private static IHubProxy Connect(HubConnection connection)
-        {
-            IHubProxy hub = connection.CreateHubProxy("ComputerHub");
-            connection.Start().Wait();
-            return hub;
-        }
-
         [ServerFact]
         public void SignInIsRefusedOrAcceptedAndTheAccountsRemoteClientIsLetIn()
         {
@@ -47,7 +40,7 @@ namespace CAMV2.Tests
             using (var server = new ServerProcess(Sensors, prepare: StandInService.PointServerAtStandIn))
             using (var local = new HubConnection(ServerProcess.LocalUrl))
             {
-                IHubProxy hub = Connect(local);
+                IHubProxy hub = ServerProcess.Connect(local);
                 Assert.Equal("Wrong email or password.", hub.Invoke<string>("AuthenticateAccount", "ann@example.com", "wrong").Result);
                 Assert.NotEqual("True", hub.Invoke<string>("AuthenticateExternalAccount", "ann@example.com", "g-999", "Ann G", "google").Result);
                 Assert.Null(hub.Invoke<string>("GetAuthenticateToken").Result);
@@ -96,7 +89,7 @@ namespace CAMV2.Tests
             using (var server = new ServerProcess(Sensors, prepare: StandInService.PointServerAtStandIn))
             using (var local = new HubConnection(ServerProcess.LocalUrl))
             {
-                IHubProxy hub = Connect(local);
+                IHubProxy hub = ServerProcess.Connect(local);
                 string accounts = Path.Combine(server.Folder, LoginAccountAPI.AccountsPath);
                 Assert.Equal("True", hub.Invoke<string>("AuthenticateAccount", "ann@example.com", "p&ss word").Result);
                 // The first sign-in on this PC adds it linked, then gives it this PC's address, and
@@ -142,7 +135,7 @@ namespace CAMV2.Tests
                     using (new ServerProcess(Sensors, prepare: StandInService.PointServerAtStandIn))
                     using (var local = new HubConnection(ServerProcess.LocalUrl))
                     {
-                        Assert.Equal("True", Connect(local).Invoke<string>("AuthenticateAccount", account, "x").Result);
+                        Assert.Equal("True", ServerProcess.Connect(local).Invoke<string>("AuthenticateAccount", account, "x").Result);
                         JToken pc = PcOf(standIn.WaitFor(s => (string)PcOf(s, account)?["ips"] == ThisPcAddress), account);
                         Assert.Equal(account == "three@example.com" ? "True" : "False", (string)pc["linkstatus"]);
                     }

@@ -186,8 +186,7 @@ namespace CAMV2.Tests
             using (var server = new ServerProcess("CPU | Test CPU | Temperature | CPU Core #1 | 41\n", environment))
             using (var connection = new HubConnection(ServerProcess.LocalUrl))
             {
-                var hub = connection.CreateHubProxy("ComputerHub");
-                connection.Start().Wait();
+                IHubProxy hub = ServerProcess.Connect(connection);
                 // A new install watches the water temperature, up to 60 degrees; the readings stay -1.
                 Thread.Sleep(4000);
                 Assert.Empty(hub.Invoke<List<NotificationXMLStructure>>("GetNotifications", 0).Result);

@@ -176,20 +176,13 @@ namespace CAMV2.Tests
             Assert.Single(Recorded(AlertType.ClearNotifications));
         }
 
-        private static IHubProxy Connect(HubConnection connection)
-        {
-            IHubProxy hub = connection.CreateHubProxy("ComputerHub");
-            connection.Start().Wait();
-            return hub;
-        }
-
         [ServerFact]
         public void ANewInstallGivesTheDefaultsAndRecordsOneAlertForAHotCpu()
         {
             using (new ServerProcess(Sensors(90)))
             using (var connection = new HubConnection(ServerProcess.LocalUrl))
             {
-                IHubProxy hub = Connect(connection);
+                IHubProxy hub = ServerProcess.Connect(connection);
                 var settings = hub.Invoke<NotificationSettingXMLStructure>("GetNotificationSettings").Result;
                 Assert.Equal("ENGLISH", settings.Language);
                 Assert.True(settings.CpuTemperatureNotification);
@@ -216,7 +209,7 @@ namespace CAMV2.Tests
             using (new ServerProcess(Sensors(40), prepare: prepare))
             using (var connection = new HubConnection(ServerProcess.LocalUrl))
             {
-                IHubProxy hub = Connect(connection);
+                IHubProxy hub = ServerProcess.Connect(connection);
                 Assert.Equal(3, hub.Invoke<int>("GetListCountsOfNotification").Result);
                 Assert.Equal(Enumerable.Range(30, 30).Select(a => (double)a), hub.Invoke<List<NotificationXMLStructure>>("GetNotifications", 1).Result.Select(a => a.Value));
                 Assert.Equal(5, hub.Invoke<List<NotificationXMLStructure>>("GetNotifications", 2).Result.Count);
@@ -266,7 +259,7 @@ namespace CAMV2.Tests
             using (new ServerProcess(Sensors(80)))
             using (var connection = new HubConnection(ServerProcess.LocalUrl))
             {
-                IHubProxy hub = Connect(connection);
+                IHubProxy hub = ServerProcess.Connect(connection);
                 var settings = hub.Invoke<NotificationSettingXMLStructure>("GetNotificationSettings").Result;
                 settings.CpuTemperatureUpperLimit = 75;
                 hub.Invoke("SetNotificationSettings", settings).Wait();
@@ -285,7 +278,7 @@ namespace CAMV2.Tests
             using (new ServerProcess(Sensors(40), prepare: prepare))
             using (var connection = new HubConnection(ServerProcess.LocalUrl))
             {
-                IHubProxy hub = Connect(connection);
+                IHubProxy hub = ServerProcess.Connect(connection);
                 var settings = hub.Invoke<NotificationSettingXMLStructure>("GetNotificationSettings").Result;
                 settings.ClearAllNotification = true;
                 hub.Invoke("SetNotificationSettings", settings).Wait();
@@ -300,7 +293,7 @@ namespace CAMV2.Tests
             using (var server = new ServerProcess(Sensors(40)))
             using (var connection = new HubConnection(ServerProcess.LocalUrl))
             {
-                IHubProxy hub = Connect(connection);
+                IHubProxy hub = ServerProcess.Connect(connection);
                 hub.Invoke("SetGridNotificationSettings", new List<GridNotifySettingXMLStructure> { new GridNotifySettingXMLStructure { NameAndPort = "Grid_COM3", WattUpperLimit = 25 } }).Wait();
                 hub.Invoke("SetKrakenNotificationSettings", new List<KrakenNotifySettingXMLStructure> { new KrakenNotifySettingXMLStructure { NameAndPort = "Kraken_COM4", WaterTempUpperLimit = 45.5 } }).Wait();
                 var grid = (List<GridNotifySettingXMLStructure>)new XmlSerializer(typeof(List<GridNotifySettingXMLStructure>)).Deserialize(new StringReader(File.ReadAllText(Path.Combine(server.Folder, "GridNotificationSettings.xml"))));

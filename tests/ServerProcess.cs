@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
+using Microsoft.AspNet.SignalR.Client;
 using Xunit;
 
 namespace CAMV2.Tests
@@ -76,6 +77,16 @@ namespace CAMV2.Tests
                 }
             }
             throw new TimeoutException("the server did not answer /lifetime");
+        }
+
+        /// <summary>
+        /// The hub proxy of ComputerHub on the connection, once the connection has started.
+        /// </summary>
+        public static IHubProxy Connect(HubConnection connection)
+        {
+            IHubProxy hub = connection.CreateHubProxy("ComputerHub");
+            connection.Start().Wait();
+            return hub;
         }
 
         public static string Get(string path)
