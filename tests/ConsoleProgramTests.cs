@@ -20,6 +20,9 @@ namespace CAMV2.Tests
             File.WriteAllText(Path.Combine(desktop, name), "");
             File.WriteAllText(Path.Combine(root, name), "");
             File.WriteAllText(Path.Combine(root, "other.lnk"), "");
+            // The all-users desktop, joined as the programs join it (under Mono the folder is "").
+            string allUsers = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory) + "\\" + name;
+            File.WriteAllText(allUsers, "");
             string oldDir = Environment.CurrentDirectory;
             Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desktop);
             try
@@ -36,16 +39,17 @@ namespace CAMV2.Tests
             Assert.False(File.Exists(Path.Combine(desktop, name)));
             Assert.False(File.Exists(Path.Combine(root, name)));
             Assert.True(File.Exists(Path.Combine(root, "other.lnk")));
+            Assert.False(File.Exists(allUsers));
         }
 
         [Fact]
-        public void RemoveV2ShortCutDeletesDesktopAndParentCopies()
+        public void RemoveV2ShortCutDeletesDesktopAllUsersAndParentCopies()
         {
             RunInFolders("CAMV2.lnk", () => RemoveV2DeskTopShortCut.Program.Main(new string[0]));
         }
 
         [Fact]
-        public void RemoveShortCutDeletesDesktopAndParentCopies()
+        public void RemoveShortCutDeletesDesktopAllUsersAndParentCopies()
         {
             RunInFolders("CAM.lnk", () => RemoveDeskTopShortCut.Program.Main(new string[0]));
         }

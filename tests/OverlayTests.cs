@@ -179,10 +179,36 @@ namespace CAMV2.Tests
         [SecondNamespaceFact]
         public void AnnouncementReachesAListenerOnTheSubnet()
         {
+            ReceiveAnnouncement(false);
+        }
+
+        /// <summary>
+        /// Before the subnet's card: a card sharing its address with another, and one whose subnet
+        /// has no route, so that the first passes fail until that card is taken away.
+        /// </summary>
+        [SecondNamespaceFact]
+        public void AnnouncementGoesOnPastSharedAddressesAndAFailedPass()
+        {
+            ReceiveAnnouncement(true);
+        }
+
+        private static void ReceiveAnnouncement(bool failingCards)
+        {
             string second = "camv2-lan-" + Process.GetCurrentProcess().Id;
             Ip("netns add " + second);
             try
             {
+                if (failingCards)
+                {
+                    Ip("link add camv2-bad type veth peer name camv2-bad-peer");
+                    Ip("link add camv2-dup type veth peer name camv2-dup-peer");
+                    foreach (string card in new[] { "camv2-bad", "camv2-bad-peer", "camv2-dup", "camv2-dup-peer" })
+                        Ip("link set " + card + " up");
+                    Ip("addr add 10.234.0.1/24 dev camv2-bad noprefixroute");
+                    Ip("route del broadcast 10.234.0.255 dev camv2-bad table local");
+                    Ip("addr add 10.235.0.1/24 dev camv2-dup");
+                    Ip("addr add 10.235.0.1/24 dev camv2-dup-peer");
+                }
                 Ip("link add camv2-lan type veth peer name camv2-peer netns " + second);
                 Ip("addr add 10.233.0.1/24 dev camv2-lan");
                 Ip("link set camv2-lan up");
@@ -192,6 +218,11 @@ namespace CAMV2.Tests
                 using (UdpClient listener = ListenIn(second))
                 using (new ServerProcess(Sensors))
                 {
+                    if (failingCards)
+                    {
+                        Thread.Sleep(2000);
+                        Ip("link del camv2-bad");
+                    }
                     var from = new IPEndPoint(IPAddress.Any, 0);
                     JObject announcement = JObject.Parse(Encoding.ASCII.GetString(listener.Receive(ref from)));
                     Assert.Equal(Dns.GetHostName(), (string)announcement["HostName"]);
@@ -202,6 +233,10 @@ namespace CAMV2.Tests
             finally
             {
                 Ip("netns del " + second);
+                if (failingCards)
+                    Ip("link del camv2-dup");
+                if (failingCards && File.Exists("/sys/class/net/camv2-bad/operstate"))
+                    Ip("link del camv2-bad");
             }
         }
     }

@@ -13,8 +13,8 @@ namespace CAMV2.Core
     public static class BoardcastHelper
     {
         /// <summary>
-        /// Maps each IPv4 address of an up, non-loopback interface to its mask; a duplicate address
-        /// on two interfaces makes Add throw.
+        /// Maps each IPv4 address of an up, non-loopback interface to its mask; an address on two
+        /// interfaces is kept once.
         /// </summary>
         private static Dictionary<string, string> ListIP()
         {
@@ -30,7 +30,7 @@ namespace CAMV2.Core
                 foreach (var address in addresses)
                 {
                     if (address.Address.AddressFamily == AddressFamily.InterNetwork)
-                        ips.Add(address.Address.ToString(), address.IPv4Mask.ToString());
+                        ips[address.Address.ToString()] = address.IPv4Mask.ToString();
                 }
             }
 
@@ -95,7 +95,7 @@ namespace CAMV2.Core
 
         /// <summary>
         /// Announces every half second on port 2333 until the process ends; the loop has no exit,
-        /// and this call blocks on console input.
+        /// a failed pass is logged and the next one goes on, and this call blocks on console input.
         /// </summary>
         public static void StartBoardcasting()
         {
@@ -103,7 +103,14 @@ namespace CAMV2.Core
             {
                 while (true)
                 {
-                    BroadcastMessage(2333);
+                    try
+                    {
+                        BroadcastMessage(2333);
+                    }
+                    catch (Exception error)
+                    {
+                        XMLRecord.ErrorXMLProcess.ExceptionProcess(error);
+                    }
                     Thread.Sleep(500);
                 }
             });

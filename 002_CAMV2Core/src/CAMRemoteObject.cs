@@ -28,11 +28,12 @@ namespace CAMV2.Core
  
         public MyComputer GetData()
         {
-            // The flag is cleared inside the lock before loading, so a load that throws is not
-            // retried.
+            // The flag is checked again and cleared inside the lock before loading, so the records
+            // are loaded once, and a load that throws is not retried.
             if(_firstLoadFPS)
             lock(Lock)
                 {
+                    if (_firstLoadFPS)
                     try
                     {
                         _firstLoadFPS = false;

@@ -57,6 +57,7 @@ namespace CAMV2.Core
                     continue;
                 try
                 {
+                    lock (_validConnetion)
                     foreach (var key in _validConnetion.Keys)
                     {
                         Clients.Client(key).Report(EntryPoint._computer._aComputer);
@@ -133,7 +134,8 @@ namespace CAMV2.Core
             }
             catch (Exception error)
             {
-                _validConnetion.Remove(Context.ConnectionId);
+                lock (_validConnetion)
+                    _validConnetion.Remove(Context.ConnectionId);
                 ErrorXMLProcess.ExceptionProcess(error);
                 throw new Exception("invalid connection");
             }
@@ -156,6 +158,8 @@ namespace CAMV2.Core
 
         public override Task OnReconnected()
         {
+            if (GetClientIpAddress() != "::1")
+                ValidateConnection();
             lock (_validConnetion)
             {
                 if (Context != null)
@@ -362,8 +366,9 @@ namespace CAMV2.Core
                         {
                             EntryPoint._controlGrid.SetGridNotifySetting(EntryPoint.GridNotifySettingList[index], index);
                         }
-                        catch
+                        catch (Exception error)
                         {
+                            ErrorXMLProcess.ExceptionProcess(error);
                         }
                     }
             }

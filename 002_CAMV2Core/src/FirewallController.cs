@@ -84,8 +84,8 @@ namespace CAMV2.Core
         }
 
         /// <summary>
-        /// Takes applicationPath but removes only globally opened TCP ports 5050 and 5051 from the
-        /// current profile; any failure, including a missing port, returns false.
+        /// Takes applicationPath but removes the two port rules that AuthorizeApplication adds (TCP
+        /// 9143 and UDP 2333); any failure returns false.
         /// </summary>
         public static bool DeAuthorizeApplication(string applicationPath)
         {
@@ -93,8 +93,9 @@ namespace CAMV2.Core
             INetFwMgr firewallManager = GetFirewallManager();
             try
             {
-                firewallManager.LocalPolicy.CurrentProfile.GloballyOpenPorts.Remove(5050, NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP);
-                firewallManager.LocalPolicy.CurrentProfile.GloballyOpenPorts.Remove(5051, NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP);
+                INetFwPolicy2 policy = (INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
+                policy.Rules.Remove("CAMV2 SERVER");
+                policy.Rules.Remove("CAMV2 SERVER BOARDCASTING");
             }
             catch (Exception)
             {

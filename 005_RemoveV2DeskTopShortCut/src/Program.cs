@@ -19,6 +19,8 @@ namespace RemoveV2DeskTopShortCut {
                 // checked.
                 if (File.Exists(".." + "\\" + CamShortCutName))
                     File.Delete(".." + "\\" + CamShortCutName);
+                if (File.Exists(AllUsersPublicDestinationPath))
+                    File.Delete(AllUsersPublicDestinationPath);
             } catch {
                 // Something went wrong. Bummer! Time to die.
             }

@@ -28,6 +28,10 @@ namespace RemoveDeskTopShortCut
                 {
                     System.IO.File.Delete("..\\" + CamShortCutName);
                 }
+                if (System.IO.File.Exists(path3))
+                {
+                    System.IO.File.Delete(path3);
+                }
             }
             catch
             {

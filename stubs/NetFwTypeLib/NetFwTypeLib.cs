@@ -15,11 +15,6 @@ namespace NetFwTypeLib
         NET_FW_IP_VERSION_ANY = 2
     }
 
-    public enum NET_FW_IP_PROTOCOL_
-    {
-        NET_FW_IP_PROTOCOL_TCP = 6
-    }
-
     public interface INetFwMgr
     {
         INetFwPolicy LocalPolicy { get; }
@@ -33,12 +28,6 @@ namespace NetFwTypeLib
     public interface INetFwProfile
     {
         bool FirewallEnabled { get; set; }
-        INetFwOpenPorts GloballyOpenPorts { get; }
-    }
-
-    public interface INetFwOpenPorts
-    {
-        void Remove(int portNumber, NET_FW_IP_PROTOCOL_ ipProtocol);
     }
 
     public interface INetFwAuthorizedApplication
@@ -59,6 +48,7 @@ namespace NetFwTypeLib
     public interface INetFwRules : IEnumerable
     {
         void Add(INetFwRule rule);
+        void Remove(string name);
     }
 
     public interface INetFwRule
