@@ -126,5 +126,27 @@ namespace CAMV2.Tests
                 spin.Join();
             }
         }
+
+        [Fact]
+        public void SecondGpuGetsItsOwnSensorsWhenTheFirstLacksThem()
+        {
+            WriteSensors(Sample + "GpuNvidia | GPU A | Load | GPU Core | 20\n" +
+                "GpuNvidia | GPU B | Temperature | GPU Core | 60\n" + "GpuNvidia | GPU B | Fan | GPU Fan | 1500\n");
+            HardwareDetector.Computer computer = StartDetector();
+            computer.Update();
+
+            Assert.Equal(60, computer._aComputer.GPUs[1].Temperature);
+            Assert.Equal(1500, computer._aComputer.GPUs[1].GpuFan[0].Speed);
+        }
+
+        [Fact]
+        public void SecondCoreWithoutLoadReadsNone()
+        {
+            WriteSensors(Sample.Replace("CPU | Test CPU | Load | CPU Core #2", "#"));
+            HardwareDetector.Computer computer = StartDetector();
+            computer.Update();
+
+            Assert.Equal(new[] { 12.5, -1.0 }, computer._aComputer.CPUs.Select(a => a.Load));
+        }
     }
 }

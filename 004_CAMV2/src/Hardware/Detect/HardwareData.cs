@@ -331,6 +331,11 @@ namespace CAMV2.Hardware.Detect
                         if (countHWName >= 0)
                             countHWName++;
                     }
+                    if (k < j - 1)   // Only the j-th hardware of this type is searched for the sensor.
+                    {
+                        findHWname = " ";
+                        continue;
+                    }
                     int HWend = getValueList.IndexOf("<END>", countHWName);// Get the HardwareType count end position.
                     while (findHWname != SensorType)   //Find the target SensorType until the findHWname = SensorType.
                     {
@@ -341,14 +346,17 @@ namespace CAMV2.Hardware.Detect
                         if (findHWname != SensorType)
                             countHWName++;
                     }
-                    // Steps over i sensors from the first one of the requested type, however many
-                    // other types lie between them. With i = 1 the value is the matched sensor's
-                    // own value, 2 past its tag.
+                    // Steps over the sensors of the requested type, from the first one, until the
+                    // i-th. Its value is 2 past its tag.
                     for (int w = 0; w < i; w++)    // Calculate which SensorType count.(which fan, clock,etc.)
                     {
                         if (countHWName < HWend)
                         {
                             countHWName = getValueList.IndexOf("<SensorType>", countHWName);
+                            while (countHWName != -1 && countHWName < HWend && getValueList[countHWName + 1] != SensorType)   // Skip the sensors of other types.
+                                countHWName = getValueList.IndexOf("<SensorType>", countHWName + 1);
+                            if (countHWName > HWend || countHWName == -1)  // No i-th sensor of this type in this hardware.
+                                return -1;
                             countHWName += 2;
                         }
                         else
@@ -393,6 +401,11 @@ namespace CAMV2.Hardware.Detect
                             return -1;
                         if (countHWName >= 0)
                             countHWName++;
+                    }
+                    if (k < j - 1)   // Only the j-th hardware of this type is searched for the sensor.
+                    {
+                        findHWname = " ";
+                        continue;
                     }
                     int HWend = getValueList.IndexOf("<END>", countHWName);// Get the HardwareType count end position.
                     while (findSensorName != SensorName || findHWname != SensorType)   //Find the target SensorType until the findHWname = SensorType.
