@@ -448,16 +448,18 @@ namespace CAMV2.Hardware.Detect
             double getValue = -1;
             try
             {
-                // Each pass runs IndexOf from the same position, so every pass finds the same
-                // entry. A match at index 0 is ignored. The value is 3 past the name, as
+                // Each pass searches on past the match of the pass before, so the j-th match
+                // gives the value, and -1 if there is none. The value is 3 past the name, as
                 // SaveSensorData writes it.
                 for (int k = 0; k < j; k++)
                 {
-                    countHWName = getValueList.IndexOf(SensorName, countHWName);
+                    countHWName = getValueList.IndexOf(SensorName, countHWName + 1);
                     if (countHWName > 0)
                     {
                         getValue = double.Parse(getValueList[countHWName + 3].ToString());   // Get target hardwares's sensor value.
                     }
+                    else
+                        return -1;
                 }
             }//End of try
             catch (Exception exc)
@@ -477,8 +479,8 @@ namespace CAMV2.Hardware.Detect
         /// <returns></returns>
         public int GetListSensorTypeCount(List<string> getValueList, string HWtype, string SensorType, int j)
         {
-            // The count is added up over all j passes, so j > 1 counts sensors from hardware 1
-            // through j together. It returns -1 if the hardware is not found.
+            // Counts the sensors of the j-th hardware of this type. It returns -1 if the hardware
+            // is not found.
             int countHWName = 0;
             string findHWname = " ";
             int countS = 0;
@@ -494,6 +496,11 @@ namespace CAMV2.Hardware.Detect
                             return -1;
                         if (countHWName >= 0)
                             countHWName++;
+                    }
+                    if (k < j - 1)   // Only the j-th hardware of this type is counted.
+                    {
+                        findHWname = " ";
+                        continue;
                     }
                     int HWend = getValueList.IndexOf("<END>", countHWName);// Get the HardwareType count end position.
                     while (countHWName < HWend)
