@@ -35,24 +35,26 @@ namespace GPULoadAPIHelper {
         }
 
         public static bool Initialize() {
-            var videoSearcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_VideoController");
             List<string> devList = new List<string>();
 
-            foreach(ManagementObject obj in videoSearcher.Get()) {
-                // Turns the PnP device ID into a device interface path by replacing '\' with '#'
-                // and adding the interface GUID.
-                string devPath = @"\\?\" + obj["PNPDeviceID"].ToString().Replace(@"\", @"#") + "#{1ca05180-a699-450a-9a0c-de4fbe3ddd89}";
-                devList.Add(devPath);
+            using(var videoSearcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_VideoController"))
+            using(ManagementObjectCollection videoControllers = videoSearcher.Get()) {
+                foreach(ManagementObject obj in videoControllers) {
+                    // Turns the PnP device ID into a device interface path by replacing '\' with '#'
+                    // and adding the interface GUID.
+                    string devPath = @"\\?\" + obj["PNPDeviceID"].ToString().Replace(@"\", @"#") + "#{1ca05180-a699-450a-9a0c-de4fbe3ddd89}";
+                    devList.Add(devPath);
+                }
             }
 
-            // With more than two adapters only the first two are passed; with none, devList[0]
-            // throws.
-            if(devList.Count == 1)
-                NativeAPI.Initialize(devList[0]);
+            // With more than two adapters only the first two are passed; with none there is
+            // nothing to initialize. A nonzero native result is success.
+            if(devList.Count == 0)
+                return false;
+            else if(devList.Count == 1)
+                return NativeAPI.Initialize(devList[0]) != 0;
             else
-                NativeAPI.Initialize2(devList[0], devList[1]);
-            // Always returns false whatever the native call did.
-            return false;
+                return NativeAPI.Initialize2(devList[0], devList[1]) != 0;
         }
 
         public static long IsGPUProcess(int processId) {
