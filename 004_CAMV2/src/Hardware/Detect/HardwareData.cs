@@ -31,15 +31,17 @@ namespace CAMV2.Hardware.Detect
             {
                 ManagementScope oMs = new ManagementScope();
                 ObjectQuery oQuery = new ObjectQuery("SELECT * FROM  Win32_PhysicalMemory");
-                ManagementObjectSearcher oSearcher = new ManagementObjectSearcher(oMs, oQuery);
-                ManagementObjectCollection oCollection = oSearcher.Get();
-                foreach (ManagementObject obj in oCollection)
+                using (ManagementObjectSearcher oSearcher = new ManagementObjectSearcher(oMs, oQuery))
+                using (ManagementObjectCollection oCollection = oSearcher.Get())
                 {
-                    foreach (PropertyData pd in obj.Properties)
+                    foreach (ManagementObject obj in oCollection)
                     {
-                        if (pd.Name == "DeviceLocator")
+                        foreach (PropertyData pd in obj.Properties)
                         {
-                            RamCount++;
+                            if (pd.Name == "DeviceLocator")
+                            {
+                                RamCount++;
+                            }
                         }
                     }
                 }
