@@ -31,15 +31,17 @@ namespace CAMV2.Hardware.Detect
             {
                 ManagementScope oMs = new ManagementScope();
                 ObjectQuery oQuery = new ObjectQuery("SELECT * FROM  Win32_PhysicalMemory");
-                ManagementObjectSearcher oSearcher = new ManagementObjectSearcher(oMs, oQuery);
-                ManagementObjectCollection oCollection = oSearcher.Get();
-                foreach (ManagementObject obj in oCollection)
+                using (ManagementObjectSearcher oSearcher = new ManagementObjectSearcher(oMs, oQuery))
+                using (ManagementObjectCollection oCollection = oSearcher.Get())
                 {
-                    foreach (PropertyData pd in obj.Properties)
+                    foreach (ManagementObject obj in oCollection)
                     {
-                        if (pd.Name == "DeviceLocator")
+                        foreach (PropertyData pd in obj.Properties)
                         {
-                            RamCount++;
+                            if (pd.Name == "DeviceLocator")
+                            {
+                                RamCount++;
+                            }
                         }
                     }
                 }
@@ -331,6 +333,11 @@ namespace CAMV2.Hardware.Detect
                         if (countHWName >= 0)
                             countHWName++;
                     }
+                    if (k < j - 1)   // Only the j-th hardware of this type is searched for the sensor.
+                    {
+                        findHWname = " ";
+                        continue;
+                    }
                     int HWend = getValueList.IndexOf("<END>", countHWName);// Get the HardwareType count end position.
                     while (findHWname != SensorType)   //Find the target SensorType until the findHWname = SensorType.
                     {
@@ -341,14 +348,17 @@ namespace CAMV2.Hardware.Detect
                         if (findHWname != SensorType)
                             countHWName++;
                     }
-                    // Steps over i sensors from the first one of the requested type, however many
-                    // other types lie between them. With i = 1 the value is the matched sensor's
-                    // own value, 2 past its tag.
+                    // Steps over the sensors of the requested type, from the first one, until the
+                    // i-th. Its value is 2 past its tag.
                     for (int w = 0; w < i; w++)    // Calculate which SensorType count.(which fan, clock,etc.)
                     {
                         if (countHWName < HWend)
                         {
                             countHWName = getValueList.IndexOf("<SensorType>", countHWName);
+                            while (countHWName != -1 && countHWName < HWend && getValueList[countHWName + 1] != SensorType)   // Skip the sensors of other types.
+                                countHWName = getValueList.IndexOf("<SensorType>", countHWName + 1);
+                            if (countHWName > HWend || countHWName == -1)  // No i-th sensor of this type in this hardware.
+                                return -1;
                             countHWName += 2;
                         }
                         else
@@ -394,6 +404,11 @@ namespace CAMV2.Hardware.Detect
                         if (countHWName >= 0)
                             countHWName++;
                     }
+                    if (k < j - 1)   // Only the j-th hardware of this type is searched for the sensor.
+                    {
+                        findHWname = " ";
+                        continue;
+                    }
                     int HWend = getValueList.IndexOf("<END>", countHWName);// Get the HardwareType count end position.
                     while (findSensorName != SensorName || findHWname != SensorType)   //Find the target SensorType until the findHWname = SensorType.
                     {
@@ -435,16 +450,18 @@ namespace CAMV2.Hardware.Detect
             double getValue = -1;
             try
             {
-                // Each pass runs IndexOf from the same position, so every pass finds the same
-                // entry. A match at index 0 is ignored. The value is 3 past the name, as
+                // Each pass searches on past the match of the pass before, so the j-th match
+                // gives the value, and -1 if there is none. The value is 3 past the name, as
                 // SaveSensorData writes it.
                 for (int k = 0; k < j; k++)
                 {
-                    countHWName = getValueList.IndexOf(SensorName, countHWName);
+                    countHWName = getValueList.IndexOf(SensorName, countHWName + 1);
                     if (countHWName > 0)
                     {
                         getValue = double.Parse(getValueList[countHWName + 3].ToString());   // Get target hardwares's sensor value.
                     }
+                    else
+                        return -1;
                 }
             }//End of try
             catch (Exception exc)
@@ -464,8 +481,8 @@ namespace CAMV2.Hardware.Detect
         /// <returns></returns>
         public int GetListSensorTypeCount(List<string> getValueList, string HWtype, string SensorType, int j)
         {
-            // The count is added up over all j passes, so j > 1 counts sensors from hardware 1
-            // through j together. It returns -1 if the hardware is not found.
+            // Counts the sensors of the j-th hardware of this type. It returns -1 if the hardware
+            // is not found.
             int countHWName = 0;
             string findHWname = " ";
             int countS = 0;
@@ -481,6 +498,11 @@ namespace CAMV2.Hardware.Detect
                             return -1;
                         if (countHWName >= 0)
                             countHWName++;
+                    }
+                    if (k < j - 1)   // Only the j-th hardware of this type is counted.
+                    {
+                        findHWname = " ";
+                        continue;
                     }
                     int HWend = getValueList.IndexOf("<END>", countHWName);// Get the HardwareType count end position.
                     while (countHWName < HWend)
