@@ -126,5 +126,25 @@ namespace CAMV2.Tests
                 spin.Join();
             }
         }
+
+        [Fact]
+        public void MainboardTemperatureFollowsTheSensorsFile()
+        {
+            HardwareDetectionOptions.TopApp = false;
+            try
+            {
+                WriteSensors(Sample);
+                HardwareDetector.Computer computer = StartDetector();
+                computer.Update();
+                WriteSensors(Sample.Replace("Motherboard | 38", "Motherboard | 52"));
+                computer.Update();
+
+                Assert.Equal(new[] { 52.0 }, computer._aComputer.MainBoard.Temperature);
+            }
+            finally
+            {
+                HardwareDetectionOptions.TopApp = true;
+            }
+        }
     }
 }

@@ -1423,8 +1423,9 @@ namespace CAMV2.Hardware.Detect
 
             /// <summary>
             /// SDK mainboard temperatures replace the OHM ones from then on. The named board drops
-            /// three readings when it has more than three. Only slots outside 10 to 110 °C are
-            /// overwritten, which includes the zeros of a freshly sized array.
+            /// three readings when it has more than three. A reading outside 10 to 110 °C is
+            /// written only into a slot that holds no value in that range either (such as the
+            /// zeros of a freshly sized array).
             /// </summary>
             private void UpdateMainboardTempAndVWithCpuid()
             {
@@ -1458,7 +1459,8 @@ namespace CAMV2.Hardware.Detect
 
                         for (int i = 0; i < _aComputer.MainBoard.Temperature.Length; i++)
                         {
-                            if (_aComputer.MainBoard.Temperature[i] < 10 || _aComputer.MainBoard.Temperature[i] > 110)
+                            if (_aComputer.MainBoard.Temperature[i] < 10 || _aComputer.MainBoard.Temperature[i] > 110
+                                || (mainboardTemps[i][0] >= 10 && mainboardTemps[i][0] <= 110))
                                 _aComputer.MainBoard.Temperature[i] = Math.Round(mainboardTemps[i][0], 2);
                         }
                     }
