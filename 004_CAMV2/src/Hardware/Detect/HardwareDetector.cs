@@ -951,6 +951,12 @@ namespace CAMV2.Hardware.Detect
 
                     List<IHardware> ohmHdds = _myComputer.Hardware.Where(a => a.HardwareType == HardwareType.HDD).ToList();
 
+                    // SMART data is reloaded for every drive every 30 minutes, or on every pass
+                    // while any drive still has none.
+                    bool reloadSmartData = DateTime.Now - _lastSmartDataLoaded > TimeSpan.FromMinutes(30) || _aComputer.HDDs.Where(a => a.SmartData == null).Count() > 0;
+                    if (reloadSmartData)
+                        _lastSmartDataLoaded = DateTime.Now;
+
                     for (int i = 0; i < numCounts[(int)HardwareIndex.Hdd_Counts]; i++)
                     {
                         try
@@ -994,11 +1000,8 @@ namespace CAMV2.Hardware.Detect
                                 }
                             }
 
-                            // SMART data is reloaded every 30 minutes, or on every pass while any
-                            // drive still has none.
-                            if (DateTime.Now - _lastSmartDataLoaded > TimeSpan.FromMinutes(30) || _aComputer.HDDs.Where(a => a.SmartData == null).Count() > 0)
+                            if (reloadSmartData)
                             {
-                                _lastSmartDataLoaded = DateTime.Now;
                                 for (int k = 0; k < ohmHdds.Count; k++)
                                 {
                                     if (_aComputer.HDDs[i].Name.Contains(ohmHdds[k].Name))
