@@ -633,15 +633,18 @@ namespace CAMV2.Hardware.Detect
                                 // Removes at most one entry with an empty image name per drive
                                 // visit; the break also stops the enumeration before the removal
                                 // can invalidate it.
-                                foreach (DiskDataReportArgs item in _pendingDiskData)
+                                lock (_pendingDiskData)
                                 {
-                                    if (item.ImageName == "")
+                                    foreach (DiskDataReportArgs item in _pendingDiskData)
                                     {
-                                        _pendingDiskData.Remove(item);
-                                        break;
+                                        if (item.ImageName == "")
+                                        {
+                                            _pendingDiskData.Remove(item);
+                                            break;
+                                        }
                                     }
+                                    _aComputer.Disks[0].DiskProcess = _pendingDiskData.OrderByDescending(x => x.TotalSizeSpeed).ToList();
                                 }
-                                _aComputer.Disks[0].DiskProcess = _pendingDiskData.OrderByDescending(x => x.TotalSizeSpeed).ToList();
                             }
                         }
                         catch { }
@@ -2243,39 +2246,42 @@ namespace CAMV2.Hardware.Detect
                 try
                 {
                     int totSpeedSend = 0, totSpeedRecv = 0;
-                    foreach (var arg in _pendingData)
+                    lock (_pendingData)
                     {
-                        arg.RecvSpeed = (int)(arg.RecvSize / 1.6);  //SND was not same as Win7's ,-_-!!
-                        arg.SendSpeed = (int)(arg.SendSize / 1.6);
-                        arg.TotalSpeed = arg.RecvSpeed + arg.SendSpeed;
-                        totSpeedSend += arg.SendSpeed;
-                        totSpeedRecv += arg.RecvSpeed;
-
-                        if (_ifProcessNetStatusFirstRun)
+                        foreach (var arg in _pendingData)
                         {
-                            arg.TotalSpeed = 0;
-                            totSpeedSend = 0;
-                            totSpeedRecv = 0;
-                            _aComputer.NetStatus.Upload = 0;
-                            _aComputer.NetStatus.Download = 0;
+                            arg.RecvSpeed = (int)(arg.RecvSize / 1.6);  //SND was not same as Win7's ,-_-!!
+                            arg.SendSpeed = (int)(arg.SendSize / 1.6);
+                            arg.TotalSpeed = arg.RecvSpeed + arg.SendSpeed;
+                            totSpeedSend += arg.SendSpeed;
+                            totSpeedRecv += arg.RecvSpeed;
+
+                            if (_ifProcessNetStatusFirstRun)
+                            {
+                                arg.TotalSpeed = 0;
+                                totSpeedSend = 0;
+                                totSpeedRecv = 0;
+                                _aComputer.NetStatus.Upload = 0;
+                                _aComputer.NetStatus.Download = 0;
+                            }
+
+                            if (arg.RecvSpeed > 0)
+                            {
+                                arg.RecvSize = 0;
+                            }
+
+                            if (arg.SendSpeed > 0)
+                            {
+                                arg.SendSize = 0;
+                            }
                         }
 
-                        if (arg.RecvSpeed > 0)
-                        {
-                            arg.RecvSize = 0;
-                        }
+                        _aComputer.NetStatus.Upload = totSpeedSend < 0 ? 0 : totSpeedSend;
+                        _aComputer.NetStatus.Download = totSpeedRecv < 0 ? 0 : totSpeedRecv;
+                        _ifProcessNetStatusFirstRun = false;
 
-                        if (arg.SendSpeed > 0)
-                        {
-                            arg.SendSize = 0;
-                        }
+                        _aComputer.NetStatus.NetUseOfCpuProcess = _pendingData.OrderByDescending(x => x.TotalSpeed).ToList();
                     }
-
-                    _aComputer.NetStatus.Upload = totSpeedSend < 0 ? 0 : totSpeedSend;
-                    _aComputer.NetStatus.Download = totSpeedRecv < 0 ? 0 : totSpeedRecv;
-                    _ifProcessNetStatusFirstRun = false;
-
-                    _aComputer.NetStatus.NetUseOfCpuProcess = _pendingData.OrderByDescending(x => x.TotalSpeed).ToList();
                 }
                 catch (Exception ex)
                 {
@@ -2291,25 +2297,28 @@ namespace CAMV2.Hardware.Detect
             {
                 try
                 {
-                    foreach (var arg in _pendingDiskData)
+                    lock (_pendingDiskData)
                     {
-                        arg.ReadSpeed = arg.ReadSize;
-                        arg.ReadSpeed = (int)(arg.ReadSpeed / 1.6);
-                        arg.WriteSpeed = arg.WriteSize;
-                        arg.WriteSpeed = (int)(arg.WriteSpeed / 1.6);
-                        arg.TotalSizeSpeed = arg.ReadSpeed + arg.WriteSpeed;
-
-                        if (_ifProcessDiskIOFirstRun)
-                            arg.TotalSizeSpeed = 0;
-
-                        if (arg.ReadSpeed > 0)
+                        foreach (var arg in _pendingDiskData)
                         {
-                            arg.ReadSize = 0;
-                        }
+                            arg.ReadSpeed = arg.ReadSize;
+                            arg.ReadSpeed = (int)(arg.ReadSpeed / 1.6);
+                            arg.WriteSpeed = arg.WriteSize;
+                            arg.WriteSpeed = (int)(arg.WriteSpeed / 1.6);
+                            arg.TotalSizeSpeed = arg.ReadSpeed + arg.WriteSpeed;
 
-                        if (arg.WriteSpeed > 0)
-                        {
-                            arg.WriteSize = 0;
+                            if (_ifProcessDiskIOFirstRun)
+                                arg.TotalSizeSpeed = 0;
+
+                            if (arg.ReadSpeed > 0)
+                            {
+                                arg.ReadSize = 0;
+                            }
+
+                            if (arg.WriteSpeed > 0)
+                            {
+                                arg.WriteSize = 0;
+                            }
                         }
                     }
 
@@ -2320,7 +2329,8 @@ namespace CAMV2.Hardware.Detect
 
             /// <summary>
             /// Starts a kernel trace session on a pool thread; Process() blocks there until the
-            /// session ends. Event handlers run on that thread while Update reads the same lists.
+            /// session ends. Event handlers run on that thread and add or remove list entries under
+            /// the list's lock, which Update and the top-apps worker hold while they use the list.
             /// </summary>
             public void RunNetProcess()
             {
