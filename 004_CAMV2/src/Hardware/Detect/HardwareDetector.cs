@@ -2237,9 +2237,9 @@ namespace CAMV2.Hardware.Detect
             }
 
             /// <summary>
-            /// Per-process rates are the KB collected since the last pass divided by 1.6. Counters
-            /// are cleared only when a rate was positive, so the -1 seed of a new entry stays. The
-            /// first pass reports zero totals.
+            /// Per-process rates are the bytes collected since the last pass, in KB, divided by 1.6.
+            /// Counters are cleared only when a rate was positive, so the -1 seed of a new entry
+            /// stays. The first pass reports zero totals.
             /// </summary>
             private void CheckProcessNetStatus()
             {
@@ -2250,8 +2250,8 @@ namespace CAMV2.Hardware.Detect
                     {
                         foreach (var arg in _pendingData)
                         {
-                            arg.RecvSpeed = (int)(arg.RecvSize / 1.6);  //SND was not same as Win7's ,-_-!!
-                            arg.SendSpeed = (int)(arg.SendSize / 1.6);
+                            arg.RecvSpeed = (int)(arg.RecvSize / 1024.0 / 1.6);  //SND was not same as Win7's ,-_-!!
+                            arg.SendSpeed = (int)(arg.SendSize / 1024.0 / 1.6);
                             arg.TotalSpeed = arg.RecvSpeed + arg.SendSpeed;
                             totSpeedSend += arg.SendSpeed;
                             totSpeedRecv += arg.RecvSpeed;
@@ -2407,10 +2407,10 @@ namespace CAMV2.Hardware.Detect
 
                     if (oldarg != null)
                     {
-                        // Existing entries add whole KB, while a new entry is seeded with raw
+                        // Sizes are summed in bytes; a new entry is seeded with the event's
                         // bytes and -1 on the other direction.
-                        oldarg.SendSize += obj.size / 1024;
-                        oldarg.TotalSendSize += obj.size / 1024;
+                        oldarg.SendSize += obj.size;
+                        oldarg.TotalSendSize += obj.size;
                     }
                     else
                     {
@@ -2445,8 +2445,8 @@ namespace CAMV2.Hardware.Detect
 
                     if (oldarg != null)
                     {
-                        oldarg.RecvSize += obj.size / 1024;
-                        oldarg.TotalRecvSize += obj.size / 1024;
+                        oldarg.RecvSize += obj.size;
+                        oldarg.TotalRecvSize += obj.size;
                     }
                     else
                     {
