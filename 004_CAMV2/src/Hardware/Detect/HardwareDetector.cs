@@ -2492,7 +2492,7 @@ namespace CAMV2.Hardware.Detect
                                 {
                                     ImageName = obj.ProcessName,
                                     ProcessID = obj.ProcessID,
-                                    ReadSize = obj.TransferSize,
+                                    ReadSize = obj.TransferSize / 1024,
                                     WriteSize = -1
                                 };
 
@@ -2532,7 +2532,7 @@ namespace CAMV2.Hardware.Detect
                                     ImageName = obj.ProcessName,
                                     ProcessID = obj.ProcessID,
                                     ReadSize = -1,
-                                    WriteSize = obj.TransferSize
+                                    WriteSize = obj.TransferSize / 1024
                                 };
 
                                 _pendingDiskData.Add(arg);
