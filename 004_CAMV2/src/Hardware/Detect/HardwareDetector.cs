@@ -1890,9 +1890,11 @@ namespace CAMV2.Hardware.Detect
                 {
                     try
                     {
-                        WebClient client = new WebClient();
-                        string publicIp = client.DownloadString(System.Configuration.ConfigurationManager.AppSettings["PublicIPUrl"]);
-                        _aComputer.NetStatus.PublicIP = publicIp;
+                        using (WebClient client = new WebClient())
+                        {
+                            string publicIp = client.DownloadString(System.Configuration.ConfigurationManager.AppSettings["PublicIPUrl"]);
+                            _aComputer.NetStatus.PublicIP = publicIp;
+                        }
                     }
                     catch
                     {
