@@ -2358,6 +2358,7 @@ namespace CAMV2.Hardware.Detect
                             s_kernelSession.Source.Process();
                         }
                     });
+                    kernelSessionTask.ContinueWith(t => ErrorXMLProcess.ExceptionProcess(t.Exception.InnerException), TaskContinuationOptions.OnlyOnFaulted);
                 }
                 catch (Exception ex)
                 {
