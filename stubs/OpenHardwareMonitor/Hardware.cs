@@ -162,6 +162,14 @@ namespace OpenHardwareMonitor.Hardware
             _hardware = topLevel.ToArray();
         }
 
+        /// <summary>
+        /// Drops the devices until the next Open().
+        /// </summary>
+        public void Close()
+        {
+            _hardware = new IHardware[0];
+        }
+
         private bool IsEnabled(HardwareType type)
         {
             switch (type)

@@ -1158,10 +1158,11 @@ namespace CAMV2.Hardware.Detect
                                 SetValueToGPU(numCounts, listForNewStructure, "GpuAti", i);
 
                                 // With several AMD GPUs and no core load, the OHM computer is
-                                // recreated, at most three times. The new instance is not opened
-                                // until the next SetHardwareEnable call.
+                                // closed and recreated, at most three times. The new instance is
+                                // not opened until the next SetHardwareEnable call.
                                 if (numCounts[(int)HardwareIndex.Gpu_Counts] > 1 && _aComputer.GPUs[i].CoreLoad < 0 && _rebuildOHMCounter < 3)
                                 {
+                                    _myComputer.Close();
                                     _myComputer = new OpenHardwareMonitor.Hardware.Computer();
                                     _rebuildOHMCounter++;
                                 }
