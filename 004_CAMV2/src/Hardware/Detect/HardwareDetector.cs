@@ -2355,7 +2355,7 @@ namespace CAMV2.Hardware.Detect
 
                             s_kernelSession.Source.Kernel.DiskIORead += Kernel_DiskRead;
                             s_kernelSession.Source.Kernel.DiskIOWrite += Kernel_DiskWrite;
-                            s_kernelSession.Source.Kernel.ImageUnload += Kernel_ImageUnload;
+                            s_kernelSession.Source.Kernel.ProcessStop += Kernel_ProcessStop;
                             s_kernelSession.Source.Process();
                         }
                     });
@@ -2367,7 +2367,7 @@ namespace CAMV2.Hardware.Detect
                 }
             }
 
-            private void Kernel_ImageUnload(ImageLoadTraceData obj)
+            private void Kernel_ProcessStop(ProcessTraceData obj)
             {
                 TcpDataReportArgs oldArg;
                 DiskDataReportArgs oldArg2;
@@ -2379,7 +2379,7 @@ namespace CAMV2.Hardware.Detect
 
                     if (oldArg != null)
                     {
-                        // Network entries are dropped on image unload only while more than four
+                        // Network entries are dropped on process end only while more than four
                         // are tracked.
                         if (_pendingData.Count > 4)
                         {
