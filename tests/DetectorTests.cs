@@ -148,5 +148,25 @@ namespace CAMV2.Tests
 
             Assert.Equal(new[] { 12.5, -1.0 }, computer._aComputer.CPUs.Select(a => a.Load));
         }
+
+        [Fact]
+        public void MainboardTemperatureFollowsTheSensorsFile()
+        {
+            HardwareDetectionOptions.TopApp = false;
+            try
+            {
+                WriteSensors(Sample);
+                HardwareDetector.Computer computer = StartDetector();
+                computer.Update();
+                WriteSensors(Sample.Replace("Motherboard | 38", "Motherboard | 52"));
+                computer.Update();
+
+                Assert.Equal(new[] { 52.0 }, computer._aComputer.MainBoard.Temperature);
+            }
+            finally
+            {
+                HardwareDetectionOptions.TopApp = true;
+            }
+        }
     }
 }

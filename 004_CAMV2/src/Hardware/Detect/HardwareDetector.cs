@@ -633,15 +633,18 @@ namespace CAMV2.Hardware.Detect
                                 // Removes at most one entry with an empty image name per drive
                                 // visit; the break also stops the enumeration before the removal
                                 // can invalidate it.
-                                foreach (DiskDataReportArgs item in _pendingDiskData)
+                                lock (_pendingDiskData)
                                 {
-                                    if (item.ImageName == "")
+                                    foreach (DiskDataReportArgs item in _pendingDiskData)
                                     {
-                                        _pendingDiskData.Remove(item);
-                                        break;
+                                        if (item.ImageName == "")
+                                        {
+                                            _pendingDiskData.Remove(item);
+                                            break;
+                                        }
                                     }
+                                    _aComputer.Disks[0].DiskProcess = _pendingDiskData.OrderByDescending(x => x.TotalSizeSpeed).ToList();
                                 }
-                                _aComputer.Disks[0].DiskProcess = _pendingDiskData.OrderByDescending(x => x.TotalSizeSpeed).ToList();
                             }
                         }
                         catch { }
@@ -951,6 +954,12 @@ namespace CAMV2.Hardware.Detect
 
                     List<IHardware> ohmHdds = _myComputer.Hardware.Where(a => a.HardwareType == HardwareType.HDD).ToList();
 
+                    // SMART data is reloaded for every drive every 30 minutes, or on every pass
+                    // while any drive still has none.
+                    bool reloadSmartData = DateTime.Now - _lastSmartDataLoaded > TimeSpan.FromMinutes(30) || _aComputer.HDDs.Where(a => a.SmartData == null).Count() > 0;
+                    if (reloadSmartData)
+                        _lastSmartDataLoaded = DateTime.Now;
+
                     for (int i = 0; i < numCounts[(int)HardwareIndex.Hdd_Counts]; i++)
                     {
                         try
@@ -994,11 +1003,8 @@ namespace CAMV2.Hardware.Detect
                                 }
                             }
 
-                            // SMART data is reloaded every 30 minutes, or on every pass while any
-                            // drive still has none.
-                            if (DateTime.Now - _lastSmartDataLoaded > TimeSpan.FromMinutes(30) || _aComputer.HDDs.Where(a => a.SmartData == null).Count() > 0)
+                            if (reloadSmartData)
                             {
-                                _lastSmartDataLoaded = DateTime.Now;
                                 for (int k = 0; k < ohmHdds.Count; k++)
                                 {
                                     if (_aComputer.HDDs[i].Name.Contains(ohmHdds[k].Name))
@@ -1152,10 +1158,11 @@ namespace CAMV2.Hardware.Detect
                                 SetValueToGPU(numCounts, listForNewStructure, "GpuAti", i);
 
                                 // With several AMD GPUs and no core load, the OHM computer is
-                                // recreated, at most three times. The new instance is not opened
-                                // until the next SetHardwareEnable call.
+                                // closed and recreated, at most three times. The new instance is
+                                // not opened until the next SetHardwareEnable call.
                                 if (numCounts[(int)HardwareIndex.Gpu_Counts] > 1 && _aComputer.GPUs[i].CoreLoad < 0 && _rebuildOHMCounter < 3)
                                 {
+                                    _myComputer.Close();
                                     _myComputer = new OpenHardwareMonitor.Hardware.Computer();
                                     _rebuildOHMCounter++;
                                 }
@@ -1423,8 +1430,9 @@ namespace CAMV2.Hardware.Detect
 
             /// <summary>
             /// SDK mainboard temperatures replace the OHM ones from then on. The named board drops
-            /// three readings when it has more than three. Only slots outside 10 to 110 °C are
-            /// overwritten, which includes the zeros of a freshly sized array.
+            /// three readings when it has more than three. A reading outside 10 to 110 °C is
+            /// written only into a slot that holds no value in that range either (such as the
+            /// zeros of a freshly sized array).
             /// </summary>
             private void UpdateMainboardTempAndVWithCpuid()
             {
@@ -1458,7 +1466,8 @@ namespace CAMV2.Hardware.Detect
 
                         for (int i = 0; i < _aComputer.MainBoard.Temperature.Length; i++)
                         {
-                            if (_aComputer.MainBoard.Temperature[i] < 10 || _aComputer.MainBoard.Temperature[i] > 110)
+                            if (_aComputer.MainBoard.Temperature[i] < 10 || _aComputer.MainBoard.Temperature[i] > 110
+                                || (mainboardTemps[i][0] >= 10 && mainboardTemps[i][0] <= 110))
                                 _aComputer.MainBoard.Temperature[i] = Math.Round(mainboardTemps[i][0], 2);
                         }
                     }
@@ -1882,9 +1891,11 @@ namespace CAMV2.Hardware.Detect
                 {
                     try
                     {
-                        WebClient client = new WebClient();
-                        string publicIp = client.DownloadString(System.Configuration.ConfigurationManager.AppSettings["PublicIPUrl"]);
-                        _aComputer.NetStatus.PublicIP = publicIp;
+                        using (WebClient client = new WebClient())
+                        {
+                            string publicIp = client.DownloadString(System.Configuration.ConfigurationManager.AppSettings["PublicIPUrl"]);
+                            _aComputer.NetStatus.PublicIP = publicIp;
+                        }
                     }
                     catch
                     {
@@ -2229,48 +2240,51 @@ namespace CAMV2.Hardware.Detect
             }
 
             /// <summary>
-            /// Per-process rates are the KB collected since the last pass divided by 1.6. Counters
-            /// are cleared only when a rate was positive, so the -1 seed of a new entry stays. The
-            /// first pass reports zero totals.
+            /// Per-process rates are the bytes collected since the last pass, in KB, divided by 1.6.
+            /// Counters are cleared only when a rate was positive, so the -1 seed of a new entry
+            /// stays. The first pass reports zero totals.
             /// </summary>
             private void CheckProcessNetStatus()
             {
                 try
                 {
                     int totSpeedSend = 0, totSpeedRecv = 0;
-                    foreach (var arg in _pendingData)
+                    lock (_pendingData)
                     {
-                        arg.RecvSpeed = (int)(arg.RecvSize / 1.6);  //SND was not same as Win7's ,-_-!!
-                        arg.SendSpeed = (int)(arg.SendSize / 1.6);
-                        arg.TotalSpeed = arg.RecvSpeed + arg.SendSpeed;
-                        totSpeedSend += arg.SendSpeed;
-                        totSpeedRecv += arg.RecvSpeed;
-
-                        if (_ifProcessNetStatusFirstRun)
+                        foreach (var arg in _pendingData)
                         {
-                            arg.TotalSpeed = 0;
-                            totSpeedSend = 0;
-                            totSpeedRecv = 0;
-                            _aComputer.NetStatus.Upload = 0;
-                            _aComputer.NetStatus.Download = 0;
+                            arg.RecvSpeed = (int)(arg.RecvSize / 1024.0 / 1.6);  //SND was not same as Win7's ,-_-!!
+                            arg.SendSpeed = (int)(arg.SendSize / 1024.0 / 1.6);
+                            arg.TotalSpeed = arg.RecvSpeed + arg.SendSpeed;
+                            totSpeedSend += arg.SendSpeed;
+                            totSpeedRecv += arg.RecvSpeed;
+
+                            if (_ifProcessNetStatusFirstRun)
+                            {
+                                arg.TotalSpeed = 0;
+                                totSpeedSend = 0;
+                                totSpeedRecv = 0;
+                                _aComputer.NetStatus.Upload = 0;
+                                _aComputer.NetStatus.Download = 0;
+                            }
+
+                            if (arg.RecvSpeed > 0)
+                            {
+                                arg.RecvSize = 0;
+                            }
+
+                            if (arg.SendSpeed > 0)
+                            {
+                                arg.SendSize = 0;
+                            }
                         }
 
-                        if (arg.RecvSpeed > 0)
-                        {
-                            arg.RecvSize = 0;
-                        }
+                        _aComputer.NetStatus.Upload = totSpeedSend < 0 ? 0 : totSpeedSend;
+                        _aComputer.NetStatus.Download = totSpeedRecv < 0 ? 0 : totSpeedRecv;
+                        _ifProcessNetStatusFirstRun = false;
 
-                        if (arg.SendSpeed > 0)
-                        {
-                            arg.SendSize = 0;
-                        }
+                        _aComputer.NetStatus.NetUseOfCpuProcess = _pendingData.OrderByDescending(x => x.TotalSpeed).ToList();
                     }
-
-                    _aComputer.NetStatus.Upload = totSpeedSend < 0 ? 0 : totSpeedSend;
-                    _aComputer.NetStatus.Download = totSpeedRecv < 0 ? 0 : totSpeedRecv;
-                    _ifProcessNetStatusFirstRun = false;
-
-                    _aComputer.NetStatus.NetUseOfCpuProcess = _pendingData.OrderByDescending(x => x.TotalSpeed).ToList();
                 }
                 catch (Exception ex)
                 {
@@ -2286,25 +2300,28 @@ namespace CAMV2.Hardware.Detect
             {
                 try
                 {
-                    foreach (var arg in _pendingDiskData)
+                    lock (_pendingDiskData)
                     {
-                        arg.ReadSpeed = arg.ReadSize;
-                        arg.ReadSpeed = (int)(arg.ReadSpeed / 1.6);
-                        arg.WriteSpeed = arg.WriteSize;
-                        arg.WriteSpeed = (int)(arg.WriteSpeed / 1.6);
-                        arg.TotalSizeSpeed = arg.ReadSpeed + arg.WriteSpeed;
-
-                        if (_ifProcessDiskIOFirstRun)
-                            arg.TotalSizeSpeed = 0;
-
-                        if (arg.ReadSpeed > 0)
+                        foreach (var arg in _pendingDiskData)
                         {
-                            arg.ReadSize = 0;
-                        }
+                            arg.ReadSpeed = arg.ReadSize;
+                            arg.ReadSpeed = (int)(arg.ReadSpeed / 1.6);
+                            arg.WriteSpeed = arg.WriteSize;
+                            arg.WriteSpeed = (int)(arg.WriteSpeed / 1.6);
+                            arg.TotalSizeSpeed = arg.ReadSpeed + arg.WriteSpeed;
 
-                        if (arg.WriteSpeed > 0)
-                        {
-                            arg.WriteSize = 0;
+                            if (_ifProcessDiskIOFirstRun)
+                                arg.TotalSizeSpeed = 0;
+
+                            if (arg.ReadSpeed > 0)
+                            {
+                                arg.ReadSize = 0;
+                            }
+
+                            if (arg.WriteSpeed > 0)
+                            {
+                                arg.WriteSize = 0;
+                            }
                         }
                     }
 
@@ -2315,7 +2332,8 @@ namespace CAMV2.Hardware.Detect
 
             /// <summary>
             /// Starts a kernel trace session on a pool thread; Process() blocks there until the
-            /// session ends. Event handlers run on that thread while Update reads the same lists.
+            /// session ends. Event handlers run on that thread and add or remove list entries under
+            /// the list's lock, which Update and the top-apps worker hold while they use the list.
             /// </summary>
             public void RunNetProcess()
             {
@@ -2337,10 +2355,11 @@ namespace CAMV2.Hardware.Detect
 
                             s_kernelSession.Source.Kernel.DiskIORead += Kernel_DiskRead;
                             s_kernelSession.Source.Kernel.DiskIOWrite += Kernel_DiskWrite;
-                            s_kernelSession.Source.Kernel.ImageUnload += Kernel_ImageUnload;
+                            s_kernelSession.Source.Kernel.ProcessStop += Kernel_ProcessStop;
                             s_kernelSession.Source.Process();
                         }
                     });
+                    kernelSessionTask.ContinueWith(t => ErrorXMLProcess.ExceptionProcess(t.Exception.InnerException), TaskContinuationOptions.OnlyOnFaulted);
                 }
                 catch (Exception ex)
                 {
@@ -2348,7 +2367,7 @@ namespace CAMV2.Hardware.Detect
                 }
             }
 
-            private void Kernel_ImageUnload(ImageLoadTraceData obj)
+            private void Kernel_ProcessStop(ProcessTraceData obj)
             {
                 TcpDataReportArgs oldArg;
                 DiskDataReportArgs oldArg2;
@@ -2360,7 +2379,7 @@ namespace CAMV2.Hardware.Detect
 
                     if (oldArg != null)
                     {
-                        // Network entries are dropped on image unload only while more than four
+                        // Network entries are dropped on process end only while more than four
                         // are tracked.
                         if (_pendingData.Count > 4)
                         {
@@ -2392,10 +2411,10 @@ namespace CAMV2.Hardware.Detect
 
                     if (oldarg != null)
                     {
-                        // Existing entries add whole KB, while a new entry is seeded with raw
+                        // Sizes are summed in bytes; a new entry is seeded with the event's
                         // bytes and -1 on the other direction.
-                        oldarg.SendSize += obj.size / 1024;
-                        oldarg.TotalSendSize += obj.size / 1024;
+                        oldarg.SendSize += obj.size;
+                        oldarg.TotalSendSize += obj.size;
                     }
                     else
                     {
@@ -2430,8 +2449,8 @@ namespace CAMV2.Hardware.Detect
 
                     if (oldarg != null)
                     {
-                        oldarg.RecvSize += obj.size / 1024;
-                        oldarg.TotalRecvSize += obj.size / 1024;
+                        oldarg.RecvSize += obj.size;
+                        oldarg.TotalRecvSize += obj.size;
                     }
                     else
                     {
@@ -2477,7 +2496,7 @@ namespace CAMV2.Hardware.Detect
                                 {
                                     ImageName = obj.ProcessName,
                                     ProcessID = obj.ProcessID,
-                                    ReadSize = obj.TransferSize,
+                                    ReadSize = obj.TransferSize / 1024,
                                     WriteSize = -1
                                 };
 
@@ -2517,7 +2536,7 @@ namespace CAMV2.Hardware.Detect
                                     ImageName = obj.ProcessName,
                                     ProcessID = obj.ProcessID,
                                     ReadSize = -1,
-                                    WriteSize = obj.TransferSize
+                                    WriteSize = obj.TransferSize / 1024
                                 };
 
                                 _pendingDiskData.Add(arg);
