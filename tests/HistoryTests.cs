@@ -257,5 +257,20 @@ namespace CAMV2.Tests
             Assert.Equal(Enumerable.Range(0, 60).Select(index => MinuteOf(newest).AddMinutes(-index)), list.Select(data => MinuteOf(data.LastUpdateTime)));
             Assert.Equal(Enumerable.Range(0, 60).Select(index => index == 0 ? "newest" : index == 3 ? "three minutes" : "N/A"), list.Select(data => data.CPUs[0].Name));
         }
+
+        [Fact]
+        public void PointsStoredFromAnotherCurrentFolderAreKept()
+        {
+            Environment.CurrentDirectory = _folder;
+            DateTime now = DateTime.Now;
+            var provider = new XmlGraphStructureStorageProvider();
+            provider.Save(Point(now, 40));
+            provider.Save(Point(now, 50));
+            var list = new List<GraphXMLStructure>();
+
+            new GraphXMLRecord().GetPeriodPoints("Hour", 24, list, null);
+
+            Assert.Equal(45, list[0].NowTime.Cpus[0].Temperature);
+        }
     }
 }

@@ -61,7 +61,7 @@ namespace CAMV2.Core.XMLRecord
             bool IFrecord = true; //檢查同樣的錯誤有沒有重覆紀錄
             //===============================================================================
             //如果有已經存在的檔案則載入
-            if (System.IO.File.Exists(Path)) //檢查檔案是否存在->上面的路徑是相對路徑，環境設定為專案目錄
+            if (System.IO.File.Exists(GlobalSettings.BasePath + "\\" + Path)) //檢查程式目錄下的檔案是否存在
                 XMLProcessHelper.LoadXMLRecord(ref ErrorLog, Path, DamagedFilePath);
             //===============================================================================
             //若存在資料則進行比較
@@ -128,7 +128,7 @@ namespace CAMV2.Core.XMLRecord
             bool IFrecord = true; //檢查同樣的錯誤有沒有重覆紀錄
             //===============================================================================
             //如果有已經存在的檔案則載入
-            if (System.IO.File.Exists(ClientPath)) //檢查檔案是否存在->上面的路徑是相對路徑，環境設定為專案目錄
+            if (System.IO.File.Exists(GlobalSettings.BasePath + "\\" + ClientPath)) //檢查程式目錄下的檔案是否存在
                 XMLProcessHelper.LoadXMLRecord(ref ErrorLog, ClientPath, DamagedClientPath);
             //===============================================================================
             //若存在資料則進行比較

@@ -26,9 +26,9 @@ namespace CAMV2.Core.XMLRecord
         /// <returns></returns>
         public static void LoadXMLRecord<T>(ref List<T> _saveList, string path, string damagedFilePath)
         {
-            // Existence is checked on path as given, but the reader opens BasePath plus path; the
-            // two match only when the working directory is BasePath.
-            if (File.Exists(path))
+            // The file is looked for, read and moved aside in BasePath, whatever the working
+            // directory.
+            if (File.Exists(GlobalSettings.BasePath + "\\" + path))
             {
                 lock (_lockNum)
                 {
@@ -48,8 +48,8 @@ namespace CAMV2.Core.XMLRecord
                         reader.Close();
                         // A file that fails to deserialize is copied to damagedFilePath,
                         // overwriting any older copy, then deleted so the next load starts clean.
-                        File.Copy(path, damagedFilePath, true);
-                        File.Delete(path);
+                        File.Copy(GlobalSettings.BasePath + "\\" + path, GlobalSettings.BasePath + "\\" + damagedFilePath, true);
+                        File.Delete(GlobalSettings.BasePath + "\\" + path);
                         ErrorXMLProcess.ExceptionProcess(ex);
                     }
                 }
@@ -66,7 +66,7 @@ namespace CAMV2.Core.XMLRecord
         public static void LoadXMLRecord<T>(ref T _saveXML, string path, string damagedFilePath)
         {
             // Same recovery rules as the list overload, for a single object.
-            if (File.Exists(path) )
+            if (File.Exists(GlobalSettings.BasePath + "\\" + path) )
             {
                 lock (_lockNum)
                 {
@@ -80,8 +80,8 @@ namespace CAMV2.Core.XMLRecord
                     catch (Exception ex)
                     {
                         reader.Close();
-                        File.Copy(path, damagedFilePath, true);
-                        File.Delete(path);
+                        File.Copy(GlobalSettings.BasePath + "\\" + path, GlobalSettings.BasePath + "\\" + damagedFilePath, true);
+                        File.Delete(GlobalSettings.BasePath + "\\" + path);
                         ErrorXMLProcess.ExceptionProcess(ex);
                     }
                 }
@@ -132,7 +132,7 @@ namespace CAMV2.Core.XMLRecord
         public static void LoadJsonRecord<T>(ref T _saveJson, string path, string damagedFilePath)
         {
             // JSON counterpart of the single-object load, with the same damaged-file handling.
-            if (File.Exists(path))
+            if (File.Exists(GlobalSettings.BasePath + "\\" + path))
             {
                 lock (_lockNum)
                 {
@@ -146,8 +146,8 @@ namespace CAMV2.Core.XMLRecord
                     catch (Exception ex)
                     {
                         reader.Close();
-                        File.Copy(path, damagedFilePath, true);
-                        File.Delete(path);
+                        File.Copy(GlobalSettings.BasePath + "\\" + path, GlobalSettings.BasePath + "\\" + damagedFilePath, true);
+                        File.Delete(GlobalSettings.BasePath + "\\" + path);
                         ErrorXMLProcess.ExceptionProcess(ex);
                     }
                 }
