@@ -272,5 +272,25 @@ namespace CAMV2.Tests
 
             Assert.Equal(45, list[0].NowTime.Cpus[0].Temperature);
         }
+
+        [Fact]
+        public void EachGpuKeepsItsOwnFansInTheHourList()
+        {
+            MyComputer data = EmptyData.BuildEmptyData();
+            GPU second = data.GPUs[0].DeepClone();
+            second.Name = "Second GPU";
+            second.GpuFan[0].Speed = 900;
+            data.GPUs[0].GpuFan = new[] { new Fan { Speed = 1000 }, new Fan { Speed = 1100 } };
+            data.GPUs = new[] { data.GPUs[0], second };
+            GraphXMLStructure point = new GraphXMLStructure();
+            TransferRecordAndData.TransferDataToGraphRecord(ref point, data);
+            Store(GlobalSettings.BasePath, new[] { point });
+            var list = new List<GraphXMLStructure>();
+
+            new GraphXMLRecord().GetPeriodPoints("Hour", 24, list, null);
+
+            Assert.Equal("Second GPU", list[0].NowTime.Gpus[1].Name);
+            Assert.Equal(new[] { 900.0 }, list[0].NowTime.Gpus[1].Fans);
+        }
     }
 }

@@ -127,11 +127,10 @@ namespace CAMV2.Core.XMLRecord
                         data.GPUs[i].MemoryControlLoad = _aNode.NowTime.Others.GpuMemoryControlLoad[i];
                         data.GPUs[i].MemoryLoad = _aNode.NowTime.Others.GpuMemoryLoad[i];
                         data.GPUs[i].VideoEngineLoad = _aNode.NowTime.Others.GpuVideoEngineLoad[i];
-                        // The array length comes from the first GPU's fan count, but the speeds
-                        // come from GPU i's own fans. Both counts must agree for every GPU.
-                        data.GPUs[i].GpuFan = new Fan[_aNode.NowTime.Gpus[0].Fans.Length];
+                        // Each GPU gets its own fans, as many as SetGpuValue stored for it.
+                        data.GPUs[i].GpuFan = new Fan[_aNode.NowTime.Gpus[i].Fans.Length];
 
-                        for (int j = 0; j < _aNode.NowTime.Gpus[0].Fans.Length; j++)
+                        for (int j = 0; j < _aNode.NowTime.Gpus[i].Fans.Length; j++)
                         {
                             data.GPUs[i].GpuFan[j] = new Fan();
                             data.GPUs[i].GpuFan[j].Speed = _aNode.NowTime.Gpus[i].Fans[j];
