@@ -292,5 +292,15 @@ namespace CAMV2.Tests
             Assert.Equal("Second GPU", list[0].NowTime.Gpus[1].Name);
             Assert.Equal(new[] { 900.0 }, list[0].NowTime.Gpus[1].Fans);
         }
+
+        private class Reading { public double Value { get; set; } }
+
+        private class FanReading : Reading { }
+
+        [Fact]
+        public void ACloneKeepsTheFieldsOfItsBaseClass()
+        {
+            Assert.Equal(900, new FanReading { Value = 900 }.DeepClone().Value);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 
 namespace CAMV2.Core.XMLRecord
@@ -58,9 +59,11 @@ namespace CAMV2.Core.XMLRecord
                 // Activator throws.
                 object newObject = Activator.CreateInstance(obj.GetType());
 
-                // Only fields declared on this runtime type and public inherited ones are returned
-                // here; private fields of base classes are not listed.
-                FieldInfo[] fieldList = objType.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                // The fields declared on this runtime type and on each of its base classes, private
+                // ones included.
+                List<FieldInfo> fieldList = new List<FieldInfo>();
+                for (Type type = objType; type != null; type = type.BaseType)
+                    fieldList.AddRange(type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly));
 
                 foreach (var field in fieldList)
                 {
