@@ -32,13 +32,13 @@ namespace CAMV2.Core.XMLRecord
         /// <param name="e">例外</param>
         public static void SetErrorNode(ref ErrorXMLstructure errorLog, Exception e)
         {
-            // Each field reads DateTime.Now on its own, so a call across a boundary can mix
-            // values, for example hour 10 with minute 0 of hour 11.
-            errorLog.Year = DateTime.Now.Year;
-            errorLog.Month = DateTime.Now.Month;
-            errorLog.Day = DateTime.Now.Day;
-            errorLog.Hour = DateTime.Now.Hour;
-            errorLog.Minute = DateTime.Now.Minute;
+            // The clock is read once, so every field comes from the same moment.
+            DateTime now = DateTime.Now;
+            errorLog.Year = now.Year;
+            errorLog.Month = now.Month;
+            errorLog.Day = now.Day;
+            errorLog.Hour = now.Hour;
+            errorLog.Minute = now.Minute;
             errorLog.ErrorType = e.GetType().ToString();
             errorLog.ErrorMessage = e.Message;
             // TargetSite is null when the exception was never thrown (and under Mono for some the

@@ -230,9 +230,10 @@ namespace CAMV2.Core.XMLRecord
                     data.RAM.RamSlot[0].Manufacturer = _aNode.NowTime.Ram.Name;
                     data.RAM.RamSlot[0].Type = _aNode.NowTime.Ram.Type;
                     // Capicity in the record is the rounded total from SetRamValue (the sum of
-                    // each slot's capacity divided by 1024), and the whole total lands in slot 0.
-                    // For two slots of 8192, the record holds 16, so slot 0 reads back as 16.
-                    data.RAM.RamSlot[0].Capacity = (long)_aNode.NowTime.Ram.Capicity;
+                    // each slot's capacity divided by 1024), and the whole total lands in slot 0
+                    // in the slots' unit again. For two slots of 8192, the record holds 16, so
+                    // slot 0 reads back as 16384.
+                    data.RAM.RamSlot[0].Capacity = (long)(_aNode.NowTime.Ram.Capicity * 1024);
 
                 // Available and used memory are read from Others, not from the Ram node.
                 data.RAM.AvailableMemory = _aNode.NowTime.Others.RamAvailableMemory;
@@ -360,13 +361,14 @@ namespace CAMV2.Core.XMLRecord
         {
             // Time
             _aNode.NowTime = new TimeNow();
-            // The local clock is read separately for each field, and each field is stored alone.
-            _aNode.NowTime.Year = DateTime.Now.Year;
-            _aNode.NowTime.Month = DateTime.Now.Month;
-            _aNode.NowTime.Day = DateTime.Now.Day;
-            _aNode.NowTime.Hour = DateTime.Now.Hour;
-            _aNode.NowTime.Minute = DateTime.Now.Minute;
-            _aNode.NowTime.Second = DateTime.Now.Second;
+            // The local clock is read once, so every field comes from the same moment.
+            DateTime now = DateTime.Now;
+            _aNode.NowTime.Year = now.Year;
+            _aNode.NowTime.Month = now.Month;
+            _aNode.NowTime.Day = now.Day;
+            _aNode.NowTime.Hour = now.Hour;
+            _aNode.NowTime.Minute = now.Minute;
+            _aNode.NowTime.Second = now.Second;
         }
 
         private static void SetCpuValue(ref GraphXMLStructure _aNode, MyComputer data)

@@ -98,11 +98,10 @@ namespace CAMV2.Core.XMLRecord
             lock (_lockNum)
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(List<T>));
-                // Overwrites the file rather than appending. An exception during Serialize skips
-                // Close and leaves the file partly written.
-                TextWriter writer = new StreamWriter(GlobalSettings.BasePath + "\\" + path, false);
-                serializer.Serialize(writer, _saveList);
-                writer.Close();
+                // Overwrites the file rather than appending. The writer is closed even when
+                // Serialize throws, though the file is then left partly written.
+                using (TextWriter writer = new StreamWriter(GlobalSettings.BasePath + "\\" + path, false))
+                    serializer.Serialize(writer, _saveList);
             }
         }
 
@@ -116,9 +115,8 @@ namespace CAMV2.Core.XMLRecord
             lock (_lockNum)
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(T));
-                TextWriter writer = new StreamWriter(GlobalSettings.BasePath + "\\" + path, false);
-                serializer.Serialize(writer, _saveXML);
-                writer.Close();
+                using (TextWriter writer = new StreamWriter(GlobalSettings.BasePath + "\\" + path, false))
+                    serializer.Serialize(writer, _saveXML);
             }
         }
 
@@ -161,20 +159,19 @@ namespace CAMV2.Core.XMLRecord
         /// <param name="_saveJSON"></param>
         public static void SaveJsonRecord<T>(T _saveJSON, string path)
         {
-            // Every failure, including an unwritable path, is silently ignored, so callers cannot
-            // tell whether the save happened.
+            // A failure, such as an unwritable path, is logged in the error log.
             try
             {
                 lock (_lockNum)
                 {
                     var serializer = new JsonSerializer();
-                    TextWriter writer = new StreamWriter(GlobalSettings.BasePath + "\\" + path, false);
-                    serializer.Serialize(writer, _saveJSON);
-                    writer.Close();
+                    using (TextWriter writer = new StreamWriter(GlobalSettings.BasePath + "\\" + path, false))
+                        serializer.Serialize(writer, _saveJSON);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                ErrorXMLProcess.ExceptionProcess(ex);
             }
         }
 

@@ -12,7 +12,9 @@ namespace CAMV2.Core.XMLRecord
         public void Save(GraphXMLStructure _aNode)
         {
             // One file per month, e.g. GraphXMLfile2024y3m.xml; the month has no leading zero.
-            var location = "GraphXMLfile" + DateTime.Now.Year + "y" + DateTime.Now.Month + "m.xml";
+            // The clock is read once, so the records loaded and saved are those of one month.
+            DateTime now = DateTime.Now;
+            var location = "GraphXMLfile" + now.Year + "y" + now.Month + "m.xml";
 
             List<GraphXMLStructure> records = new List<GraphXMLStructure>();
 
@@ -22,7 +24,7 @@ namespace CAMV2.Core.XMLRecord
             // Newest record goes first; the whole file is rewritten on every save.
             records.Insert(0, _aNode);
 
-            var graphXMLfileLocation = "GraphXMLfile" + DateTime.Now.Year + "y" + DateTime.Now.Month + "m.xml";
+            var graphXMLfileLocation = "GraphXMLfile" + now.Year + "y" + now.Month + "m.xml";
             XMLProcessHelper.SaveXMLRecord<GraphXMLStructure>(records, graphXMLfileLocation);
         }
         #endregion
