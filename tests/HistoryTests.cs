@@ -257,5 +257,50 @@ namespace CAMV2.Tests
             Assert.Equal(Enumerable.Range(0, 60).Select(index => MinuteOf(newest).AddMinutes(-index)), list.Select(data => MinuteOf(data.LastUpdateTime)));
             Assert.Equal(Enumerable.Range(0, 60).Select(index => index == 0 ? "newest" : index == 3 ? "three minutes" : "N/A"), list.Select(data => data.CPUs[0].Name));
         }
+
+        [Fact]
+        public void PointsStoredFromAnotherCurrentFolderAreKept()
+        {
+            Environment.CurrentDirectory = _folder;
+            DateTime now = DateTime.Now;
+            var provider = new XmlGraphStructureStorageProvider();
+            provider.Save(Point(now, 40));
+            provider.Save(Point(now, 50));
+            var list = new List<GraphXMLStructure>();
+
+            new GraphXMLRecord().GetPeriodPoints("Hour", 24, list, null);
+
+            Assert.Equal(45, list[0].NowTime.Cpus[0].Temperature);
+        }
+
+        [Fact]
+        public void EachGpuKeepsItsOwnFansInTheHourList()
+        {
+            MyComputer data = EmptyData.BuildEmptyData();
+            GPU second = data.GPUs[0].DeepClone();
+            second.Name = "Second GPU";
+            second.GpuFan[0].Speed = 900;
+            data.GPUs[0].GpuFan = new[] { new Fan { Speed = 1000 }, new Fan { Speed = 1100 } };
+            data.GPUs = new[] { data.GPUs[0], second };
+            GraphXMLStructure point = new GraphXMLStructure();
+            TransferRecordAndData.TransferDataToGraphRecord(ref point, data);
+            Store(GlobalSettings.BasePath, new[] { point });
+            var list = new List<GraphXMLStructure>();
+
+            new GraphXMLRecord().GetPeriodPoints("Hour", 24, list, null);
+
+            Assert.Equal("Second GPU", list[0].NowTime.Gpus[1].Name);
+            Assert.Equal(new[] { 900.0 }, list[0].NowTime.Gpus[1].Fans);
+        }
+
+        private class Reading { public double Value { get; set; } }
+
+        private class FanReading : Reading { }
+
+        [Fact]
+        public void ACloneKeepsTheFieldsOfItsBaseClass()
+        {
+            Assert.Equal(900, new FanReading { Value = 900 }.DeepClone().Value);
+        }
     }
 }
