@@ -536,8 +536,7 @@ namespace CAMV2.Hardware.Detect
         {
             try
             {
-                // The index wraps over the seven colours filled by AddRainbowColors; if that list
-                // was not filled, the read throws and the catch skips the update.
+                // The index wraps over the seven colours that the constructor fills (AddRainbowColors).
                 _rainbowIndex = _rainbowIndex % 7;
                 _data.KrakenCooler[which].RunTimePackage[1] = _rainbowColor[_rainbowIndex].R;
                 _data.KrakenCooler[which].RunTimePackage[2] = _rainbowColor[_rainbowIndex].G;
