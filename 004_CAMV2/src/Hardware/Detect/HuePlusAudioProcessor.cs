@@ -180,9 +180,9 @@ namespace CAMV2.Hardware.Detect
 				customDictionary[10].B = customDictionary[0].B = colorThList[0].B;
 
 				// For the serial-percent pattern, stop 10 is nudged a tenth of the way toward the
-				// second colour. This keeps it from repeating stop 0. Example: first R 0 and
-				// second R 200 give stop 10 R = 20.
-				if (patternString == "AUDIO-DEFAULT3")
+				// second colour, if there is one. This keeps it from repeating stop 0. Example:
+				// first R 0 and second R 200 give stop 10 R = 20.
+				if (patternString == "AUDIO-DEFAULT3" && colorThList.Count > 1)
 				{
 					customDictionary[10].R = (byte)(customDictionary[0].R + (colorThList[1].R - colorThList[0].R) / 10);
 					customDictionary[10].G = (byte)(customDictionary[0].G + (colorThList[1].G - colorThList[0].G) / 10);
@@ -913,6 +913,7 @@ namespace CAMV2.Hardware.Detect
 			}
 			catch (Exception ex)
 			{
+				IfDetecting = false;
 				ErrorXMLProcess.ExceptionProcess(ex);
 			}
 		}
@@ -935,6 +936,9 @@ namespace CAMV2.Hardware.Detect
 				{
 					VolumeDetector.CanGetAudioMeterInformationPeakValue();
 				}
+				// The preview's own rows, so that the audio loop's rows for the device it writes
+				// are left alone.
+				int[] ChannelStripCounts = new int[3];
 				ChannelStripCounts[1] = Data.HuePlusLed[which].StripeCountsInChannel[1];
 				ChannelStripCounts[2] = Data.HuePlusLed[which].StripeCountsInChannel[2];
 				ChannelStripCounts[1] = ChannelStripCounts[1] - 1 >= 0 ? ChannelStripCounts[1] - 1 : 0;
