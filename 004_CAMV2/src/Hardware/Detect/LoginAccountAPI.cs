@@ -94,9 +94,9 @@ namespace CAMV2.Hardware.Detect
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                ErrorXMLProcess.ExceptionProcess(ex);
             }
         }
         static void AuthenticateUser(Message message, string mailAddress, string password)
@@ -129,9 +129,9 @@ namespace CAMV2.Hardware.Detect
                     message.Status = o["message"].ToString();
                 }
             }
-            catch 
+            catch (Exception ex)
             {
-
+                ErrorXMLProcess.ExceptionProcess(ex);
             }
         }
         static string CutSpaceOfUserName(string userName)
@@ -188,9 +188,9 @@ namespace CAMV2.Hardware.Detect
                 var obj = JObject.Parse(rawResult);
                 message.Status = obj["message"].ToString();
             }
-            catch
+            catch (Exception ex)
             {
-
+                ErrorXMLProcess.ExceptionProcess(ex);
             }
 
         }
@@ -220,9 +220,9 @@ namespace CAMV2.Hardware.Detect
                 var obj = JObject.Parse(rawResult);
                 message.Status = obj["message"].ToString();
             }
-            catch
+            catch (Exception ex)
             {
-
+                ErrorXMLProcess.ExceptionProcess(ex);
             }
 
         }
@@ -242,27 +242,29 @@ namespace CAMV2.Hardware.Detect
                 //Get All PC Data
                 var enu = JsonConvert.DeserializeObject<JArray>(rawResult);
                 int allPCDataCounts = enu.Count;
-                PcDataOfAccount = new AccountPcData[allPCDataCounts];
+                //Filled first, then handed over: the callers poll PcDataOfAccount for non-null
+                AccountPcData[] pcDataOfAccount = new AccountPcData[allPCDataCounts];
                 for (int i = 0; i < allPCDataCounts; i++)
                 {
-                    PcDataOfAccount[i] = new AccountPcData();
+                    pcDataOfAccount[i] = new AccountPcData();
                     var item = enu[i];
-                    PcDataOfAccount[i].Id = item["id"].ToString();
-                    PcDataOfAccount[i].Ips = item["ips"].ToString();
-                    PcDataOfAccount[i].Email = item["email"].ToString();
-                    PcDataOfAccount[i].HostName = item["hostname"].ToString();
-                    PcDataOfAccount[i].MacAddress = item["macaddr"] == null ? "" : item["macaddr"].ToString();
-                    PcDataOfAccount[i].SubnetMask = item["netmask"] == null ? "" : item["netmask"].ToString();
-                    PcDataOfAccount[i].LinkStatus = item["linkstatus"] == null ? "" : item["linkstatus"].ToString();
-                    PcDataOfAccount[i].HostNickname = item["hostnickname"] == null ? "" : item["hostnickname"].ToString();
+                    pcDataOfAccount[i].Id = item["id"].ToString();
+                    pcDataOfAccount[i].Ips = item["ips"].ToString();
+                    pcDataOfAccount[i].Email = item["email"].ToString();
+                    pcDataOfAccount[i].HostName = item["hostname"].ToString();
+                    pcDataOfAccount[i].MacAddress = item["macaddr"] == null ? "" : item["macaddr"].ToString();
+                    pcDataOfAccount[i].SubnetMask = item["netmask"] == null ? "" : item["netmask"].ToString();
+                    pcDataOfAccount[i].LinkStatus = item["linkstatus"] == null ? "" : item["linkstatus"].ToString();
+                    pcDataOfAccount[i].HostNickname = item["hostnickname"] == null ? "" : item["hostnickname"].ToString();
 
-                    if (PcDataOfAccount[i].HostName == HostName)
-                        HostNickname = PcDataOfAccount[i].HostNickname;
+                    if (pcDataOfAccount[i].HostName == HostName)
+                        HostNickname = pcDataOfAccount[i].HostNickname;
                 }
+                PcDataOfAccount = pcDataOfAccount;
             }
-            catch
+            catch (Exception ex)
             {
-
+                ErrorXMLProcess.ExceptionProcess(ex);
             }
         }
         public async static void DeleteAllPcDataOfAccount(string mailAddress)
