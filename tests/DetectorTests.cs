@@ -81,9 +81,9 @@ namespace CAMV2.Tests
                 Assert.Equal("11", report.RAM.CASLatency);
                 Assert.Equal("800", report.RAM.Frequency);
 
-                // Edited: other readings, no CPU temperature and no fan.
+                // Edited: other readings (the mainboard temperature too), no CPU temperature and no fan.
                 WriteSensors(Sample
-                    .Replace("3400", "3900").Replace("| 30", "| 99").Replace("41.5", "80")
+                    .Replace("3400", "3900").Replace("| 30", "| 99").Replace("41.5", "80").Replace("Motherboard | 38", "Motherboard | 52")
                     .Replace("CPU | Test CPU | Temperature", "#").Replace("SuperIO | Test SuperIO | Fan", "#"));
                 computer.Update();
 
@@ -91,6 +91,7 @@ namespace CAMV2.Tests
                 Assert.Equal(new[] { 12.5, 99.0 }, report.CPUs.Select(a => a.Load));
                 Assert.Equal(new[] { -1.0, -1.0 }, report.CPUs.Select(a => a.Temperature));
                 Assert.Equal(-1, report.MainBoard.Fans[0].Speed);
+                Assert.Equal(new[] { 52.0 }, report.MainBoard.Temperature);
                 Assert.Equal(80, report.RAM.Load);
             }
             finally
@@ -147,26 +148,6 @@ namespace CAMV2.Tests
             computer.Update();
 
             Assert.Equal(new[] { 12.5, -1.0 }, computer._aComputer.CPUs.Select(a => a.Load));
-        }
-
-        [Fact]
-        public void MainboardTemperatureFollowsTheSensorsFile()
-        {
-            HardwareDetectionOptions.TopApp = false;
-            try
-            {
-                WriteSensors(Sample);
-                HardwareDetector.Computer computer = StartDetector();
-                computer.Update();
-                WriteSensors(Sample.Replace("Motherboard | 38", "Motherboard | 52"));
-                computer.Update();
-
-                Assert.Equal(new[] { 52.0 }, computer._aComputer.MainBoard.Temperature);
-            }
-            finally
-            {
-                HardwareDetectionOptions.TopApp = true;
-            }
         }
     }
 }
