@@ -28,12 +28,14 @@ namespace CAMV2.Core.XMLRecord
         {
             // The file is looked for, read and moved aside in BasePath, whatever the working
             // directory.
-            if (File.Exists(GlobalSettings.BasePath + "\\" + path))
+            path = GlobalSettings.BasePath + "\\" + path;
+            damagedFilePath = GlobalSettings.BasePath + "\\" + damagedFilePath;
+            if (File.Exists(path))
             {
                 lock (_lockNum)
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(List<T>));
-                    System.Xml.XmlReader reader = System.Xml.XmlReader.Create(GlobalSettings.BasePath + "\\" + path);
+                    System.Xml.XmlReader reader = System.Xml.XmlReader.Create(path);
                     try
                     {
                         // On success the caller's list is replaced; when the file is absent the
@@ -48,8 +50,8 @@ namespace CAMV2.Core.XMLRecord
                         reader.Close();
                         // A file that fails to deserialize is copied to damagedFilePath,
                         // overwriting any older copy, then deleted so the next load starts clean.
-                        File.Copy(GlobalSettings.BasePath + "\\" + path, GlobalSettings.BasePath + "\\" + damagedFilePath, true);
-                        File.Delete(GlobalSettings.BasePath + "\\" + path);
+                        File.Copy(path, damagedFilePath, true);
+                        File.Delete(path);
                         ErrorXMLProcess.ExceptionProcess(ex);
                     }
                 }
@@ -65,13 +67,15 @@ namespace CAMV2.Core.XMLRecord
         /// <returns></returns>
         public static void LoadXMLRecord<T>(ref T _saveXML, string path, string damagedFilePath)
         {
-            // Same recovery rules as the list overload, for a single object.
-            if (File.Exists(GlobalSettings.BasePath + "\\" + path) )
+            // Same recovery rules (and BasePath) as the list overload, for a single object.
+            path = GlobalSettings.BasePath + "\\" + path;
+            damagedFilePath = GlobalSettings.BasePath + "\\" + damagedFilePath;
+            if (File.Exists(path) )
             {
                 lock (_lockNum)
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(T));
-                    System.Xml.XmlReader reader = System.Xml.XmlReader.Create(GlobalSettings.BasePath + "\\" + path);
+                    System.Xml.XmlReader reader = System.Xml.XmlReader.Create(path);
                     try
                     {
                         _saveXML = (T)serializer.Deserialize(reader);
@@ -80,8 +84,8 @@ namespace CAMV2.Core.XMLRecord
                     catch (Exception ex)
                     {
                         reader.Close();
-                        File.Copy(GlobalSettings.BasePath + "\\" + path, GlobalSettings.BasePath + "\\" + damagedFilePath, true);
-                        File.Delete(GlobalSettings.BasePath + "\\" + path);
+                        File.Copy(path, damagedFilePath, true);
+                        File.Delete(path);
                         ErrorXMLProcess.ExceptionProcess(ex);
                     }
                 }
@@ -129,13 +133,16 @@ namespace CAMV2.Core.XMLRecord
         /// <returns></returns>
         public static void LoadJsonRecord<T>(ref T _saveJson, string path, string damagedFilePath)
         {
-            // JSON counterpart of the single-object load, with the same damaged-file handling.
-            if (File.Exists(GlobalSettings.BasePath + "\\" + path))
+            // JSON counterpart of the single-object load, with the same BasePath and damaged-file
+            // handling.
+            path = GlobalSettings.BasePath + "\\" + path;
+            damagedFilePath = GlobalSettings.BasePath + "\\" + damagedFilePath;
+            if (File.Exists(path))
             {
                 lock (_lockNum)
                 {
                     var serializer = new JsonSerializer();
-                    TextReader reader = new StreamReader(GlobalSettings.BasePath + "\\" + path);
+                    TextReader reader = new StreamReader(path);
                     try
                     {
                         _saveJson = (T)serializer.Deserialize(reader, typeof(T));
@@ -144,8 +151,8 @@ namespace CAMV2.Core.XMLRecord
                     catch (Exception ex)
                     {
                         reader.Close();
-                        File.Copy(GlobalSettings.BasePath + "\\" + path, GlobalSettings.BasePath + "\\" + damagedFilePath, true);
-                        File.Delete(GlobalSettings.BasePath + "\\" + path);
+                        File.Copy(path, damagedFilePath, true);
+                        File.Delete(path);
                         ErrorXMLProcess.ExceptionProcess(ex);
                     }
                 }
