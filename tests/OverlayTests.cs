@@ -234,9 +234,11 @@ namespace CAMV2.Tests
             {
                 Ip("netns del " + second);
                 if (failingCards)
+                {
                     Ip("link del camv2-dup");
-                if (failingCards && File.Exists("/sys/class/net/camv2-bad/operstate"))
-                    Ip("link del camv2-bad");
+                    if (File.Exists("/sys/class/net/camv2-bad/operstate"))
+                        Ip("link del camv2-bad");
+                }
             }
         }
     }
