@@ -11,16 +11,15 @@ namespace RemoveDeskTopShortCut
             // sees a failure.
             try
             {
-                string path2;
-                path2 = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-                string path3 = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
+                string desktopShortCutPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+                string allUsersDesktopShortCutPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
 
-                path2 = path2 + "\\" + CamShortCutName;
-                path3 = path3 + "\\" + CamShortCutName;
+                desktopShortCutPath = desktopShortCutPath + "\\" + CamShortCutName;
+                allUsersDesktopShortCutPath = allUsersDesktopShortCutPath + "\\" + CamShortCutName;
 
-                if (System.IO.File.Exists(path2))
+                if (System.IO.File.Exists(desktopShortCutPath))
                 {
-                    System.IO.File.Delete(path2);
+                    System.IO.File.Delete(desktopShortCutPath);
                 }
                 // This relative path resolves against the current working directory, not the
                 // executable's folder, so the caller's start folder decides which file goes.
@@ -28,9 +27,9 @@ namespace RemoveDeskTopShortCut
                 {
                     System.IO.File.Delete("..\\" + CamShortCutName);
                 }
-                if (System.IO.File.Exists(path3))
+                if (System.IO.File.Exists(allUsersDesktopShortCutPath))
                 {
-                    System.IO.File.Delete(path3);
+                    System.IO.File.Delete(allUsersDesktopShortCutPath);
                 }
             }
             catch
