@@ -39,7 +39,7 @@ namespace CAMV2.Tests
         public ServerProcess(string sensors, IDictionary<string, string> environment = null, string[] arguments = null, Action<string> prepare = null)
         {
             Folder = Path.Combine(Path.GetTempPath(), "camv2-server-" + Guid.NewGuid().ToString("N"));
-            string build = Path.Combine(RepositoryRoot, "002_CAMV2Core/bin/Debug/net48");
+            string build = Path.Combine(RepositoryRoot, "CAMV2Core/bin/Debug/net48");
             foreach (string file in Directory.GetFiles(build, "*", SearchOption.AllDirectories))
             {
                 string target = Path.Combine(Folder, file.Substring(build.Length + 1));
