@@ -42,14 +42,14 @@ namespace CAMV2.Core.XMLRecord
                 Array arrayObj = obj as Array;
                 // The new array has the same element type and length as the source, so SetValue
                 // accepts each cloned item.
-                Array array = Array.CreateInstance(itemType, arrayObj.Length);
+                Array newArray = Array.CreateInstance(itemType, arrayObj.Length);
 
                 for (int i = 0; i < arrayObj.Length; i++)
                 {
-                    array.SetValue(CloneProcedure(arrayObj.GetValue(i)), i);
+                    newArray.SetValue(CloneProcedure(arrayObj.GetValue(i)), i);
                 }
 
-                return array;
+                return newArray;
             }
 
             // 類別和結構類別

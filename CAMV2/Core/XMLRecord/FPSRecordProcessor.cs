@@ -298,7 +298,7 @@ namespace CAMV2.Core.XMLRecord
                     CurrentGameMaxMinLatestTime = DeepCloneHelper.DeepClone<DateTime>(recordLists[0][0].RecordTime);
                     CurrentGameAverageFps = 0;
                     // With no match the sum stays 0 and is not divided.
-                    int result = 0;
+                    int sampleCount = 0;
 
                     for (int i = 0; i < recordLists.Count; i++)
                     {
@@ -309,13 +309,13 @@ namespace CAMV2.Core.XMLRecord
                             if (recordLists[i][j].RawFPS > 1 && CurrentGame == recordLists[i][j].GameName && (CurrentGameMaxMinLatestTime - recordLists[i][j].RecordTime).TotalMinutes < 10)
                             {
                                 CurrentGameAverageFps += recordLists[i][j].RawFPS;
-                                result++;
+                                sampleCount++;
                             }
                         }
                     }
 
-                    if (result > 0)
-                        CurrentGameAverageFps /= result;
+                    if (sampleCount > 0)
+                        CurrentGameAverageFps /= sampleCount;
                     CurrentGameAverageFps = Math.Round(CurrentGameAverageFps, 1);
                 }
             }

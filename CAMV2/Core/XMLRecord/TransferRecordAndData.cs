@@ -571,12 +571,12 @@ namespace CAMV2.Core.XMLRecord
                 // disk top apps read by SetAppTops.
                 _aNode.NowTime.Disks = new Disk[data.Disks.Length];
                 int i = 0;
-                foreach (CAMV2.Data.HardwareStructure.Disk hdd in data.Disks)
+                foreach (CAMV2.Data.HardwareStructure.Disk disk in data.Disks)
                 {
                     _aNode.NowTime.Disks[i] = new Disk();
-                    _aNode.NowTime.Disks[i].Name = hdd.DiskName;
-                    _aNode.NowTime.Disks[i].UsedSpace = Math.Round(hdd.UsedSpace, 2);
-                    _aNode.NowTime.Disks[i].TotalGB = Math.Round(hdd.TotalGB, 2);
+                    _aNode.NowTime.Disks[i].Name = disk.DiskName;
+                    _aNode.NowTime.Disks[i].UsedSpace = Math.Round(disk.UsedSpace, 2);
+                    _aNode.NowTime.Disks[i].TotalGB = Math.Round(disk.TotalGB, 2);
                     i++;
                 }
             }

@@ -38,7 +38,7 @@ namespace CAMV2.Hardware.Detect
         private static void Initialize()
         {
             // The provider is always an AzureCloud instance.
-            _provider = new CAMV2.Hardware.Detect.AzureCloud(); 
+            _provider = new AzureCloud(); 
         }
 
         private static ICloudStorageProvider _provider = null;

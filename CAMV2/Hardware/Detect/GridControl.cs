@@ -4,7 +4,6 @@ using System.Threading;
 using CAMV2.Core.XMLRecord;
 using MyProtocol;
 using GridPlus = CAMV2.Data.HardwareStructure.GridPlus;
-using HardwareDetector = CAMV2.Hardware.Detect.HardwareDetector;
 
 namespace CAMV2.Hardware.Detect
 {
@@ -20,10 +19,9 @@ namespace CAMV2.Hardware.Detect
         public const int FanCount = 6;
 
         /// <summary>
-        /// Nothing in the code fixes the hub's frames, so they are kept plain. A read request is
-        /// { ReadCommand, channel }, answered by six bytes: RPM, voltage in hundredths of a volt
-        /// and current in milliamperes, each a big-endian 16-bit value. A speed is set with
-        /// { SetSpeedCommand, channel, percent }.
+        /// A read request is { ReadCommand, channel }, answered by six bytes: RPM, voltage in
+        /// hundredths of a volt and current in milliamperes, each a big-endian 16-bit value. A
+        /// speed is set with { SetSpeedCommand, channel, percent }.
         /// </summary>
         public const byte ReadCommand = 0x01;
         public const byte SetSpeedCommand = 0x02;

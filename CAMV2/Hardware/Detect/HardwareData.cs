@@ -5,6 +5,7 @@ using System.Collections.Generic;//List
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Management;
+using static CAMV2.Data.HardwareStructure;
 
 namespace CAMV2.Hardware.Detect
 {
@@ -152,17 +153,17 @@ namespace CAMV2.Hardware.Detect
                     if (HardwareType == "CPU" && s.Name.ToString() == "Bus Speed")   // if count of clock include Bus Speed,it need - 1. In Xml file generate function, it calculate Bus Speed again.
                     {
                         speedCount--;                                           // - 1
-                        numCounts[6 + HWtypeTimes] = speedCount;                // assign this value to numCounts.
+                        numCounts[Counts.CPUcoreCount + HWtypeTimes] = speedCount;                // assign this value to numCounts.
                     }
                 }//End of foreach
                 // If no Bus Speed sensor set the slot, the full clock count is stored. If that is
                 // still 0, the highest core number is stored instead.
-                if (HardwareType == "CPU" && numCounts[6 + HWtypeTimes] == 0)   // if CPU SpeedCount =0,assign speedCount to numCounts.
+                if (HardwareType == "CPU" && numCounts[Counts.CPUcoreCount + HWtypeTimes] == 0)   // if CPU SpeedCount =0,assign speedCount to numCounts.
                 {
-                    numCounts[6 + HWtypeTimes] = speedCount;
-                    if (numCounts[6 + HWtypeTimes] == 0)
+                    numCounts[Counts.CPUcoreCount + HWtypeTimes] = speedCount;
+                    if (numCounts[Counts.CPUcoreCount + HWtypeTimes] == 0)
                     {                   // if even though speedCount = 0,assign coreCount to numCounts.
-                        numCounts[6 + HWtypeTimes] = coreCount;  //Mark by code model 1.
+                        numCounts[Counts.CPUcoreCount + HWtypeTimes] = coreCount;  //Mark by code model 1.
                     }
                 }
                 // Layout of numCounts: 1 = SuperIO temperature count, 2 = SuperIO fan count,
@@ -170,13 +171,13 @@ namespace CAMV2.Hardware.Detect
                 // GPU n, 16+n = fan count of HDD n. An n of 5 or more runs into the next block.
                 if (HardwareType == "SuperIO")           // Assign specific value to corespond SensorType.
                 {                                        // Example codemodule 2:
-                    numCounts[1] = tempCount;
-                    numCounts[2] = fanCount;
+                    numCounts[Counts.TempratureOfMBcount] = tempCount;
+                    numCounts[Counts.FanOfMBcount] = fanCount;
                 }
                 else if (HardwareType == "GpuNvidia" || HardwareType == "GpuAti")
-                    numCounts[11 + HWtypeTimes] = fanCount;
+                    numCounts[Counts.GPUfanCount + HWtypeTimes] = fanCount;
                 else if (HardwareType == "HDD")
-                    numCounts[16 + HWtypeTimes] = fanCount;
+                    numCounts[Counts.FanOfHDDcount + HWtypeTimes] = fanCount;
                 // "<END>" closes this hardware's sensor block, and the lookup methods stop their
                 // sensor search at it.
                 list.Add("<END>");               // Add <END> tag to the end.
@@ -284,9 +285,9 @@ namespace CAMV2.Hardware.Detect
                     }//End of if
                 }//End of foreach
 
-                numCounts[5] = cpuC;
-                numCounts[10] = gpuC;
-                numCounts[15] = hddC;
+                numCounts[Counts.CPUcount] = cpuC;
+                numCounts[Counts.GPUcount] = gpuC;
+                numCounts[Counts.HDDcount] = hddC;
                 // If no SuperIO was found, a header with the mainboard name and no sensor block is
                 // added, so lookups by name still find a SuperIO entry.
                 if (!(list.Contains("SuperIO")))

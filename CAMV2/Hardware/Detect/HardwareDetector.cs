@@ -51,9 +51,9 @@ namespace CAMV2.Hardware.Detect
             private bool _ifProcessNetStatusFirstRun = true;
             private bool _ifProcessDiskIOFirstRun = true;
             private Thread thre = null;
-            private Thread thre2 = null;
+            private Thread thrTop5 = null;
             private Thread thrIP = null;
-            private Process[] _processLength = null;
+            private Process[] _processes = null;
             private string[] _processName = null;
             private string[] _mainTitle = null;
             private double[] _values = null;
@@ -215,7 +215,7 @@ namespace CAMV2.Hardware.Detect
                     _aComputer.KrakenCooler = null;
                     _aComputer.KrakenCooler = new Kraken[krakenCounts];
 
-                    for (int i = 0; i < (long)krakenCounts; i++)
+                    for (int i = 0; i < krakenCounts; i++)
                     {
                         _aComputer.KrakenCooler[i] = new Kraken();
                         _aComputer.KrakenCooler[i].DynamicID = new IntPtr();
@@ -476,13 +476,13 @@ namespace CAMV2.Hardware.Detect
             {
                 try
                 {
-                    _processLength = Process.GetProcesses();
-                    _processName = new string[_processLength.Length];
-                    _mainTitle = new string[_processLength.Length];
-                    _values = new double[_processLength.Length];
-                    _pcProcess = new PerformanceCounter[_processLength.Length];
+                    _processes = Process.GetProcesses();
+                    _processName = new string[_processes.Length];
+                    _mainTitle = new string[_processes.Length];
+                    _values = new double[_processes.Length];
+                    _pcProcess = new PerformanceCounter[_processes.Length];
 
-                    _dataHW.GetProcessName(_processName, _mainTitle, _processLength);
+                    _dataHW.GetProcessName(_processName, _mainTitle, _processes);
 
                     int ii = 0;
                     foreach (string s in _processName)
@@ -721,18 +721,18 @@ namespace CAMV2.Hardware.Detect
 
                 try
                 {
-                    _processLength = Process.GetProcesses().Where(proc => !proc.ProcessName.StartsWith("svchost")).ToArray();
-                    ProcessorUsageMonitor.UpdateProcessList(_processLength);
-                    _processName = new string[_processLength.Length];
-                    _mainTitle = new string[_processLength.Length];
-                    _values = new double[_processLength.Length];
-                    _pcProcess = new PerformanceCounter[_processLength.Length];
+                    _processes = Process.GetProcesses().Where(proc => !proc.ProcessName.StartsWith("svchost")).ToArray();
+                    ProcessorUsageMonitor.UpdateProcessList(_processes);
+                    _processName = new string[_processes.Length];
+                    _mainTitle = new string[_processes.Length];
+                    _values = new double[_processes.Length];
+                    _pcProcess = new PerformanceCounter[_processes.Length];
 
                     long maxGpuUsage = 0;
                     string gpuAppName = string.Empty;
                     List<int> aliveProcessIds = new List<int>();
 
-                    foreach (Process process in _processLength)
+                    foreach (Process process in _processes)
                     {
                         try
                         {
@@ -802,7 +802,7 @@ namespace CAMV2.Hardware.Detect
                     // to compare before ranking.
                     if (_isFirstTime)
                     {
-                        ProcessorUsageMonitor.UpdateProcessList(_processLength);
+                        ProcessorUsageMonitor.UpdateProcessList(_processes);
                         _isFirstTime = false;
                     }
 
@@ -1207,7 +1207,7 @@ namespace CAMV2.Hardware.Detect
                         return;
 
                     int cpuIndex = 0;
-                    for (int i = 0; i < numCounts[5]; i++)
+                    for (int i = 0; i < numCounts[Counts.CPUcount]; i++)
                     {
                         for (int j = 0; j < numCounts[(int)HardwareIndex.Cpu0_Counts]; j++)
                         {
@@ -2184,7 +2184,7 @@ namespace CAMV2.Hardware.Detect
                         if (GPUFilter.IsFilterByCPUID(tmpGPUNames[0]))
                         {
                             List<double[]> tmpTemp = _cpuid.GetGPUData(sdkIndex, tmpGPUNames);
-                            double tmp4 = 0;
+                            double lastTemperature = 0;
                             for (int i = 0; i < _aComputer.GPUs.Length; i++)
                             {
                                 _aComputer.GPUs[i].Name = tmpGPUNames[i];
@@ -2192,11 +2192,11 @@ namespace CAMV2.Hardware.Detect
                                 try
                                 {
                                     _aComputer.GPUs[i].Temperature = Math.Round(tmpTemp[i][0], 2);
-                                    tmp4 = _aComputer.GPUs[i].Temperature;
+                                    lastTemperature = _aComputer.GPUs[i].Temperature;
                                 }
                                 catch (Exception)
                                 {
-                                    _aComputer.GPUs[i].Temperature = tmp4;
+                                    _aComputer.GPUs[i].Temperature = lastTemperature;
                                 }
                             }
                         }
@@ -2215,21 +2215,21 @@ namespace CAMV2.Hardware.Detect
 
                     // Only one top-5 worker runs at a time. While it is alive, this pass ends here
                     // without starting another.
-                    if (thre2 != null)
+                    if (thrTop5 != null)
                     {
-                        if (thre2.IsAlive)
+                        if (thrTop5.IsAlive)
                             return;
                     }
 
-                    thre2 = new Thread(UpdateCPUAndRAM_Top5);
-                    thre2.IsBackground = true;
+                    thrTop5 = new Thread(UpdateCPUAndRAM_Top5);
+                    thrTop5.IsBackground = true;
                     // The first worker runs at normal priority so the lists fill quickly; later
                     // workers run at lowest priority.
                     if (!_firstRun)
-                        thre2.Priority = ThreadPriority.Lowest;
+                        thrTop5.Priority = ThreadPriority.Lowest;
                     else
                         _firstRun = false;
-                    thre2.Start();
+                    thrTop5.Start();
                     RecordFlow.SaveFlowLog("UpdateCPUAndRAM_Top5 start()--done");
                 }
                 catch (Exception ex)
@@ -2370,12 +2370,12 @@ namespace CAMV2.Hardware.Detect
             private void Kernel_ProcessStop(ProcessTraceData obj)
             {
                 TcpDataReportArgs oldArg;
-                DiskDataReportArgs oldArg2;
+                DiskDataReportArgs oldDiskArg;
 
                 try
                 {
                     oldArg = _pendingData.Where(a => a.ProcessID == obj.ProcessID).FirstOrDefault();
-                    oldArg2 = _pendingDiskData.Where(a => a.ProcessID == obj.ProcessID).FirstOrDefault();
+                    oldDiskArg = _pendingDiskData.Where(a => a.ProcessID == obj.ProcessID).FirstOrDefault();
 
                     if (oldArg != null)
                     {
@@ -2388,10 +2388,10 @@ namespace CAMV2.Hardware.Detect
                         }
                     }
 
-                    if (oldArg2 != null)
+                    if (oldDiskArg != null)
                     {
                         lock (_pendingDiskData)
-                            _pendingDiskData.Remove(oldArg2);
+                            _pendingDiskData.Remove(oldDiskArg);
                     }
                 }
                 catch (Exception ex)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using CAMV2.Core.XMLRecord;
 using MyProtocol;
-using HardwareDetector = CAMV2.Hardware.Detect.HardwareDetector;
 
 namespace CAMV2.Hardware.Detect
 {
@@ -16,8 +15,7 @@ namespace CAMV2.Hardware.Detect
     public class HuePlusControl
     {
         /// <summary>
-        /// Nothing in the code fixes the controller's frames, so they are kept plain. A read
-        /// request { ReadCommand, channel } is answered by the channel's stripe count. Presets,
+        /// A read request { ReadCommand, channel } is answered by the channel's stripe count. Presets,
         /// smart modes and a switched-off channel get { channel, mode code, speed, direction,
         /// option, LED group size } and then R, G, B of each colour; custom and audio get
         /// { channel, mode, r, g, b } and then R, G, B of each LED (SetAudioModeLight).

@@ -44,7 +44,7 @@ namespace CAMV2.Hardware.Detect
                 }
                 else if (value >= 100)
                 {
-                    colorTh = 8;
+                    colorTh = ConstStrings.HuePlusSmartMaxColorIndex;
                     gradientTh = 0;
                 }
                 else
@@ -142,7 +142,7 @@ namespace CAMV2.Hardware.Detect
         {
             try
             {
-                if (colorTh < 8)
+                if (colorTh < ConstStrings.HuePlusSmartMaxColorIndex)
                 {
                     SetGradientRGB(gradientTh, which, smartR, smartMode[profileIndex].ColorThList[colorTh].R, smartMode[profileIndex].ColorThList[colorTh + 1].R);
                     SetGradientRGB(gradientTh, which, smartG, smartMode[profileIndex].ColorThList[colorTh].G, smartMode[profileIndex].ColorThList[colorTh + 1].G);

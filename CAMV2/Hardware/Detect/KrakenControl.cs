@@ -5,7 +5,6 @@ using System.Threading;
 using CAMV2.Core.KrakenFunctions;
 using CAMV2.Core.XMLRecord;
 using CAMV2.Data;
-using HardwareDetector = CAMV2.Hardware.Detect.HardwareDetector;
 using MyComputer = CAMV2.Data.HardwareStructure.MyComputer;
 
 namespace CAMV2.Hardware.Detect
@@ -19,7 +18,7 @@ namespace CAMV2.Hardware.Detect
         public static uint KrakenCount = 0;
         public static uint PreviousKrakenCount = 0;
         private static bool _firstRun = true;
-        private static nint[] _dynamicID = null;
+        private static IntPtr[] _dynamicID = null;
         public static uint BytesWritten = 0;
         public static uint BytesInQueue = 0;
         public static uint QueueStatus = 0;
@@ -170,15 +169,15 @@ namespace CAMV2.Hardware.Detect
                     // 7-9 high-temperature colour, 10 temperature limit, 11 breathing speed, 12
                     // blink speed, 13 on/off, 14 breathing flag, 15 blink flag. The casts to byte
                     // keep only the low 8 bits of larger values.
-                    _detector._aComputer.KrakenCooler[i].RunTimePackage[1] = (byte)krakenSettingsList[i].Standard.R;
-                    _detector._aComputer.KrakenCooler[i].RunTimePackage[2] = (byte)krakenSettingsList[i].Standard.G;
-                    _detector._aComputer.KrakenCooler[i].RunTimePackage[3] = (byte)krakenSettingsList[i].Standard.B;
-                    _detector._aComputer.KrakenCooler[i].RunTimePackage[4] = (byte)krakenSettingsList[i].Breathing.R;
-                    _detector._aComputer.KrakenCooler[i].RunTimePackage[5] = (byte)krakenSettingsList[i].Breathing.G;
-                    _detector._aComputer.KrakenCooler[i].RunTimePackage[6] = (byte)krakenSettingsList[i].Breathing.B;
-                    _detector._aComputer.KrakenCooler[i].RunTimePackage[7] = (byte)krakenSettingsList[i].HighTemperature.R;
-                    _detector._aComputer.KrakenCooler[i].RunTimePackage[8] = (byte)krakenSettingsList[i].HighTemperature.G;
-                    _detector._aComputer.KrakenCooler[i].RunTimePackage[9] = (byte)krakenSettingsList[i].HighTemperature.B;
+                    _detector._aComputer.KrakenCooler[i].RunTimePackage[1] = krakenSettingsList[i].Standard.R;
+                    _detector._aComputer.KrakenCooler[i].RunTimePackage[2] = krakenSettingsList[i].Standard.G;
+                    _detector._aComputer.KrakenCooler[i].RunTimePackage[3] = krakenSettingsList[i].Standard.B;
+                    _detector._aComputer.KrakenCooler[i].RunTimePackage[4] = krakenSettingsList[i].Breathing.R;
+                    _detector._aComputer.KrakenCooler[i].RunTimePackage[5] = krakenSettingsList[i].Breathing.G;
+                    _detector._aComputer.KrakenCooler[i].RunTimePackage[6] = krakenSettingsList[i].Breathing.B;
+                    _detector._aComputer.KrakenCooler[i].RunTimePackage[7] = krakenSettingsList[i].HighTemperature.R;
+                    _detector._aComputer.KrakenCooler[i].RunTimePackage[8] = krakenSettingsList[i].HighTemperature.G;
+                    _detector._aComputer.KrakenCooler[i].RunTimePackage[9] = krakenSettingsList[i].HighTemperature.B;
                     _detector._aComputer.KrakenCooler[i].RunTimePackage[10] = (byte)krakenSettingsList[i].HighTemperatureValue;
                     _detector._aComputer.KrakenCooler[i].RunTimePackage[11] = (byte)krakenSettingsList[i].BreathingSpeedValue;
                     _detector._aComputer.KrakenCooler[i].RunTimePackage[12] = (byte)krakenSettingsList[i].BlinkSpeedValue;
@@ -191,9 +190,9 @@ namespace CAMV2.Hardware.Detect
                     // this has to come after the standard colour is written.
                     if (krakenSettingsList[i].BlinkIsChecked)
                     {
-                        _detector._aComputer.KrakenCooler[i].RunTimePackage[1] = (byte)krakenSettingsList[i].Blink.R;
-                        _detector._aComputer.KrakenCooler[i].RunTimePackage[2] = (byte)krakenSettingsList[i].Blink.G;
-                        _detector._aComputer.KrakenCooler[i].RunTimePackage[3] = (byte)krakenSettingsList[i].Blink.B;
+                        _detector._aComputer.KrakenCooler[i].RunTimePackage[1] = krakenSettingsList[i].Blink.R;
+                        _detector._aComputer.KrakenCooler[i].RunTimePackage[2] = krakenSettingsList[i].Blink.G;
+                        _detector._aComputer.KrakenCooler[i].RunTimePackage[3] = krakenSettingsList[i].Blink.B;
                     }
                     // OffIsChecked is compared as the string "true", and when it matches, byte 13
                     // is cleared after it was set to 1 above.
@@ -219,15 +218,15 @@ namespace CAMV2.Hardware.Detect
                 {
                     if (_krakenSettingsList.Count > i)
                     {
-                        _detector._aComputer.KrakenCooler[i].RunTimePackage[1] = (byte)_krakenSettingsList[i].Standard.R;
-                        _detector._aComputer.KrakenCooler[i].RunTimePackage[2] = (byte)_krakenSettingsList[i].Standard.G;
-                        _detector._aComputer.KrakenCooler[i].RunTimePackage[3] = (byte)_krakenSettingsList[i].Standard.B;
-                        _detector._aComputer.KrakenCooler[i].RunTimePackage[4] = (byte)_krakenSettingsList[i].Breathing.R;
-                        _detector._aComputer.KrakenCooler[i].RunTimePackage[5] = (byte)_krakenSettingsList[i].Breathing.G;
-                        _detector._aComputer.KrakenCooler[i].RunTimePackage[6] = (byte)_krakenSettingsList[i].Breathing.B;
-                        _detector._aComputer.KrakenCooler[i].RunTimePackage[7] = (byte)_krakenSettingsList[i].HighTemperature.R;
-                        _detector._aComputer.KrakenCooler[i].RunTimePackage[8] = (byte)_krakenSettingsList[i].HighTemperature.G;
-                        _detector._aComputer.KrakenCooler[i].RunTimePackage[9] = (byte)_krakenSettingsList[i].HighTemperature.B;
+                        _detector._aComputer.KrakenCooler[i].RunTimePackage[1] = _krakenSettingsList[i].Standard.R;
+                        _detector._aComputer.KrakenCooler[i].RunTimePackage[2] = _krakenSettingsList[i].Standard.G;
+                        _detector._aComputer.KrakenCooler[i].RunTimePackage[3] = _krakenSettingsList[i].Standard.B;
+                        _detector._aComputer.KrakenCooler[i].RunTimePackage[4] = _krakenSettingsList[i].Breathing.R;
+                        _detector._aComputer.KrakenCooler[i].RunTimePackage[5] = _krakenSettingsList[i].Breathing.G;
+                        _detector._aComputer.KrakenCooler[i].RunTimePackage[6] = _krakenSettingsList[i].Breathing.B;
+                        _detector._aComputer.KrakenCooler[i].RunTimePackage[7] = _krakenSettingsList[i].HighTemperature.R;
+                        _detector._aComputer.KrakenCooler[i].RunTimePackage[8] = _krakenSettingsList[i].HighTemperature.G;
+                        _detector._aComputer.KrakenCooler[i].RunTimePackage[9] = _krakenSettingsList[i].HighTemperature.B;
                         _detector._aComputer.KrakenCooler[i].RunTimePackage[10] = (byte)_krakenSettingsList[i].HighTemperatureValue;
                         _detector._aComputer.KrakenCooler[i].RunTimePackage[11] = (byte)_krakenSettingsList[i].BreathingSpeedValue;
                         _detector._aComputer.KrakenCooler[i].RunTimePackage[12] = (byte)_krakenSettingsList[i].BlinkSpeedValue;
@@ -238,9 +237,9 @@ namespace CAMV2.Hardware.Detect
                         _detector._aComputer.KrakenCooler[i].WaterTempNotifyUpperLimit = _krakenSettingsList[i].HighTemperatureValue;
                         if (_krakenSettingsList[i].BlinkIsChecked)
                         {
-                            _detector._aComputer.KrakenCooler[i].RunTimePackage[1] = (byte)_krakenSettingsList[i].Blink.R;
-                            _detector._aComputer.KrakenCooler[i].RunTimePackage[2] = (byte)_krakenSettingsList[i].Blink.G;
-                            _detector._aComputer.KrakenCooler[i].RunTimePackage[3] = (byte)_krakenSettingsList[i].Blink.B;
+                            _detector._aComputer.KrakenCooler[i].RunTimePackage[1] = _krakenSettingsList[i].Blink.R;
+                            _detector._aComputer.KrakenCooler[i].RunTimePackage[2] = _krakenSettingsList[i].Blink.G;
+                            _detector._aComputer.KrakenCooler[i].RunTimePackage[3] = _krakenSettingsList[i].Blink.B;
                         }
                         if (_krakenSettingsList[i].OffIsChecked == "true")
                         {
@@ -285,7 +284,7 @@ namespace CAMV2.Hardware.Detect
                     }
                     // All per-cooler state arrays are reallocated at the new count so they stay
                     // the same length as KrakenCooler.
-                    _dynamicID = new nint[KrakenCount];
+                    _dynamicID = new IntPtr[KrakenCount];
                     PreviMode = new int[KrakenCount];
                     PreviManualSpeed = new int[KrakenCount];
                     PreviCustomNodes = new PreviCustom[KrakenCount];
@@ -293,7 +292,7 @@ namespace CAMV2.Hardware.Detect
                     for (uint i = 0; i < KrakenCount; i++)
                     {
                         PreviCustomNodes[i] = new PreviCustom();
-                        _dynamicID[i] = new nint();
+                        _dynamicID[i] = new IntPtr();
                         // Each device is opened by index, and its handle is stored both here and
                         // on the cooler object. There is a short pause between opens.
                         KrakenAPI.SI_Open(i, ref _dynamicID[i]);

@@ -15,7 +15,7 @@ namespace CAMV2.Hardware.Detect
 {
     public class LoginAccountAPI
     {
-        private static object _object = new object();
+        private static object _lock = new object();
         public static string AccountsPath = "Accounts.xml";
         public static string AccountsPathDamaged = "Accounts_damaged.xml";
         public static string HostName = null;
@@ -514,14 +514,14 @@ namespace CAMV2.Hardware.Detect
                 });
             allPcDataOfAccount = tempPCDataList.ToArray();
         }
-        public static void SetPcData(AccountPcData allPcDataOfAccount, ref AccountPcData uploadPcDataOfAccount)
+        public static void SetPcData(AccountPcData pcData, ref AccountPcData uploadPcDataOfAccount)
         {
-            uploadPcDataOfAccount.Email = allPcDataOfAccount.Email;
-            uploadPcDataOfAccount.HostName = allPcDataOfAccount.HostName;
-            uploadPcDataOfAccount.Ips = allPcDataOfAccount.Ips;
-            uploadPcDataOfAccount.MacAddress = allPcDataOfAccount.MacAddress;
-            uploadPcDataOfAccount.SubnetMask = allPcDataOfAccount.SubnetMask;
-            uploadPcDataOfAccount.LinkStatus = allPcDataOfAccount.LinkStatus;
+            uploadPcDataOfAccount.Email = pcData.Email;
+            uploadPcDataOfAccount.HostName = pcData.HostName;
+            uploadPcDataOfAccount.Ips = pcData.Ips;
+            uploadPcDataOfAccount.MacAddress = pcData.MacAddress;
+            uploadPcDataOfAccount.SubnetMask = pcData.SubnetMask;
+            uploadPcDataOfAccount.LinkStatus = pcData.LinkStatus;
             uploadPcDataOfAccount.HostNickname = HostNickname;
         }
         public static int GetLinkedPcCounts(AccountPcData[] allPcDataOfAccount)
@@ -543,7 +543,7 @@ namespace CAMV2.Hardware.Detect
         {
             try
             {
-                lock (_object)
+                lock (_lock)
                 {
                     //Get All PC Data of Account
                     AccountPcData[] allPcDataOfAccount = null;
@@ -748,7 +748,7 @@ namespace CAMV2.Hardware.Detect
         public static string AuthenticateExternalAccount(Message message, string mailAddress, string socialID, string userName,string accountType)
         {
             //Is successful?
-            lock (_object)
+            lock (_lock)
             {
                 try
                 {
@@ -788,7 +788,7 @@ namespace CAMV2.Hardware.Detect
         public static string AuthenticateAccount(Message message, string mailAddress, string password)
         {
             //Is successful?
-            lock (_object)
+            lock (_lock)
             {
                 try
                 {
@@ -829,7 +829,7 @@ namespace CAMV2.Hardware.Detect
         public static string RegisterAccount(Message message, string mailAddress, string password)
         {
             //Is successful?
-            lock (_object)
+            lock (_lock)
             {
                 try
                 {
@@ -860,7 +860,7 @@ namespace CAMV2.Hardware.Detect
             string macaddr, string subnetMask, string linkStatus, string hostNickname)
         {
             //Is successful?
-            lock (_object)
+            lock (_lock)
             {
                 try
                 {
@@ -896,7 +896,7 @@ namespace CAMV2.Hardware.Detect
             {
                 if (PcDataOfAccount == null || AzureCloud.IsComputersRecordChange(mailAddress))
                 {
-                    lock (_object)
+                    lock (_lock)
                     {
                         int timeout = 0;
 
