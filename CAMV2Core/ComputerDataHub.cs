@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace CAMV2.Core
 {
-    [global::Microsoft.AspNet.SignalR.Hubs.HubName("ComputerHub")]
+    [Microsoft.AspNet.SignalR.Hubs.HubName("ComputerHub")]
     public class ComputerDataHub : Hub
     {
         static Task _task = null;
@@ -27,20 +27,20 @@ namespace CAMV2.Core
         private string GetClientIpAddress()
         {
             string myIP = "";
-            object callerContext;
+            object remoteIpAddress;
             try
             {
-                Context.Request.Environment.TryGetValue("server.RemoteIpAddress", out callerContext);
+                Context.Request.Environment.TryGetValue("server.RemoteIpAddress", out remoteIpAddress);
             }
             catch (NullReferenceException)
             {
                 //---Hints: here sometimes throws the exception: [NullReferenceException] Object reference not set to an instance of an object.
                 //     at Microsoft.AspNet.SignalR.Owin.OwinRequest.get_RemoteIpAddress()
-                callerContext = null;
+                remoteIpAddress = null;
             }
-            if (null != callerContext)
+            if (null != remoteIpAddress)
             {
-                myIP = (string)callerContext;
+                myIP = (string)remoteIpAddress;
             }
             else
             {
@@ -484,7 +484,7 @@ namespace CAMV2.Core
             {
                 try
                 {
-                    if (EntryPoint.MinDataList.Count < 60)
+                    if (EntryPoint.MinDataList.Count < ConstStrings.MinuteCounts)
                     {
                         bool isAdjust = false;
                         if (EntryPoint.MinDataList.Count == 0)
@@ -496,16 +496,16 @@ namespace CAMV2.Core
                             isAdjust = true;
                         }
                         if (isAdjust)
-                            CheckIfDataContiuous.SetByMinute(EntryPoint.MinDataList, 60);
-                        while (EntryPoint.MinDataList.Count > 60)
+                            CheckIfDataContiuous.SetByMinute(EntryPoint.MinDataList, ConstStrings.MinuteCounts);
+                        while (EntryPoint.MinDataList.Count > ConstStrings.MinuteCounts)
                             EntryPoint.MinDataList.RemoveAt(EntryPoint.MinDataList.Count - 1);
                     }
                 }
                 catch (Exception error)
                 {
                     ErrorXMLProcess.ExceptionProcess(error);
-                    CheckIfDataContiuous.SetByMinute(EntryPoint.MinDataList, 60);
-                    while (EntryPoint.MinDataList.Count > 60)
+                    CheckIfDataContiuous.SetByMinute(EntryPoint.MinDataList, ConstStrings.MinuteCounts);
+                    while (EntryPoint.MinDataList.Count > ConstStrings.MinuteCounts)
                         EntryPoint.MinDataList.RemoveAt(EntryPoint.MinDataList.Count - 1);
                 }
                 return EntryPoint.MinDataList[index];
@@ -528,7 +528,7 @@ namespace CAMV2.Core
                 bool isAdjust = false;
                 EntryPoint._hourList.Clear();
                 XMLProcessHelper.LoadXMLRecord<List<GraphXMLStructure>>(ref EntryPoint._hourList, "DataHistory-Hour.xml", "DataHistory-Hour_damaged.xml");
-                EntryPoint._graphProcess.GetPeriodPoints("Hour", 24, newHourList, EntryPoint._computer);
+                EntryPoint._graphProcess.GetPeriodPoints("Hour", ConstStrings.HourCounts, newHourList, EntryPoint._computer);
                 if (newHourList.Count > 0)
                 {
                     for (int index = newHourList.Count - 1; index > -1; index--)
@@ -560,12 +560,12 @@ namespace CAMV2.Core
                             XMLProcessHelper.SaveXMLRecord<List<GraphXMLStructure>>(newHourList, "DataHistory-Hour.xml");
                 }
 
-                EntryPoint._graphProcess.InsertNoDataPoint(EntryPoint._hourList, "Hour", 24, EntryPoint._computer);
+                EntryPoint._graphProcess.InsertNoDataPoint(EntryPoint._hourList, "Hour", ConstStrings.HourCounts, EntryPoint._computer);
             }
             catch (Exception error)
             {
                 ErrorXMLProcess.ExceptionProcess(error);
-                EntryPoint._graphProcess.InsertNoDataPoint(EntryPoint._hourList, "Hour", 24, EntryPoint._computer);
+                EntryPoint._graphProcess.InsertNoDataPoint(EntryPoint._hourList, "Hour", ConstStrings.HourCounts, EntryPoint._computer);
                 XMLProcessHelper.SaveXMLRecord<List<GraphXMLStructure>>(EntryPoint._hourList, "DataHistory-Hour.xml");
             }
             return EntryPoint._hourList;
@@ -579,7 +579,7 @@ namespace CAMV2.Core
 
                 List<GraphXMLStructure> newWeekList = new List<GraphXMLStructure>();
                 newWeekList.Clear();
-                EntryPoint._graphProcess.GetPeriodPoints("Day", 7, newWeekList, EntryPoint._computer);
+                EntryPoint._graphProcess.GetPeriodPoints("Day", ConstStrings.WeekCounts, newWeekList, EntryPoint._computer);
                 if (newWeekList.Count > 0)
                 {
                     for (int index = newWeekList.Count - 1; index > -1; index--)
@@ -598,15 +598,15 @@ namespace CAMV2.Core
                 }
                 if (EntryPoint._weekList.Count > 0)
                 {
-                    while (EntryPoint._weekList.Count > 7)
+                    while (EntryPoint._weekList.Count > ConstStrings.WeekCounts)
                         EntryPoint._weekList.RemoveAt(EntryPoint._weekList.Count - 1);
                 }
-                EntryPoint._graphProcess.InsertNoDataPoint(EntryPoint._weekList, "Day", 7, EntryPoint._computer);
+                EntryPoint._graphProcess.InsertNoDataPoint(EntryPoint._weekList, "Day", ConstStrings.WeekCounts, EntryPoint._computer);
             }
             catch (Exception error)
             {
                 ErrorXMLProcess.ExceptionProcess(error);
-                EntryPoint._graphProcess.InsertNoDataPoint(EntryPoint._weekList, "Day", 7, EntryPoint._computer);
+                EntryPoint._graphProcess.InsertNoDataPoint(EntryPoint._weekList, "Day", ConstStrings.WeekCounts, EntryPoint._computer);
             }
             return EntryPoint._weekList;
         }
@@ -776,8 +776,8 @@ namespace CAMV2.Core
 
         void FillLists()
         {
-            EntryPoint._graphProcess.GetPeriodPoints("Hour", 24, EntryPoint._hourList, EntryPoint._computer);
-            EntryPoint._graphProcess.GetPeriodPoints("Day", 7, EntryPoint._weekList, EntryPoint._computer);
+            EntryPoint._graphProcess.GetPeriodPoints("Hour", ConstStrings.HourCounts, EntryPoint._hourList, EntryPoint._computer);
+            EntryPoint._graphProcess.GetPeriodPoints("Day", ConstStrings.WeekCounts, EntryPoint._weekList, EntryPoint._computer);
             EntryPoint._graphProcess.GetPeriodPoints("Day", 30, EntryPoint._monthList, EntryPoint._computer);
             EntryPoint._graphProcess.GetPeriodPoints("Day", 365, EntryPoint._yearList, EntryPoint._computer);
         }

@@ -28,8 +28,8 @@ namespace CAMV2.Core
         /// </summary>
         public static bool AuthorizeApplication(string title, string applicationPath, NET_FW_SCOPE_ scope, NET_FW_IP_VERSION_ ipVersion)
         {
-            Type type1 = Type.GetTypeFromProgID(PROGID_AUTHORIZED_APPLICATION);
-            INetFwAuthorizedApplication auth = Activator.CreateInstance(type1) as INetFwAuthorizedApplication;
+            Type authorizedApplicationType = Type.GetTypeFromProgID(PROGID_AUTHORIZED_APPLICATION);
+            INetFwAuthorizedApplication auth = Activator.CreateInstance(authorizedApplicationType) as INetFwAuthorizedApplication;
             auth.Name = title;
             auth.ProcessImageFileName = applicationPath;
             auth.Scope = scope;
@@ -89,7 +89,7 @@ namespace CAMV2.Core
         /// </summary>
         public static bool DeAuthorizeApplication(string applicationPath)
         {
-            Type type1 = Type.GetTypeFromProgID(PROGID_AUTHORIZED_APPLICATION);
+            Type authorizedApplicationType = Type.GetTypeFromProgID(PROGID_AUTHORIZED_APPLICATION);
             INetFwMgr firewallManager = GetFirewallManager();
             try
             {

@@ -52,10 +52,10 @@ namespace CAMV2.Core
             response.ContentType = "application/json";
             ComputerDataHub dataGet = new ComputerDataHub();
 
-            var x = dataGet.GetMonthList();
+            var monthList = dataGet.GetMonthList();
 
 
-            var json = JsonConvert.SerializeObject(x);
+            var json = JsonConvert.SerializeObject(monthList);
             response.StatusCode = 200;
             return response.WriteAsync(json);
 
@@ -81,8 +81,8 @@ namespace CAMV2.Core
             ComputerDataHub dataGet = new ComputerDataHub();
             // Query p0 must parse as an int and p1 as a bool; a missing or malformed value makes
             // Parse throw before any status is set.
-            var x = dataGet.GetYearList(int.Parse(context.Request.Query["p0"]), bool.Parse(context.Request.Query["p1"]));
-            var json = JsonConvert.SerializeObject(x);
+            var yearList = dataGet.GetYearList(int.Parse(context.Request.Query["p0"]), bool.Parse(context.Request.Query["p1"]));
+            var json = JsonConvert.SerializeObject(yearList);
             response.StatusCode = 200;
             return response.WriteAsync(json);          
         }
@@ -109,8 +109,8 @@ namespace CAMV2.Core
             response.ContentType = "application/json";
 
             ComputerDataHub dataGet = new ComputerDataHub();
-            var x = dataGet.GetHourList();
-            var json = JsonConvert.SerializeObject(x);
+            var hourList = dataGet.GetHourList();
+            var json = JsonConvert.SerializeObject(hourList);
             response.StatusCode = 200;
             return response.WriteAsync(json);
 
