@@ -44,7 +44,7 @@ namespace CAMV2.Tests
     }
 
     /// <summary>
-    /// Settings upload (S8) and the GPU database (S15) against the storage account of the
+    /// Settings upload and the GPU database against the storage account of the
     /// "StorageConnectionString" setting (this project's App.config and the server's: Azurite).
     /// </summary>
     public class CloudStorageTests : BasePathTest
