@@ -6,21 +6,21 @@ namespace RemoveV2DeskTopShortCut {
         public const string CamShortCutName = "CAMV2.lnk";
         public static void Main(string[] args) {
             try {
-                string publicDestinationPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-                string AllUsersPublicDestinationPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
-                publicDestinationPath += "\\" + CamShortCutName;
-                AllUsersPublicDestinationPath += "\\" + CamShortCutName;
+                string desktopShortCutPath = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+                string allUsersDesktopShortCutPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory);
+                desktopShortCutPath += "\\" + CamShortCutName;
+                allUsersDesktopShortCutPath += "\\" + CamShortCutName;
                 // An exception from this delete skips the parent-folder delete below, because both
                 // share one try block.
-                if (File.Exists(publicDestinationPath))
-                    File.Delete(publicDestinationPath);
+                if (File.Exists(desktopShortCutPath))
+                    File.Delete(desktopShortCutPath);
                 // The relative ".." path resolves against the process's current working directory,
                 // not the executable's folder, so the launcher decides which parent folder is
                 // checked.
                 if (File.Exists(".." + "\\" + CamShortCutName))
                     File.Delete(".." + "\\" + CamShortCutName);
-                if (File.Exists(AllUsersPublicDestinationPath))
-                    File.Delete(AllUsersPublicDestinationPath);
+                if (File.Exists(allUsersDesktopShortCutPath))
+                    File.Delete(allUsersDesktopShortCutPath);
             } catch {
                 // Something went wrong. Bummer! Time to die.
             }
